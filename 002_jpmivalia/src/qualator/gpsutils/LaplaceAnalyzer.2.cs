@@ -1,0 +1,57 @@
+using System;
+
+namespace jp.mivalia.qualator.gpsutils
+{
+	internal sealed class DiffTimeComparer : object, java.util.Comparator
+	{
+		internal LaplaceAnalyzer.LaptimeMgr rankManager;
+
+		public int compare(LaplaceAnalyzer.DiffTime o1, LaplaceAnalyzer.DiffTime o2)
+		{
+			// Differences are scaled to 1e-5 s before truncation, so gaps smaller than that
+			// compare equal, and very large gaps overflow int.
+			return (int)((o1.getDiffTimeSec() - o2.getDiffTimeSec()) * 100000.0);
+		}
+
+		internal DiffTimeComparer(LaplaceAnalyzer.LaptimeMgr rankManager)
+		{
+			this.rankManager = rankManager;
+		}
+
+		public int compare(object o1, object o2)
+		{
+			return this.compare((LaplaceAnalyzer.DiffTime)o1, (LaplaceAnalyzer.DiffTime)o2);
+		}
+
+		bool java.util.Comparator.equals(object obj)
+		{
+			return this.Equals(obj);
+		}
+	}
+
+	internal sealed class LapTimeComparer : object, java.util.Comparator
+	{
+		internal LaplaceAnalyzer.LaptimeMgr rankManager;
+
+		public int compare(LaplaceAnalyzer.LapTime o1, LaplaceAnalyzer.LapTime o2)
+		{
+			// Same 1e-5 s scaling as DiffTimeComparer, so laps within 0.00001 s sort as equal.
+			return (int)((o1.getLaptime() - o2.getLaptime()) * 100000.0);
+		}
+
+		internal LapTimeComparer(LaplaceAnalyzer.LaptimeMgr rankManager)
+		{
+			this.rankManager = rankManager;
+		}
+
+		public int compare(object o1, object o2)
+		{
+			return this.compare((LaplaceAnalyzer.LapTime)o1, (LaplaceAnalyzer.LapTime)o2);
+		}
+
+		bool java.util.Comparator.equals(object obj)
+		{
+			return this.Equals(obj);
+		}
+	}
+}

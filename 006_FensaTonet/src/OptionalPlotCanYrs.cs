@@ -1,0 +1,38 @@
+using FensaTo.net.dp3x_graph;
+
+namespace FensaTo.net
+{
+	/// <summary>
+	/// Yrs グラフを表示するグラフクラス
+	/// </summary>
+	class OptionalPlotCanYrs : OptionalPlotSurfaceEx { 
+
+		/// <summary>
+		/// コンストラクタ
+		/// </summary>
+		public OptionalPlotCanYrs()
+			: base()
+		{
+            // This is set before prepare runs again, replacing the menu built in the base
+            // constructor.
+            m_panel_tab_no = 2;
+            prepare();
+        }
+
+		/// <summary>
+		/// This overrides the base default converter.
+		/// </summary>
+		public override GraphDataConverter getGraphInstance()
+		{
+			return new C_Yrs();
+		}
+
+		/// <summary>
+		/// グラフのY軸名を取得する仮想メソッド
+		/// </summary>
+		public override string getYAxisName()
+        {
+			return "[deg/s] (YAW)";
+		}
+	}
+}

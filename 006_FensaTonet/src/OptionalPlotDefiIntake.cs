@@ -1,0 +1,37 @@
+using FensaTo.net.dp3x_graph;
+
+namespace FensaTo.net
+{
+	/// <summary>
+	/// Df_IntakeDeg グラフを表示するグラフクラス
+	/// </summary>
+	class OptionalPlotDefiIntake : OptionalPlotSurfaceEx { 
+
+		/// <summary>
+		/// コンストラクタ
+		/// </summary>
+		public OptionalPlotDefiIntake()
+			: base()
+		{
+            // Tab 2, like the CAN panels. prepare then replaces the base constructor's menu.
+            m_panel_tab_no = 2;
+            prepare();
+        }
+
+		/// <summary>
+		/// This overrides the base default converter.
+		/// </summary>
+		public override GraphDataConverter getGraphInstance()
+		{
+			return new Df_IntakeDeg();
+		}
+
+		/// <summary>
+		/// グラフのY軸名を取得する仮想メソッド
+		/// </summary>
+		public override string getYAxisName()
+        {
+			return "[deg] (吸気温度)";
+		}
+	}
+}

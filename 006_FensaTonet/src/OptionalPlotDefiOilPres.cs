@@ -1,0 +1,37 @@
+using FensaTo.net.dp3x_graph;
+
+namespace FensaTo.net
+{
+	/// <summary>
+	/// Df_OilPres グラフを表示するグラフクラス
+	/// </summary>
+	class OptionalPlotDefiOilPres : OptionalPlotSurfaceEx { 
+
+		/// <summary>
+		/// コンストラクタ
+		/// </summary>
+		public OptionalPlotDefiOilPres()
+			: base()
+		{
+            // Tab 2, like the CAN panels. prepare then replaces the base constructor's menu.
+            m_panel_tab_no = 2;
+            prepare();
+        }
+
+		/// <summary>
+		/// This overrides the base default converter.
+		/// </summary>
+		public override GraphDataConverter getGraphInstance()
+		{
+			return new Df_OilPres();
+		}
+
+		/// <summary>
+		/// グラフのY軸名を取得する仮想メソッド
+		/// </summary>
+		public override string getYAxisName()
+        {
+			return "[kPa] (油圧)";
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using FensaTo.net.dp3x_graph;
+
+namespace FensaTo.net
+{
+	/// <summary>
+	/// Df_OilTemp グラフを表示するグラフクラス
+	/// </summary>
+	class OptionalPlotDefiOilTemp : OptionalPlotSurfaceEx { 
+
+		/// <summary>
+		/// コンストラクタ
+		/// </summary>
+		public OptionalPlotDefiOilTemp()
+			: base()
+		{
+            // Tab 2, like the CAN panels. prepare then replaces the base constructor's menu.
+            m_panel_tab_no = 2;
+            prepare();
+        }
+
+		/// <summary>
+		/// This overrides the base default converter.
+		/// </summary>
+		public override GraphDataConverter getGraphInstance()
+		{
+			return new Df_OilTemp();
+		}
+
+		/// <summary>
+		/// グラフのY軸名を取得する仮想メソッド
+		/// </summary>
+		public override string getYAxisName()
+        {
+			return "[deg] (油温)";
+		}
+	}
+}
