@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using TellaVia;
+using Xunit;
+
+public class GpsCoreTests
+{
+    // ddmm.mmmm text for a degree value, as a GPS sends it.
+    static string Nmea(double deg) => ((int)deg * 100 + (deg - (int)deg) * 60).ToString("0.0000", System.Globalization.CultureInfo.InvariantCulture);
+
+    static string Rmc(string utc, double lat, double lon, double knots, string ddmmyy)
+    {
+        string body = string.Format(System.Globalization.CultureInfo.InvariantCulture,
+            "GPRMC,{0},A,{1},N,{2},E,{3:0.0},0.0,{4},,,A", utc, Nmea(lat), Nmea(lon), knots, ddmmyy);
+        return "$" + body + "*" + LoggerCmd.getCheckSum0x00String(body);
+    }
+
+    static uint BE32(byte[] b, int o) => (uint)(b[o] << 24 | b[o + 1] << 16 | b[o + 2] << 8 | b[o + 3]);
+
+    [Fact]
+    public void RmcSentencesBecomeMivaliaWithLittleEndianHeaderAndBigEndianRecords()
+    {
+        var comp = new AsGpsComposit();
+        comp.setLoggerMacAddress("00AABBCCDDEE");
+        comp.parseNMEA0183(Rmc("145959.0", 35.5, 139.5, 0.0, "141123"));   // standing start
+        for (int s = 0; s < 5; s++)
+            comp.parseNMEA0183(Rmc("15000" + (s + 1) + ".0", 35.5 + s * 0.0001, 139.5, 30.0, "141123"));
+
+        var ms = new MemoryStream();
+        comp.ToDp3Binary(new BinaryWriter(ms));
+        byte[] b = ms.ToArray();
+
+        Assert.Equal(0x100, BitConverter.ToInt32(b, 0));
+        Assert.Equal(6 * 16 + 256, BitConverter.ToInt32(b, 12));
+        Assert.Equal("0000000000000000", System.Text.Encoding.ASCII.GetString(b, 16, 16));
+        Assert.Equal("00AABBCCDDEE", System.Text.Encoding.ASCII.GetString(b, 32, 12));
+        Assert.Equal(256, BitConverter.ToInt32(b, 128));
+        // 14:59:59 UTC on 14 Nov is 23:59:59 JST; 15:00:01 UTC rolls to 00:00:01 on 15 Nov.
+        Assert.Equal(20231114, BitConverter.ToInt32(b, 136));
+        Assert.Equal(256, BitConverter.ToInt32(b, 140));
+        Assert.Equal(20231115, BitConverter.ToInt32(b, 144));
+        Assert.Equal(256 + 16, BitConverter.ToInt32(b, 148));
+        // The last same-time group is not written: 6 points, 5 records.
+        Assert.Equal(256 + 5 * 16, b.Length);
+        // First record: 23:59:59.0 JST, lon/lat in 1/128 arc-second, speed 0.
+        Assert.Equal(2359590u, BE32(b, 256));
+        Assert.InRange((int)BE32(b, 260) - (int)(139.5 * 460800), -2, 2);
+        Assert.InRange((int)BE32(b, 264) - (int)(35.5 * 460800), -2, 2);
+        // Second record: 00:00:01.0, 30 kn = 55.56 km/h stored ×10 big-endian.
+        Assert.Equal(10u, BE32(b, 272));
+        Assert.Equal(555, b[272 + 12] << 8 | b[272 + 13]);
+    }
+
+    [Fact]
+    public void BinaryReaderExReadsBigEndianUntilSwitchedOff()
+    {
+        var r = new BinaryReaderEx(new MemoryStream(new byte[] { 0x12, 0x34, 0x12, 0x34, 0x56, 0x78, 0xFF, 0xFE, 0x12, 0x34 }));
+        Assert.Equal(0x1234, r.ReadUInt16());
+        Assert.Equal(0x12345678, r.ReadInt32());
+        Assert.Equal(-2, r.ReadInt16());
+        r.setEndian(false);
+        Assert.Equal(0x3412, r.ReadUInt16());
+    }
+}
