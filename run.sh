@@ -28,5 +28,11 @@ case "${1:-test}" in
     echo "${passed:-0} passed, ${failed:-0} failed"
     [ "$rc" = 0 ] && [ -n "$line" ] ;;
   *)
-    echo "unknown program: $1" >&2; exit 2 ;;
+    # program name -> the project that builds it
+    case "$1" in
+      *) echo "unknown program: $1" >&2; exit 2 ;;
+    esac
+    name=$1; shift
+    dotnet build "$proj" -v q -nologo || exit 1
+    onDisplay mono "$(dirname "$proj")/bin/Debug/$name.exe" "$@" ;;
 esac
