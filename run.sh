@@ -30,6 +30,7 @@ case "${1:-test}" in
   *)
     # program name -> the project that builds it
     case "$1" in
+      RenvaTecExample) proj=examples/RenvaTecExample/RenvaTecExample.csproj ;;
       *) echo "unknown program: $1" >&2; exit 2 ;;
     esac
     name=$1; shift

@@ -80,6 +80,26 @@ namespace TellaVia
             return getLineLength128(x1 * 3600.0f * 128.0f, y1 * 3600.0f * 128.0f, x2 * 3600.0f * 128.0f, y2 * 3600.0f * 128.0f);
         }
 
+        /// <summary>
+        /// The smaller angle between two directions in degrees, 0 to 180.
+        /// </summary>
+        public static double getDeltaDegree(double a, double b)
+        {
+            double d = Math.Abs(a - b) % 360.0;
+            return d > 180.0 ? 360.0 - d : d;
+        }
+
+        /// <summary>
+        /// {lon, lat} in degrees of the point x metres east and y metres north of the origin: the
+        /// inverse of getLineLength128 along each axis at the origin's latitude.
+        /// </summary>
+        public static double[] convMeterToLatLonDeg(double x, double y, double orgLonDeg, double orgLatDeg)
+        {
+            double lon = orgLonDeg + x * 128.0 / (30.92 * Math.Cos(orgLatDeg * Math.PI / 180.0f)) / 460800.0;
+            double lat = orgLatDeg + y * 128.0 / 31.0 / 460800.0;
+            return new double[] { lon, lat };
+        }
+
         public static int isSpdDebug()
         {
             return 0;

@@ -1,4 +1,5 @@
 using QuavoZa;
+using TellaVia;
 using RenvaTec.Data;
 using System;
 using System.Collections.Generic;

@@ -53,7 +53,7 @@ namespace RenvaTec.AppVm {
 
 			foreach (var poi in pois) {
 
-				var len = QuavoZa.FLSingleton.getLineLengthDeg(lonxDeg, latyDeg, poi.cp[0], poi.cp[1]);
+				var len = TellaVia.FLSingleton.getLineLengthDeg(lonxDeg, latyDeg, poi.cp[0], poi.cp[1]);
 
 				// Names containing "okegawa" count 10% farther, so they must be closer to pass the
 				// limit. The sort below uses the unscaled distance.
@@ -71,7 +71,7 @@ namespace RenvaTec.AppVm {
 
 			var retList = new List<POI>();
 
-			foreach (var poi in tmpList.OrderBy(s => (QuavoZa.FLSingleton.getLineLengthDeg(s.cp[0], s.cp[1], lonxDeg, latyDeg)))) {
+			foreach (var poi in tmpList.OrderBy(s => (TellaVia.FLSingleton.getLineLengthDeg(s.cp[0], s.cp[1], lonxDeg, latyDeg)))) {
 
 				retList.Add(poi);
 

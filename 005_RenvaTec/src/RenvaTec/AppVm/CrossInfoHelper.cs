@@ -327,13 +327,13 @@ namespace RenvaTec.AppVm {
 
 
 
-					var m0 = QuavoZa.FLSingleton.getLineLength128(inner.orgLonx128, inner.orgLaty128, s, inner.orgLaty128);
+					var m0 = TellaVia.FLSingleton.getLineLength128(inner.orgLonx128, inner.orgLaty128, s, inner.orgLaty128);
 
-					var m1 = QuavoZa.FLSingleton.getLineLength128(inner.orgLonx128, inner.orgLaty128, inner.orgLonx128, e);
+					var m1 = TellaVia.FLSingleton.getLineLength128(inner.orgLonx128, inner.orgLaty128, inner.orgLonx128, e);
 
-					var m2 = QuavoZa.FLSingleton.getLineLength128(inner.orgLonx128, inner.orgLaty128, ss, inner.orgLaty128);
+					var m2 = TellaVia.FLSingleton.getLineLength128(inner.orgLonx128, inner.orgLaty128, ss, inner.orgLaty128);
 
-					var m3 = QuavoZa.FLSingleton.getLineLength128(inner.orgLonx128, inner.orgLaty128, inner.orgLonx128, ee);
+					var m3 = TellaVia.FLSingleton.getLineLength128(inner.orgLonx128, inner.orgLaty128, inner.orgLonx128, ee);
 
 					// A distance is negative when the point lies west or south of the origin.
 					if (s < inner.orgLonx128) {
@@ -467,7 +467,7 @@ namespace RenvaTec.AppVm {
             var se = IBinary.getHeadingDeg(p1x, p1y, p2x, p2y);
 
             // Rejects the crossing when the travel heading differs from dirDeg by more than ddDeg.
-            if (QuavoZa.FLSingleton.getDeltaDegree(se, dirDeg) > ddDeg) {
+            if (TellaVia.FLSingleton.getDeltaDegree(se, dirDeg) > ddDeg) {
 
 				return float.NaN;
 

@@ -62,6 +62,8 @@ namespace RenvaTec.AppVm
 				throw new NotImplementedException("file ext, is not impl. " + pureName);
 			}
 
+			// A null array means the file is read here; the live feed has no file.
+			if (ary == null && bin != live) ary = System.IO.File.ReadAllBytes(pureName);
 			bin.parse(ary, fromUnixtimeMs, durationMs);
 			inner = bin.innr;
 		}

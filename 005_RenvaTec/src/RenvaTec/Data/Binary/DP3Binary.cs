@@ -1,4 +1,5 @@
 using QuavoZa;
+using TellaVia;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

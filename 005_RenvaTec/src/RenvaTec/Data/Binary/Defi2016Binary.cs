@@ -1,4 +1,5 @@
 using QuavoZa;
+using TellaVia;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -481,6 +482,56 @@ namespace RenvaTec.Data.Binary
         ans += line + "\n";
       }
       return ans;
+    }
+
+    /// <summary>
+    /// Reads a .dsd file.
+    /// </summary>
+    public void parse(string path)
+    {
+      parse(File.ReadAllBytes(path));
+    }
+
+    /// <summary>
+    /// The header line of ToCSV, without its line end.
+    /// </summary>
+    public string getCsvHeader()
+    {
+      string ans = "Unixtime_ms,lonx128,laty128,spd[km/h]";
+      for (int i = 3; i < innr.legends.Count; i++)
+      {
+        ans += "," + innr.legends[i];
+      }
+      return ans;
+    }
+
+    public int getIndex(string name)
+    {
+      return innr.getIndex(name);
+    }
+
+    /// <summary>
+    /// The rows as ToCSV turns them, column for column: 0 unix ms, 1 and 2 lon/lat in 1/128 arc-second,
+    /// the rest as parsed (so getIndex finds them); no rows are dropped.
+    /// </summary>
+    public List<double[]> data
+    {
+      get
+      {
+        double sttLon = innr.orgLonx128 / 128 / 3600;
+        double sttLat = innr.orgLaty128 / 128 / 3600;
+        var rows = new List<double[]>();
+        foreach (float[] d in innr.data)
+        {
+          double[] da = Array.ConvertAll(d, v => (double)v);
+          da[0] = d[0] + innr.orgUnixtimeMs;
+          double[] ddeg = FLSingleton.convMeterToLatLonDeg(d[1], d[2], sttLon, sttLat);
+          da[1] = ddeg[0] * 128 * 3600;
+          da[2] = ddeg[1] * 128 * 3600;
+          rows.Add(da);
+        }
+        return rows;
+      }
     }
   }
 }
