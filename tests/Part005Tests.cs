@@ -88,6 +88,8 @@ public class Part005Tests
         Assert.Equal(track[30][0], win.inner.orgUnixtimeMs);
         Assert.Equal(61, win.inner.data.Count);
         Assert.Same(item.defaultScope, vm.scopeList.Single());
+        Assert.Same(win, vm.loadItem(path, null, track[30][0], 60000));
+        Assert.Equal(2, vm.listLoadItem.Count);
 
         Assert.Throws<NotImplementedException>(() => vm.loadItem("a.f3", new byte[256]));
         var e = Assert.Throws<NotImplementedException>(() => vm.loadItem("a.nmea", new byte[256]));

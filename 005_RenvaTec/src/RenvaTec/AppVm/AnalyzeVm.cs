@@ -94,11 +94,10 @@ namespace RenvaTec.AppVm {
     public LoadItem loadItem(string shortFileName, byte[] ary = null, double fromUnixTimeMs = 0, double durationMs = double.MaxValue) {
 
       playStatus = PlayStatus.STOP;
-      // The key joins the name and the start time, printed with no decimals. The same file loaded
-      // from another start time becomes a separate item, while starts differing only in fractional
-      // milliseconds share one. A repeated key returns the existing item without reloading.
+      // The same file loaded from another start time or for another duration becomes a separate
+      // item. A repeated name and span returns the existing item without reloading.
       string fileName = shortFileName + DELIMITER + fromUnixTimeMs.ToString("F0"); ;
-      int idxLoad = this.getLoadItemIndex(fileName, 0, -1);
+      int idxLoad = this.getLoadItemIndex(shortFileName, fromUnixTimeMs, durationMs);
       if(idxLoad != -1) {
         return listLoadItem[idxLoad];
       }
