@@ -5,6 +5,9 @@ set -u
 cd "$(dirname "$0")"
 export TZ=Asia/Tokyo MONO_IOMAP=all TEMP="${TEMP:-/tmp/lap-temp}" DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 mkdir -p "$TEMP"
+# the pty shim that lets Mono's SerialPort open the logger stand-in (stubs/logger)
+[ -f stubs/logger/bin/ptyioctl.so ] || ! command -v gcc >/dev/null || { mkdir -p stubs/logger/bin && gcc -shared -fPIC -o stubs/logger/bin/ptyioctl.so stubs/logger/ptyioctl.c -ldl; }
+[ -f stubs/logger/bin/ptyioctl.so ] && export LD_PRELOAD="$PWD/stubs/logger/bin/ptyioctl.so"
 
 need=""
 command -v mono >/dev/null || need="$need mono-devel"
@@ -30,9 +33,11 @@ case "${1:-test}" in
   *)
     # program name -> the project that builds it
     case "$1" in
+      logger) proj=stubs/logger/Logger.csproj ;;
       *) echo "unknown program: $1" >&2; exit 2 ;;
     esac
     name=$1; shift
     dotnet build "$proj" -v q -nologo || exit 1
+    [ "$name" = logger ] && exec mono "$(dirname "$proj")/bin/Debug/$name.exe" "$@"
     onDisplay mono "$(dirname "$proj")/bin/Debug/$name.exe" "$@" ;;
 esac
