@@ -35,6 +35,7 @@ case "${1:-test}" in
     case "$1" in
       RenvaTecExample) proj=examples/RenvaTecExample/RenvaTecExample.csproj ;;
       logger) proj=stubs/logger/Logger.csproj ;;
+      SelvaNex) proj=004_SelvaNex/SelvaNex.csproj ;;
       *) echo "unknown program: $1" >&2; exit 2 ;;
     esac
     name=$1; shift

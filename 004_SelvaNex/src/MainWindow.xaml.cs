@@ -20,6 +20,7 @@ using System.Xml.Linq;
 using System.Security.Cryptography;
 using System.Net;
 using SerialPortViaWin32API;
+using LAP_ZallaLix;
 
 namespace SelvaNex
 {

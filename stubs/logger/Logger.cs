@@ -42,7 +42,7 @@ namespace LoggerStandIn
         const int BLOCK = 4096;
 
         static string model = "TSI_747PROj", mac = "001C88A1B2C3", terminalId = "77012345", version = "1.77", link;
-        static uint mask = 0x3F;
+        static uint mask = 0x3F, mask0;
         static byte[] log = new byte[0], dp3 = new byte[0];
         static readonly Dictionary<string, string> config = new Dictionary<string, string>();
         static volatile bool running = true;
@@ -78,6 +78,7 @@ namespace LoggerStandIn
                     "  [--track file.csv|file.nmea | --points 40 --speed 60 --start 1700000000] [--port /dev/ttyUSB0] [--baud 115200]");
                 return 2;
             }
+            mask0 = mask;
             List<Pt> pts = track != null ? ReadTrack(track) : MakeTrack(points, speed, start);
             Course(pts);
             log = BuildMtkLog(pts);
@@ -276,6 +277,8 @@ namespace LoggerStandIn
             {
                 // any other MTK command: a set stores its value for the matching query, all get "succeeded"
                 if (cmd == "PMTK182" && sub == "1" && f.Length > 3) config[f[2]] = f[3];
+                if (cmd == "PMTK182" && sub == "1" && f.Length > 3 && f[2] == "2") mask = Convert.ToUInt32(f[3], 16); // the log format, for records logged from now on
+                if (cmd == "PMTK104") { config.Clear(); mask = mask0; } // full cold start: factory settings
                 Reply(slave, "PMTK001," + no + (cmd == "PMTK182" ? "," + sub : "") + ",3");
             }
         }

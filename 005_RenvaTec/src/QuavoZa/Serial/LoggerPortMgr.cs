@@ -265,8 +265,8 @@ namespace QuavoZa.Serial
 
             // Resets the shared GPS composite before a download. saveDp3Binary reads this same
             // singleton, so downloads must not overlap.
-            var astop = FLSingleton.getInstance().getAutoStatusElements();
-            astop.m_gpsComposit = new RenvaTec.Data.Binary.AsGpsComposit();
+            var astop = TellaVia.FLSingleton.getInstance().getAutoStatusElements();
+            astop.m_gpsComposit = new TellaVia.AsGpsComposit();
 
             viewModel.opType = VmConnectStatus.OperationState.NOOP;
             var seri = createSerialInstance(viewModel);
@@ -577,7 +577,7 @@ namespace QuavoZa.Serial
             {
                 return null;
             }
-            var m_texture = new RenvaTec.Data.Binary.MtkParser();
+            var m_texture = new LAP_ZallaLix.MtkParser();
 
             // Any version string containing "1.02" sets the flag. loggerGL770_Version must not be
             // null.
@@ -612,7 +612,7 @@ namespace QuavoZa.Serial
             using (var ms = new MemoryStream())
             using (var bw = new BinaryWriter(ms))
             {
-                var gpsComposit = FLSingleton.getInstance().getAutoStatusElements().m_gpsComposit;
+                var gpsComposit = TellaVia.FLSingleton.getInstance().getAutoStatusElements().m_gpsComposit;
                 var macAdr = viewModel.loggerGL770_Serial + viewModel.loggerMacAdr;
                 gpsComposit.setLoggerMacAddress(macAdr);
 

@@ -229,9 +229,9 @@ namespace QuavoZa.Serial.TsiLogger
                     if (!readBin)
                     {
                         commentString += c.ToString ();
-                        // The header is exactly eight characters. Anything longer is a different
-                        // reply, and the attempt fails at once without counting a retry.
-                        if (commentString.Length > 8)
+                        // Anything longer than the header is a different reply, and the attempt
+                        // fails at once without counting a retry.
+                        if (commentString.Length > "$mivalia,41,".Length)
                         {
                             return false;
                         }
