@@ -30,6 +30,7 @@ case "${1:-test}" in
   *)
     # program name -> the project that builds it
     case "$1" in
+      LAP_ZallaLix) proj=001_TellaVia/LAP_ZallaLix.csproj ;;
       *) echo "unknown program: $1" >&2; exit 2 ;;
     esac
     name=$1; shift

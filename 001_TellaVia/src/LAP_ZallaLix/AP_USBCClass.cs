@@ -6,6 +6,7 @@ using System.Resources;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using TellaVia;
+using Log = FensaTo.net.Log;
 using System.IO;
 using System.Collections;
 using System.Diagnostics;

@@ -13,6 +13,7 @@ using System.Net.Sockets;
 
 using Ionic.Zip;
 using TellaVia;
+using Log = FensaTo.net.Log;
 
 namespace LAP_ZallaLix
 {
@@ -160,6 +161,7 @@ namespace LAP_ZallaLix
             // notifyIcon1
             // 
             this.notifyIcon1.ContextMenuStrip = this.contextMenuStrip1;
+            this.notifyIcon1.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIcon1.Icon")));
             this.notifyIcon1.Text = "LAP+Intake Server";
             // 
             // checkBox_readAndErase
@@ -197,6 +199,7 @@ namespace LAP_ZallaLix
 
         public Form1()
         {
+            if( Environment.GetCommandLineArgs().Length < 3 ){ old_Form1(); return; }
             //
             // Windows フォーム デザイナ サポートに必要です。
             //
@@ -963,6 +966,7 @@ namespace LAP_ZallaLix
 			
 			if( m_isEnd == 1 ){
 				System.Windows.Forms.Application.Exit();
+				return;
 			}
 			
 			if( m_status == ST_NO_TASK ){

@@ -53,6 +53,7 @@ namespace LAP_ZallaLix {
         Form_SerialPort form;
         ProgressDialog pd;
         private bool mIsParsing;
+        public bool isGL770v102;
         private int cnt_Operated;
         private int cnt_Total;
 

@@ -58,8 +58,9 @@ namespace TellaVia {
             for (int i = 0; i < 10; i++) {
                 try {
                     m_serialport = new SerialPort(port, Int32.Parse(bps), System.IO.Ports.Parity.None);
-                    m_serialport.DataReceived += new SerialDataReceivedEventHandler(m_serialport_DataReceived);
                     m_serialport.Open();
+                    SerialPort sp = m_serialport;
+                    new Thread(() => m_serialport_DataReceived(sp, null)) { IsBackground = true }.Start();
                     flag = true;
                 } catch (System.UnauthorizedAccessException e) {
                     try {
@@ -93,14 +94,14 @@ namespace TellaVia {
             try {
                 // Reads lines until ReadLine throws, for example on timeout or close, which ends
                 // the loop.
-                String line = m_serialport.ReadLine();
+                String line = ((SerialPort)sender).ReadLine();
                 int i = 0;
                 while (null != line) {
                     for (i = 0; i < delegateFunctionAry.Count; i++) {
                         SerialMsg sm = (SerialMsg)delegateFunctionAry[i];
                         sm(line);
                     }
-                    line = m_serialport.ReadLine();
+                    line = ((SerialPort)sender).ReadLine();
                 }
             } catch (System.Exception e2) {
             }
@@ -110,7 +111,7 @@ namespace TellaVia {
         public void setDelegateMsgReceptor(SerialMsg seriMsg) {
             for (int i = 0; i < delegateFunctionAry.Count; i++) {
                 // Equal delegates (same method and target) are added only once.
-                if (delegateFunctionAry[i] == seriMsg) {
+                if (delegateFunctionAry[i].Equals(seriMsg)) {
                     return; ;
                 }
             }
