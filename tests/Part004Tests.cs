@@ -19,7 +19,9 @@ using State = QuavoZa.Serial.TsiLogger.VmConnectStatus.OperationState;
 
 // 004's logger jobs as MainWindow runs them (its non-WPF calls), against the logger stand-in (stubs/logger).
 // App.protect (LOCK; App is WPF, so not loaded here) turns the licence check on: protectEnable true.
+// loadLoggerData resets FLSingleton's composit, which 001's tests read: not run beside them.
 // The test process needs LD_PRELOAD=stubs/logger/bin/ptyioctl.so (./run.sh test sets it).
+[Collection("FLSingleton")]
 public class Part004Tests
 {
     static readonly string Dir = Path.Combine(Path.GetTempPath(), "p004-" + Guid.NewGuid().ToString("N"));
