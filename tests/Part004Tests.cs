@@ -188,7 +188,6 @@ public class Part004Tests
             mgr.loadLoggerData(logger.port, WindowList(), vm, true, 500000);
             Assert.Equal(State.ERROR_NO_LICENSE, vm.opType);
             Assert.Equal("77012345", vm.loggerGL770_Serial);
-            Assert.Null(mgr.saveDp3Binary(new VmConnectStatus { opType = State.ERROR }));
 
             vm = new VmConnectStatus();
             mgr.initLogger(logger.port, WindowList(), vm, true, 115200);

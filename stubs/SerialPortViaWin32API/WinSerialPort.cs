@@ -23,7 +23,7 @@ namespace SerialPortViaWin32API
 
         public List<string> GetSerialPortList()
         {
-            return SerialPort.GetPortNames().Distinct().ToList();
+            return SerialPort.GetPortNames().ToList();
         }
 
         public bool OpenSerial8N1(string portName, uint baudRate)
