@@ -818,7 +818,7 @@ namespace jp.mivalia.dp3x {
             try
             {
                 global::java.io.FileInputStream fis = new global::java.io.FileInputStream(new global::java.io.File(dp3Path));
-                Dp3BinParser parser = new Dp3BinParser(((global::java.io.InputStream)(fis)));
+                global::jp.mivalia.qualator.gpsutils.Dp3BinParser parser = new global::jp.mivalia.qualator.gpsutils.Dp3BinParser(((global::java.io.InputStream)(fis)));
                 parser.parseHeader();
                 global::java.io.File outFile = new global::java.io.File(dp3xPath);
                 // The output is deleted first, so the constructor treats it as a new log instead
@@ -909,7 +909,7 @@ namespace jp.mivalia.dp3x {
                 if ((global::java.lang.String.instancehelper_matches(path, ".*\\.mivalia$") 
                             || global::java.lang.String.instancehelper_matches(path, ".*\\.MIVALIA$")))
                 {
-                    Dp3BinParser parser = new Dp3BinParser(((global::java.io.InputStream)(new global::java.io.BufferedInputStream(((global::java.io.InputStream)(new global::java.io.FileInputStream(path)))))));
+                    global::jp.mivalia.qualator.gpsutils.Dp3BinParser parser = new global::jp.mivalia.qualator.gpsutils.Dp3BinParser(((global::java.io.InputStream)(new global::java.io.BufferedInputStream(((global::java.io.InputStream)(new global::java.io.FileInputStream(path)))))));
                     parser.parseHeader();
                     global::jp.mivalia.socket.RmcParser rmcParser = new global::jp.mivalia.socket.RmcParser();
                     rmcParser.appendMsg(parser.readPointAsRmc());

@@ -568,7 +568,7 @@ namespace jp.mivalia.dp3x
 					break;
 				
 				case ID_CAR_BRAKE_PEDAL: 
-					cur.setBrake_flag((int) (sbyte) buf.get());
+					cur.setBrake_flag((byte) buf.get());
 					break;
 				
 				case ID_CAN_SHIFT_POS: 

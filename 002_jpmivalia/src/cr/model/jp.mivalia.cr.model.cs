@@ -58,6 +58,17 @@ public class CrCarInfo : global::java.lang.Object {
     
     private int deg = -1;
     
+    private float height = -1f;
+    private float df_turbo = -1f;
+    private float df_oilpres = -1f;
+    private float df_fuelpres = -1f;
+    private float df_extemp = -1f;
+    private float df_voltage = -1f;
+    private float df_intaledeg = -1f;
+    private float df_waterdeg = -1f;
+    private float df_oildeg = -1f;
+    private float df_rpm = -1f;
+    
     private const long UNDEF = -1L;
     
     private int[] kind;
@@ -180,6 +191,16 @@ public class CrCarInfo : global::java.lang.Object {
         p_gyro_x = ci.p_gyro_x;
         p_gyro_y = ci.p_gyro_y;
         p_gyro_z = ci.p_gyro_z;
+        height = ci.height;
+        df_turbo = ci.df_turbo;
+        df_oilpres = ci.df_oilpres;
+        df_fuelpres = ci.df_fuelpres;
+        df_extemp = ci.df_extemp;
+        df_voltage = ci.df_voltage;
+        df_intaledeg = ci.df_intaledeg;
+        df_waterdeg = ci.df_waterdeg;
+        df_oildeg = ci.df_oildeg;
+        df_rpm = ci.df_rpm;
     }
     
     /// <summary>
@@ -214,6 +235,7 @@ public class CrCarInfo : global::java.lang.Object {
             p_gyro_x = -1f;
             p_gyro_y = -1f;
             p_gyro_z = -1f;
+            height = -1f; df_turbo = -1f; df_oilpres = -1f; df_fuelpres = -1f; df_extemp = -1f; df_voltage = -1f; df_intaledeg = -1f; df_waterdeg = -1f; df_oildeg = -1f; df_rpm = -1f;
             return;
         }
     }
@@ -292,6 +314,7 @@ public class CrCarInfo : global::java.lang.Object {
             p_gyro_x = -1f;
             p_gyro_y = -1f;
             p_gyro_z = -1f;
+            height = -1f; df_turbo = -1f; df_oilpres = -1f; df_fuelpres = -1f; df_extemp = -1f; df_voltage = -1f; df_intaledeg = -1f; df_waterdeg = -1f; df_oildeg = -1f; df_rpm = -1f;
             this.overwrite(line);
             return;
         }
@@ -329,6 +352,7 @@ public class CrCarInfo : global::java.lang.Object {
             p_gyro_x = -1f;
             p_gyro_y = -1f;
             p_gyro_z = -1f;
+            height = -1f; df_turbo = -1f; df_oilpres = -1f; df_fuelpres = -1f; df_extemp = -1f; df_voltage = -1f; df_intaledeg = -1f; df_waterdeg = -1f; df_oildeg = -1f; df_rpm = -1f;
             this.overwrite(ci);
             return;
         }
@@ -627,6 +651,36 @@ public class CrCarInfo : global::java.lang.Object {
     public virtual void setP_gyro_z(float p_gyro_z) {
         this.p_gyro_z = p_gyro_z;
     }
+    
+    public virtual float getHeight() { return height; }
+    public virtual void setHeight(float height) { this.height = height; }
+    
+    public virtual float getDf_turbo() { return df_turbo; }
+    public virtual void setDf_turbo(float df_turbo) { this.df_turbo = df_turbo; }
+    
+    public virtual float getDf_oilpres() { return df_oilpres; }
+    public virtual void setDf_oilpres(float df_oilpres) { this.df_oilpres = df_oilpres; }
+    
+    public virtual float getDf_fuelpres() { return df_fuelpres; }
+    public virtual void setDf_fuelpres(float df_fuelpres) { this.df_fuelpres = df_fuelpres; }
+    
+    public virtual float getDf_extemp() { return df_extemp; }
+    public virtual void setDf_extemp(float df_extemp) { this.df_extemp = df_extemp; }
+    
+    public virtual float getDf_voltage() { return df_voltage; }
+    public virtual void setDf_voltage(float df_voltage) { this.df_voltage = df_voltage; }
+    
+    public virtual float getDf_intaledeg() { return df_intaledeg; }
+    public virtual void setDf_intaledeg(float df_intaledeg) { this.df_intaledeg = df_intaledeg; }
+    
+    public virtual float getDf_waterdeg() { return df_waterdeg; }
+    public virtual void setDf_waterdeg(float df_waterdeg) { this.df_waterdeg = df_waterdeg; }
+    
+    public virtual float getDf_oildeg() { return df_oildeg; }
+    public virtual void setDf_oildeg(float df_oildeg) { this.df_oildeg = df_oildeg; }
+    
+    public virtual float getDf_rpm() { return df_rpm; }
+    public virtual void setDf_rpm(float df_rpm) { this.df_rpm = df_rpm; }
 }
 
 }

@@ -9,8 +9,8 @@ namespace jp.mivalia.qualator.gpsutils
 		public int compare(LaplaceAnalyzer.DiffTime o1, LaplaceAnalyzer.DiffTime o2)
 		{
 			// Differences are scaled to 1e-5 s before truncation, so gaps smaller than that
-			// compare equal, and very large gaps overflow int.
-			return (int)((o1.getDiffTimeSec() - o2.getDiffTimeSec()) * 100000.0);
+			// compare equal, and very large gaps saturate at the int range.
+			return IKVM.Runtime.ByteCodeHelper.d2i((o1.getDiffTimeSec() - o2.getDiffTimeSec()) * 100000.0);
 		}
 
 		internal DiffTimeComparer(LaplaceAnalyzer.LaptimeMgr rankManager)
@@ -36,7 +36,7 @@ namespace jp.mivalia.qualator.gpsutils
 		public int compare(LaplaceAnalyzer.LapTime o1, LaplaceAnalyzer.LapTime o2)
 		{
 			// Same 1e-5 s scaling as DiffTimeComparer, so laps within 0.00001 s sort as equal.
-			return (int)((o1.getLaptime() - o2.getLaptime()) * 100000.0);
+			return IKVM.Runtime.ByteCodeHelper.d2i((o1.getLaptime() - o2.getLaptime()) * 100000.0);
 		}
 
 		internal LapTimeComparer(LaplaceAnalyzer.LaptimeMgr rankManager)

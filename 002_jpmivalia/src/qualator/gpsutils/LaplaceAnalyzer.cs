@@ -812,12 +812,12 @@ public class LaplaceAnalyzer : Object
                     if (historyFile.exists())
                     {
                         LaplaceAnalyzer historyAna = new LaplaceAnalyzer(historyFile.getAbsolutePath());
-                        lastResultHelper.appendCompareResultHelper(historyAna.resultHelper);
                         historyAna.setIsHisoryEnable(false);
                         historyAna.setIsBestBestDisable(true);// 過去データから取れるベストベストは省略
                         historyAna.setIsBestlapOnly(true);
                         historyAna.setIsOffsetDisable(true);
                         historyAna.splitDp3ByStopAndGo(20, 20);
+                        lastResultHelper.appendCompareResultHelper(historyAna.resultHelper);
                         ResultHolder tmpArg = (ResultHolder)historyAna.mResultHolderAry.get(0);
                         bufForRmc.append(",");
                         bufForRmc.append(tmpArg.mRmcWriter);
@@ -834,11 +834,11 @@ public class LaplaceAnalyzer : Object
                     {
                         LaplaceAnalyzer historyAna = new LaplaceAnalyzer(
                                 historyBestFile.getAbsolutePath());
-                        lastResultHelper.appendCompareResultHelper(historyAna.resultHelper);
                         historyAna.setIsHisoryEnable(false);
                         historyAna.setIsBestlapOnly(true);
                         historyAna.setIsBestBestDisable(true);
                         historyAna.splitDp3ByStopAndGo(20, 20);
+                        lastResultHelper.appendCompareResultHelper(historyAna.resultHelper);
 
                         ResultHolder tmpArg = (ResultHolder)historyAna.mResultHolderAry.get(0);
                         bufForRmc.append(",");
@@ -2449,7 +2449,7 @@ public class LaplaceAnalyzer : Object
                 idx += 4;
                 // Each entry points to the byte position of its first point: 0x100 plus the
                 // offset.
-                bw.write(flip4(0x100 + ((java.lang.Integer)versAry.get(i)).intValue()));
+                bw.write(flip4(0x100 + 16 * ((java.lang.Integer)versAry.get(i)).intValue()));
                 idx += 4;
             }
             for (int i = maxval; i < 15; i++)

@@ -487,14 +487,14 @@ namespace jp.mivalia.qualator.gpsutils
                 int n;
                 for (n = num2; n < size; n++)
                 {
-                    // Each entry is the date plus 20000000, then the entry's record offset, 256
-                    // plus its first point index.
+                    // Each entry is the date plus 20000000, then the byte position of its first
+                    // point: 256 plus 16 bytes per point before it.
                     var num3 = 20000000 +
                                (int)((Long)array.get(n)).longValue();
                     bw.write(flip4(num3));
                     i += 4;
                     bw.write(flip4(256 +
-                                   ((Integer)array2.get(n)).intValue()));
+                                   16 * ((Integer)array2.get(n)).intValue()));
                     i += 4;
                 }
 

@@ -5,7 +5,7 @@ using com.lowagie.text;
 using com.lowagie.text.pdf;
 using java.util;
 
-using LaplaceAnalyzer;
+using static jp.mivalia.qualator.gpsutils.LaplaceAnalyzer;
 
 namespace jp.mivalia.qualator.gpsutils 
 {
@@ -140,10 +140,47 @@ namespace jp.mivalia.qualator.gpsutils
             fontMap = null;
         }
 
+        /**
+         * コピーコンストラクタ（名前だけ差し替え）
+         */
+        public ResultHelper(LaplaceAnalyzer la, ResultHelper rh, string name) : this()
+        {
+            jsCoorAryRealBest = copyJsCoorAry(rh.jsCoorAryRealBest);
+            jsCoorAryBestBest = copyJsCoorAry(rh.jsCoorAryBestBest);
+            if (rh.compareResultHelperArray != null)
+            {
+                compareResultHelperArray = new ArrayList();
+                for (int i = 0; i < rh.compareResultHelperArray.size(); i++)
+                {
+                    compareResultHelperArray.add(rh.compareResultHelperArray.get(i));
+                }
+            }
+            poi = rh.poi;
+            mIsColor = rh.mIsColor;
+            if (rh.laptimeMgr != null)
+            {
+                laptimeMgr = new LaptimeMgr(la, rh.laptimeMgr);
+            }
+            this.name = name;
+        }
+
+        private ArrayList copyJsCoorAry(ArrayList src)
+        {
+            if (src == null) { return null; }
+            ArrayList ret = new ArrayList();
+            for (int i = 0; i < src.size(); i++)
+            {
+                ret.add(new JsCoor(this, (JsCoor)src.get(i)));
+            }
+            return ret;
+        }
+
         public virtual void setIsColor(bool isColor) { this.mIsColor = isColor; }
         public virtual void setName(string name) { this.name = name; }
 
         public virtual void setPoi(string poi) { this.poi = poi; }
+
+        public virtual void setLaptimeMgr(LaplaceAnalyzer la, LaptimeMgr mgr) { this.laptimeMgr = new LaptimeMgr(la, mgr); }
 
         public virtual void prepareRealBest() 
         {

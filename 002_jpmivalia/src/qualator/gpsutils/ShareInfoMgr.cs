@@ -44,7 +44,7 @@ namespace jp.mivalia.qualator.gpsutils
                 .Append(md5).Append(".dp3x").ToString();
 			client.head(url);
 			int code = client.getStatusCode();
-			java.util.Map prm = new java.util.HashMap();
+			java.util.HashMap prm = new java.util.HashMap();
 			prm.put("id", this.userid);
 			prm.put("unixtime", new StringBuilder().Append(unixtime).ToString());
 			prm.put("lonx128", new StringBuilder().Append(lonx128).ToString());
@@ -187,7 +187,7 @@ namespace jp.mivalia.qualator.gpsutils
 				LaplaceAnalyzer analyzer = new LaplaceAnalyzer(dp3xname);
 				analyzer.setIsColor(true);
 				analyzer.splitDp3ByStopAndGo(20, 20);
-				java.util.List list = new java.util.ArrayList();
+				java.util.ArrayList list = new java.util.ArrayList();
 				list.add(analyzer);
 				LaplaceAnalyzer.writeResultToFileForShare(list);
 			}
