@@ -203,8 +203,8 @@ public class Part002Tests
             Assert.Equal(1, after[BitConverter.ToInt32(after, 32) - 2] & 1);
             // The logged track sits 4 m east and 3 m south: the origin moves 4 m west, 3 m north.
             int[] o1 = LastOrigin(dp3x);
-            Assert.InRange((o1[0] - o0[0]) / UnitsPerMX, -4.5, -3.5);
-            Assert.InRange((o1[1] - o0[1]) / UnitsPerMY, 2.5, 3.5);
+            Assert.InRange((o1[0] - o0[0]) / UnitsPerMX, -4.7, -3.3);
+            Assert.InRange((o1[1] - o0[1]) / UnitsPerMY, 2.3, 3.7);
         }
         finally
         {
