@@ -37,6 +37,7 @@ case "${1:-test}" in
       logger) proj=stubs/logger/Logger.csproj ;;
       ShareLog) proj=stubs/sharelog/ShareLog.csproj ;;
       LAP_ZallaLix) proj=001_TellaVia/LAP_ZallaLix.csproj ;;
+      LAP_Correct) proj=003_LAPCorrect/LAP_Correct.csproj ;;
       *) echo "unknown program: $1" >&2; exit 2 ;;
     esac
     name=$1; shift
