@@ -2,7 +2,9 @@
 # ./run.sh test               install what is missing, build everything, run the tests under Mono and Xvfb
 # ./run.sh <program> [args]   build and start one program (see README)
 set -u
+here=$PWD
 cd "$(dirname "$0")"
+root=$PWD
 export TZ=Asia/Tokyo MONO_IOMAP=all TEMP="${TEMP:-/tmp/lap-temp}" DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 mkdir -p "$TEMP"
 # the pty shim that lets Mono's SerialPort open the logger stand-in (stubs/logger)
@@ -38,10 +40,13 @@ case "${1:-test}" in
       ShareLog) proj=stubs/sharelog/ShareLog.csproj ;;
       LAP_ZallaLix) proj=001_TellaVia/LAP_ZallaLix.csproj ;;
       SelvaNex) proj=004_SelvaNex/SelvaNex.csproj ;;
+      LAP_Correct) proj=003_LAPCorrect/LAP_Correct.csproj ;;
       *) echo "unknown program: $1" >&2; exit 2 ;;
     esac
     name=$1; shift
     dotnet build "$proj" -v q -nologo || exit 1
-    [ "$name" = logger ] && exec mono "$(dirname "$proj")/bin/Debug/$name.exe" "$@"
-    onDisplay mono "$(dirname "$proj")/bin/Debug/$name.exe" "$@" ;;
+    exe="$root/$(dirname "$proj")/bin/Debug/$name.exe"
+    cd "$here"
+    [ "$name" = logger ] && exec mono "$exe" "$@"
+    onDisplay mono "$exe" "$@" ;;
 esac
