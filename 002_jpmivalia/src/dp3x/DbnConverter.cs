@@ -125,6 +125,57 @@ public class DbnConverter : java.lang.Object
 	{
 	}
 
+	private java.util.ArrayList records = new java.util.ArrayList();
+	private DateTime day;
+	private long lastTime;
+	private int next;
+
+	/// <summary>
+	/// One record as a sample, channels by header name: time (UTC, 1/100 s since midnight, of the
+	/// date in the header or else the file's day), lat and long (minutes x 100000, long positive
+	/// west, as Racelogic logs it), velocity (km/h x 100), heading (degrees x 100), height (m x 100).
+	/// </summary>
+	private jp.mivalia.cr.model.CrCarInfo toCrCarInfo(java.util.ArrayList dataFormat)
+	{
+		jp.mivalia.cr.model.CrCarInfo ci = new jp.mivalia.cr.model.CrCarInfo();
+		for (int i = 0; i < dataFormat.size(); i++)
+		{
+			jp.mivalia.dp3x.DbnConverter.ParseInfo p = (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i);
+			switch (p.key.ToLowerInvariant())
+			{
+				case "time":
+					long t = (long)p.val * 10L;
+					// a time of day going back by more than half a day is the next day
+					if (lastTime >= 0 && t < lastTime - 43200000L)
+						day = day.AddDays(1);
+					lastTime = t;
+					ci.setUnixtime((long)(day - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds + t);
+					break;
+				case "lat": ci.setLatY128((long)Math.Round(p.val / 100000.0 / 60.0 * 460800.0)); break;
+				case "long": ci.setLonX128((long)Math.Round(-p.val / 100000.0 / 60.0 * 460800.0)); break;
+				case "velocity": ci.setSpdKmh((float)(p.val / 100.0)); break;
+				case "heading": ci.setDeg((int)(p.val / 100.0)); break;
+				case "height": ci.setHeight((float)(p.val / 100.0)); break;
+			}
+		}
+		return ci;
+	}
+
+	/// <summary>
+	/// The next record that parse loaded, or null after the last.
+	/// </summary>
+	public virtual jp.mivalia.cr.model.CrCarInfo getCrCarInfo()
+	{
+		if (next >= records.size())
+			return null;
+		return (jp.mivalia.cr.model.CrCarInfo)(object)records.get(next++);
+	}
+
+	public virtual void close()
+	{
+		records.clear();
+	}
+
 	public virtual void parse(string filepath)
 	{
 		{
@@ -135,6 +186,10 @@ public class DbnConverter : java.lang.Object
 			// then a single-digit width.
 			java.util.regex.Pattern keyPatter = java.util.regex.Pattern.compile("([a-zA-Z_]{1,10})\\((\\d)\\)");
 			java.util.ArrayList dataFormat = new java.util.ArrayList();
+			records = new java.util.ArrayList();
+			day = global::System.IO.File.GetLastWriteTimeUtc(filepath).Date;
+			lastTime = -1;
+			next = 0;
 			try
 			{
 				java.io.RandomAccessFile br = new java.io.RandomAccessFile(@in, "r");
@@ -148,6 +203,9 @@ public class DbnConverter : java.lang.Object
 					{
 						{
 							java.lang.System.@out.print(str1);
+							global::System.Text.RegularExpressions.Match d = global::System.Text.RegularExpressions.Regex.Match(str1, "(\\d{1,2})/(\\d{1,2})/(\\d{4})");
+							if (d.Success)
+								day = new DateTime(int.Parse(d.Groups[3].Value), int.Parse(d.Groups[2].Value), int.Parse(d.Groups[1].Value), 0, 0, 0, DateTimeKind.Utc);
 							java.util.regex.Matcher m = keyPatter.matcher(java.lang.CharSequence.Cast(str1));
 							if (m.find() == true && m.groupCount() == 2)
 							{
@@ -185,10 +243,12 @@ public class DbnConverter : java.lang.Object
 					// For example, widths 1, 2 and 4 sum to 7.
 					dataSize += ((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i)).size /* size */;
 				}
+				// Records of the header's fields follow back to back up to the end of the file.
+				while (dataSize > 0 && br.getFilePointer() + dataSize <= br.length())
+				{
 				for (int i = 0; i < dataFormat.size(); i++)
 				{
 					{
-						java.lang.System.@out.print(((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i)).key /* key */ + ": ");
 						double result = 0f;
 						switch (((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i)).size /* size */)
 						{
@@ -213,39 +273,10 @@ public class DbnConverter : java.lang.Object
 								break;
 							}
 						}
-						java.lang.System.@out.print(java.lang.String.format("%f ", new object[]{java.lang.Double.valueOf(result)}));
 					}
 				}
-				// Rewinds to the skipped byte so the checksum bytes can be re-read.
-				br.seek(br.getFilePointer() - dataSize - 1);
-				int summ = 0;
-				java.util.ArrayList crclist = new java.util.ArrayList();
-				// Covers the skipped byte plus every field except the last one. For example, with
-				// widths 1, 2 and 2 this is 5 - 2 + 1 = 4 bytes. The list needs at least one
-				// field.
-				for (int j = 0; j < dataSize - ((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(dataFormat.size() - 1)).size /* size */ * 1 + 1; j++)
-				{
-					int data = br.read();
-					summ += data;
-					crclist.add((object)java.lang.Integer.valueOf(data));
+				records.add(toCrCarInfo(dataFormat));
 				}
-				// Tries each polynomial below 65535 and prints the first one whose CRC equals
-				// 7872.
-				for (int i = 0; i < 65535; i++)
-				{
-					int ccrc = Crc(crclist, crclist.size(), i);
-					if (ccrc == 7872)
-					{
-						java.lang.System.@out.println("");
-						java.lang.System.@out.println("match :" + i);
-						break;
-					}
-				}
-				int crc = Crc(crclist, crclist.size(), 562);
-				// Prints the last field, then the byte sum kept to 16 bits, then the CRC using
-				// polynomial 562.
-				java.lang.System.@out.println("c:" + ((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(dataFormat.size() - 1)).val /* val */ + "," + (summ & 65535) + "," + crc);
-				br.seek(br.getFilePointer() + 2L + 2L);
 				br.close();
 			}
 			catch (java.io.FileNotFoundException e)
