@@ -34,6 +34,7 @@ case "${1:-test}" in
     # program name -> the project that builds it
     case "$1" in
       RenvaTecExample) proj=examples/RenvaTecExample/RenvaTecExample.csproj ;;
+      JpMivaliaExample) proj=examples/JpMivaliaExample/JpMivaliaExample.csproj ;;
       logger) proj=stubs/logger/Logger.csproj ;;
       ShareLog) proj=stubs/sharelog/ShareLog.csproj ;;
       LAP_ZallaLix) proj=001_TellaVia/LAP_ZallaLix.csproj ;;

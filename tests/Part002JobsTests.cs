@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using jp.mivalia.cr.model;
 using jp.mivalia.dp3x;
 using jp.mivalia.qualator.gpsutils;
@@ -23,6 +26,40 @@ public class Part002JobsTests
 
     static long Ms(int y, int mo, int d, int h, int mi, int s, int ms) =>
         new DateTimeOffset(y, mo, d, h, mi, s, ms, TimeSpan.Zero).ToUnixTimeMilliseconds();
+
+    static readonly double UX = 128 / (30.92 * Math.Cos(35.5 * Math.PI / 180)), UY = 128 / 31.0;   // 1/128" per metre
+
+    // circuit.mivalia (DP3) on 1 May 2024 from 10:00 JST: 5 s standing, 6 laps of a 100 m circle at
+    // 72 km/h, 30 s standing; poi.dat with the course "testpark" on the circle's centre, timing lines
+    // across its east (0, start/finish) and west (1) sides.
+    static string WriteCircuit(string dir)
+    {
+        int n = 25 + 943 + 150;
+        var b = new byte[256 + 16 * n];
+        Action<int, int> le = (o, v) => BitConverter.GetBytes(v).CopyTo(b, o);
+        Action<int, int, int> be = (o, v, len) => { for (int i = 0; i < len; i++) b[o + i] = (byte)(v >> 8 * (len - 1 - i)); };
+        le(0, 0x100); le(12, b.Length); le(128, 256); le(132, b.Length); le(136, 20240501); le(140, 256);
+        Encoding.ASCII.GetBytes(new string('0', 16) + "00AABBCCDDEE").CopyTo(b, 16);
+        double th = -Math.PI / 2;
+        for (int i = 0; i < n; i++)
+        {
+            bool moving = i >= 25 && i < 25 + 943;
+            if (moving) th += 0.04;
+            int o = 256 + 16 * i, t = 360000 + 2 * i;
+            be(o, t / 36000 * 100000 + t / 600 % 60 * 1000 + t % 600, 4);
+            be(o + 4, (int)Math.Round(Lon128 + 100 * Math.Cos(th) * UX), 4);
+            be(o + 8, (int)Math.Round(Lat128 + 100 * Math.Sin(th) * UY), 4);
+            be(o + 12, moving ? 720 : 0, 2);
+        }
+        string log = Path.Combine(dir, "circuit.mivalia");
+        File.WriteAllBytes(log, b);
+        Func<double, double, string> pt = (x, y) => string.Format(System.Globalization.CultureInfo.InvariantCulture,
+            "{0:F7},{1:F7}", 139.5 + x * UX / 460800, 35.5 + y * UY / 460800);
+        using (var z = new ZipArchive(File.Create(Path.Combine(dir, "poi.dat")), ZipArchiveMode.Create))
+        using (var w = new StreamWriter(z.CreateEntry("testpark.dvp").Open()))
+            w.Write(";poi,testpark,0,1\r\n;cp," + pt(0, 0) + "\r\n0," + pt(80, 0) + "," + pt(120, 0) + "\r\n1," + pt(-120, 0) + "," + pt(-80, 0) + "\r\n");
+        return log;
+    }
 
     static List<CrCarInfo> Drain(Func<CrCarInfo> next)
     {
@@ -121,5 +158,52 @@ public class Part002JobsTests
         // 0.003' of latitude is 23.04 units: 1/3 and 2/3 of the way between the samples, truncated.
         Assert.Equal(new[] { Lat128 + 7, Lat128 + 23, Lat128 + 38 }, recs.Select(r => r.getLatY128()));
         Assert.All(recs, r => Assert.Equal(Lon128, r.getLonX128()));
+    }
+
+    [Fact]
+    public void ReportGivesJsIndexAndPdfWithCourseFigureAndGraphsOnThePage()
+    {
+        string dir = NewDir(), cwd = Environment.CurrentDirectory, dp3x = Path.Combine(dir, "circuit.dp3x");
+        try
+        {
+            Dp3xManager.convertDp3ToDp3x(WriteCircuit(dir), dp3x);
+            Environment.CurrentDirectory = dir;
+            var la = new LaplaceAnalyzer(dp3x);
+            la.setIsColor(true);
+            la.splitDp3ByStopAndGo(20, 20);
+            LaplaceAnalyzer.writeResultToFile(la);
+            string prefix = (string)la.getOutputBaseNames().get(0);
+            Assert.StartsWith("//20110707-01\r\nfunction rundata() { return [[\"circuit(best)\",[[", File.ReadAllText(prefix + ".js"));
+            Assert.Contains("function laptimes() { return [\r\n[\"circuit\",", File.ReadAllText(prefix + ".js"));
+            Assert.Contains(prefix + ".js", File.ReadAllText(prefix + "index.html"));
+
+            byte[] pdf = File.ReadAllBytes(prefix + ".pdf");
+            string raw = Encoding.GetEncoding(28591).GetString(pdf);
+            Assert.StartsWith("%PDF", raw);
+            Assert.Contains("/HeiseiKakuGo-W5", raw);
+            Assert.Contains("/UniJIS-UCS2-H", raw);
+            // Every text and path point lies on its page: the course figure (timing lines in red,
+            // run lines) and the four graphs, then the lap tables.
+            var reader = new iTextSharp.text.pdf.PdfReader(pdf);
+            var labels = new List<string>();
+            bool redLines = false;
+            for (int p = 1; p <= reader.NumberOfPages; p++)
+            {
+                string c = Encoding.GetEncoding(28591).GetString(reader.GetPageContent(p));
+                redLines |= c.Contains("1 0.50196 0.50196 RG");
+                labels.AddRange(Regex.Matches(c, @"\(([A-Za-z][^)]*)\)Tj").Cast<Match>().Select(m => m.Groups[1].Value));
+                foreach (Match m in Regex.Matches(c, @"(-?[\d.]+) (-?[\d.]+) (?:m|l|Tm)\b"))
+                {
+                    Assert.InRange(double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 595.3);
+                    Assert.InRange(double.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 842);
+                }
+            }
+            Assert.True(redLines);
+            Assert.Equal(new[] { "Lat.[G]", "Lon.[G]", "Runtime [sec]", "Speed [km/h]" }, labels.Distinct().OrderBy(l => l, StringComparer.Ordinal));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+        }
     }
 }

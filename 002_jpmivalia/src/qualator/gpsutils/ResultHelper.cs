@@ -1110,6 +1110,12 @@ namespace jp.mivalia.qualator.gpsutils
             double sinVal = Math.Sin(angleToRad);
 
             double width = doc.getPageSize().getWidth();
+            // With no course outline (no l4j.dat) the best lap's line gives the figure its width and height.
+            for (int i = 0; lines == null && i < jsCoorAryRealBest.size(); i++)
+            {
+                JsCoor c = (JsCoor)jsCoorAryRealBest.get(i);
+                minOrigin = Math.Max(minOrigin, Math.Abs(c.x * cosVal - c.y * sinVal) / 5d);
+            }
 		    // Course scale fits the configured minimum span into 90% of the page width; config[2]
 		    // is not read.
 		    double gamp = width / minOrigin;
@@ -1136,6 +1142,14 @@ namespace jp.mivalia.qualator.gpsutils
                         if (posY > maxY) { maxY = posY; }
                     }
                 }
+            }
+
+            for (int i = 0; lines == null && i < jsCoorAryRealBest.size(); i++)
+            {
+                JsCoor c = (JsCoor)jsCoorAryRealBest.get(i);
+                double posY = amp * (c.x * sinVal + c.y * cosVal) / 10d;
+                if (posY < minY) { minY = posY; }
+                if (posY > maxY) { maxY = posY; }
             }
 
             double ofs_y = -0.0 * (maxY - minY);
