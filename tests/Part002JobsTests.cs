@@ -206,4 +206,60 @@ public class Part002JobsTests
             Environment.CurrentDirectory = cwd;
         }
     }
+
+    static string RepoFile(string rel)
+    {
+        for (var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+            if (File.Exists(Path.Combine(d.FullName, rel))) return Path.Combine(d.FullName, rel);
+        throw new FileNotFoundException(rel);
+    }
+
+    [Fact]
+    public void ShareUploadSendsTheRunsZipAndFieldsToTheShareServer()
+    {
+        string dir = NewDir(), store = Path.Combine(dir, "store"), cwd = Environment.CurrentDirectory;
+        string log = WriteCircuit(dir);
+        var server = Process.Start(new ProcessStartInfo("mono", "\"" + RepoFile("stubs/sharelog/bin/Debug/ShareLog.exe") + "\" \"" + store + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+        try
+        {
+            Assert.True(server.StandardOutput.ReadLine()?.StartsWith("sharelog: listening"), "the share server did not start (port 80 taken?)");
+            System.Threading.Tasks.Task.Run(() => server.StandardOutput.ReadToEnd());
+            Environment.CurrentDirectory = dir;
+            var share = ShareInfoMgr.getInstance();
+            share.setUserId("tester");
+            share.setNewQueue(log);
+            share.waitWorkerJoin();
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+            server.Kill();
+            server.WaitForExit();
+        }
+        // One run: its fields and its zip, stored under unixtime.lonx128.laty128.md5.
+        string txt = Directory.GetFiles(store, "*.txt").Single();
+        var f = File.ReadAllLines(txt).Select(l => l.Split('=')).ToDictionary(a => a[0], a => a[1]);
+        Assert.Equal(Path.GetFileNameWithoutExtension(txt), string.Join(".", f["unixtime"], f["lonx128"], f["laty128"], f["md5"]));
+        Assert.Equal("tester", f["id"]);
+        Assert.Equal("testpark", f["poi"]);
+        Assert.Equal("3", f["lapnum"]);
+        Assert.InRange(int.Parse(f["lapx1000"]), 31000, 32000);   // a 628 m lap at 72 km/h
+        Assert.Equal(((int.Parse(f["lonx128"]) + int.Parse(f["laty128"])) / 3.73).ToString("F0"), f["upkey"]);
+        string name = Path.GetFileNameWithoutExtension(txt);
+        using (var z = ZipFile.OpenRead(Path.ChangeExtension(txt, ".zip")))
+            Assert.Equal(new[] { ".1.dp3x", ".2.dp3x", ".3.dp3x", ".dp3x", ".js", "index.html" },
+                z.Entries.Select(e => e.FullName.Substring(name.Length)).OrderBy(e => e, StringComparer.Ordinal));
+        Assert.Equal(new[] { name + ".zip" }, Directory.GetFiles(dir, name + "*").Select(Path.GetFileName));   // zipped files are removed
+    }
+
+    [Fact]
+    public void AccountUploadFailsWithAnIoErrorAndNoResultUrlWhenTheSignInServiceIsOutOfReach()
+    {
+        string file = Path.Combine(NewDir(), "run.dp3x");
+        File.WriteAllBytes(file, new byte[64]);
+        var client = new Dp3HttpClient();
+        Assert.Equal("", client.getResultUrlAutomationFromFileUpload(file, "user@example.com", "secret"));
+        Assert.Equal(Dp3HttpClient.ERR_IOEXCEPTION, client.getStatusCode());
+    }
 }

@@ -177,7 +177,7 @@ namespace jp.mivalia.qualator.gpsutils
 
 			public string convertDp3ToDp3x(string fname)
 			{
-				string xname = fname + "x";
+				string xname = java.lang.String.instancehelper_replaceAll(fname, "(?i)\\.mivalia$", ".dp3x");
 				Dp3xManager.convertDp3ToDp3x(fname, xname);
 				return xname;
 			}
