@@ -29,36 +29,62 @@ public class Part002JobsTests
 
     static readonly double UX = 128 / (30.92 * Math.Cos(35.5 * Math.PI / 180)), UY = 128 / 31.0;   // 1/128" per metre
 
-    // circuit.mivalia (DP3) on 1 May 2024 from 10:00 JST: 5 s standing, 6 laps of a 100 m circle at
-    // 72 km/h, 30 s standing; poi.dat with the course "testpark" on the circle's centre, timing lines
-    // across its east (0, start/finish) and west (1) sides.
-    static string WriteCircuit(string dir)
+    // Degrees of a point x metres east and y metres north of 139.5 E, 35.5 N.
+    static string Deg(double x, double y) => string.Format(System.Globalization.CultureInfo.InvariantCulture,
+        "{0:F7},{1:F7}", 139.5 + x * UX / 460800, 35.5 + y * UY / 460800);
+
+    // DP3 of 1 May 2024: 256-byte header, then per point (tenths of a second after 10:00 JST,
+    // metres east and north, km/h x 10) a 16-byte big-endian record.
+    static void WriteDp3(string path, IList<(int t, double x, double y, int spd)> pts)
     {
-        int n = 25 + 943 + 150;
-        var b = new byte[256 + 16 * n];
+        var b = new byte[256 + 16 * pts.Count];
         Action<int, int> le = (o, v) => BitConverter.GetBytes(v).CopyTo(b, o);
         Action<int, int, int> be = (o, v, len) => { for (int i = 0; i < len; i++) b[o + i] = (byte)(v >> 8 * (len - 1 - i)); };
         le(0, 0x100); le(12, b.Length); le(128, 256); le(132, b.Length); le(136, 20240501); le(140, 256);
         Encoding.ASCII.GetBytes(new string('0', 16) + "00AABBCCDDEE").CopyTo(b, 16);
+        for (int i = 0; i < pts.Count; i++)
+        {
+            int o = 256 + 16 * i, t = 360000 + pts[i].t;
+            be(o, t / 36000 * 100000 + t / 600 % 60 * 1000 + t % 600, 4);
+            be(o + 4, (int)Math.Round(Lon128 + pts[i].x * UX), 4);
+            be(o + 8, (int)Math.Round(Lat128 + pts[i].y * UY), 4);
+            be(o + 12, pts[i].spd, 2);
+        }
+        File.WriteAllBytes(path, b);
+    }
+
+    // 5 s standing, 6 laps of a 100 m circle around 139.5 E, 35.5 N at 72 km/h (31.4 s a lap,
+    // 0.2 s a point), 30 s standing.
+    static List<(int t, double x, double y, int spd)> Circle()
+    {
+        var r = new List<(int, double, double, int)>();
         double th = -Math.PI / 2;
-        for (int i = 0; i < n; i++)
+        for (int i = 0; i < 25 + 943 + 150; i++)
         {
             bool moving = i >= 25 && i < 25 + 943;
             if (moving) th += 0.04;
-            int o = 256 + 16 * i, t = 360000 + 2 * i;
-            be(o, t / 36000 * 100000 + t / 600 % 60 * 1000 + t % 600, 4);
-            be(o + 4, (int)Math.Round(Lon128 + 100 * Math.Cos(th) * UX), 4);
-            be(o + 8, (int)Math.Round(Lat128 + 100 * Math.Sin(th) * UY), 4);
-            be(o + 12, moving ? 720 : 0, 2);
+            r.Add((2 * i, 100 * Math.Cos(th), 100 * Math.Sin(th), moving ? 720 : 0));
         }
+        return r;
+    }
+
+    // circuit.mivalia (the circle) and poi.dat with the course "testpark" on the circle's centre,
+    // timing lines across its east (0, start/finish) and west (1) sides.
+    static string WriteCircuit(string dir)
+    {
         string log = Path.Combine(dir, "circuit.mivalia");
-        File.WriteAllBytes(log, b);
-        Func<double, double, string> pt = (x, y) => string.Format(System.Globalization.CultureInfo.InvariantCulture,
-            "{0:F7},{1:F7}", 139.5 + x * UX / 460800, 35.5 + y * UY / 460800);
+        WriteDp3(log, Circle());
         using (var z = new ZipArchive(File.Create(Path.Combine(dir, "poi.dat")), ZipArchiveMode.Create))
         using (var w = new StreamWriter(z.CreateEntry("testpark.dvp").Open()))
-            w.Write(";poi,testpark,0,1\r\n;cp," + pt(0, 0) + "\r\n0," + pt(80, 0) + "," + pt(120, 0) + "\r\n1," + pt(-120, 0) + "," + pt(-80, 0) + "\r\n");
+            w.Write(";poi,testpark,0,1\r\n;cp," + Deg(0, 0) + "\r\n0," + Deg(80, 0) + "," + Deg(120, 0) + "\r\n1," + Deg(-120, 0) + "," + Deg(-80, 0) + "\r\n");
         return log;
+    }
+
+    static long[][] ReadDp3(string path)
+    {
+        var rmc = new LaplaceAnalyzer(path).m_RmcArray;
+        return Enumerable.Range(0, rmc.size()).Select(i => (AsGpsRmcLeaf)rmc.get(i))
+            .Select(p => new long[] { p.mMillis, p.m_LonX128, p.m_LatY128, p.m_SpdKmhx10 }).ToArray();
     }
 
     static List<CrCarInfo> Drain(Func<CrCarInfo> next)
@@ -261,5 +287,180 @@ public class Part002JobsTests
         var client = new Dp3HttpClient();
         Assert.Equal("", client.getResultUrlAutomationFromFileUpload(file, "user@example.com", "secret"));
         Assert.Equal(Dp3HttpClient.ERR_IOEXCEPTION, client.getStatusCode());
+    }
+
+    static string Rmc(string body)
+    {
+        int x = 0;
+        foreach (char c in body) x ^= c;
+        return "$" + body + "*" + x.ToString("X2") + "\r\n";
+    }
+
+    [Fact]
+    public void MtkDumpZipBecomesADp3OfItsRecords()
+    {
+        string dir = NewDir(), zip = Path.Combine(dir, "dump.zip"), dp3 = Path.Combine(dir, "mtk.mivalia");
+        // The flash: a 0x210-byte header, 10 one-second records (UTC, VALID, LAT, LON, HEIGHT,
+        // SPEED, each followed by 2 bytes) going north at 36 km/h, then FF filler.
+        var img = new MemoryStream();
+        img.Write(new byte[0x210], 0, 0x210);
+        var w = new BinaryWriter(img);
+        for (int i = 0; i < 10; i++)
+        {
+            w.Write(1714525200 + i); w.Write((ushort)2); w.Write(35.5 + i * 10 * UY / 460800); w.Write(139.5); w.Write(12.5f); w.Write(36f);
+            w.Write((ushort)0x002A);
+        }
+        w.Write(Enumerable.Repeat((byte)0xFF, 32).ToArray());
+        using (var z = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
+        {
+            using (var t = new StreamWriter(z.CreateEntry("info.txt").Open()))
+                t.Write("MAC=00AABBCCDDEE\r\nparseMtkFormatHeaderByCmd=0000003F\r\n");
+            using (var t = new StreamWriter(z.CreateEntry("dump.txt").Open()))
+                t.Write(string.Concat(img.ToArray().Select(c => c.ToString("X2"))));
+        }
+        FLSingleton.getInstance().getAutoStatusElements().flush();
+        var conv = new MtkToDp3Converter();
+        conv.mtkLogParseInit(Path.Combine(dir, "mtk.txt"));
+        conv.loadMtkMsgZip(new java.util.zip.ZipInputStream(new java.io.FileInputStream(zip)), Path.Combine(dir, "work.bin"));
+        conv.convertMtkToRmc();
+        var dos = new java.io.DataOutputStream(new java.io.FileOutputStream(dp3));
+        FLSingleton.getInstance().getAutoStatusElements().m_gpsComposit.ToDp3Binary(dos);
+        dos.close();
+
+        Assert.Equal("00AABBCCDDEE", Encoding.ASCII.GetString(File.ReadAllBytes(dp3), 32, 12));
+        var pts = ReadDp3(dp3);
+        // The last record (the last same-time group) is not written.
+        Assert.Equal(Enumerable.Range(0, 9).Select(i => 1714525200000L + 1000 * i), pts.Select(p => p[0]));
+        for (int i = 0; i < pts.Length; i++)
+        {
+            Assert.InRange(pts[i][1] - Lon128, -1, 1);
+            Assert.InRange(pts[i][2] - (Lat128 + 10 * i * UY), -1, 1);
+            Assert.InRange(pts[i][3], 359, 360);   // km/h x 10, via knots
+        }
+    }
+
+    [Fact]
+    public void PositionCalibrationMovesTheTrackOntoTheReferenceLinesAtTheirListedTimes()
+    {
+        string dir = NewDir(), log = Path.Combine(dir, "run.mivalia"), outp = Path.Combine(dir, "zero.mivalia"), csv = Path.Combine(dir, "pec.csv");
+        // North at 36 km/h for 40 s, logged 5 m east of the road; reference lines across the road
+        // 100 m and 300 m on, passed at 10 s and 30 s (listed 0.6 s early, as the code expects).
+        WriteDp3(log, Enumerable.Range(0, 201).Select(i => (2 * i, 5.0, 2.0 * i, 360)).ToList());
+        File.WriteAllText(csv, "1," + Deg(-20, 100) + "," + Deg(20, 100) + "\r\n0,10:00:09.4\r\n2," + Deg(-20, 300) + "," + Deg(20, 300) + "\r\n0,10:00:29.4\r\n");
+        var lz = new LaplaceZero(log, outp, csv);
+        lz.doZero();
+        lz.saveCalibratedData();
+        Assert.True(lz.getIsModified());
+        var before = ReadDp3(log);
+        var after = ReadDp3(outp);
+        Assert.Equal(before.Select(p => p[0]), after.Select(p => p[0]));
+        Assert.Equal(before.Select(p => p[2]), after.Select(p => p[2]));
+        // From 5 s before the first line on, the track is moved 5 m west onto the road.
+        for (int i = 0; i < after.Length; i++)
+            if (i < 24 || i > 25) Assert.InRange((after[i][1] - Lon128) / UX, i < 24 ? 4.5 : -0.5, i < 24 ? 5.5 : 0.5);
+    }
+
+    [Fact]
+    public void LiveLapTimerTimesLapsAndComparesWithTheBestLap()
+    {
+        string dir = NewDir();
+        var comp = new AsGpsComposit();
+        comp.reserveWorkFile(Path.Combine(dir, "live.bin"));
+        var timer = new SmartLapTimer();
+        timer.setAsGpsComposit(comp);
+        timer.setCircuitMode();
+        timer.addPec(Deg(80, 0) + "," + Deg(120, 0));   // across the circle's east side
+        var status = new List<string>();
+        foreach (var p in Circle().Skip(20).Take(5 + 157 * 3 + 20))
+        {
+            double lat = 35.5 + p.y * UY / 460800, lon = 139.5 + p.x * UX / 460800;
+            var t = new DateTime(2024, 5, 1, 1, 0, 0).AddMilliseconds(p.t * 100);
+            comp.parseNMEA0183(Rmc(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "GPRMC,{0:HHmmss.ff},A,{1:00}{2:00.000000},N,{3:000}{4:00.000000},E,{5:F2},0.0,010524,,,A",
+                t, (int)lat, (lat - (int)lat) * 60, (int)lon, (lon - (int)lon) * 60, p.spd / 18.52)));
+            timer.doVisitRmcInfo();
+            status.Add(timer.getStatus());
+        }
+        Assert.StartsWith("RMC:1000050 720 / N.Pec: ", status.First(st => st.Length > 0));   // the newest fix, JST
+        // The first crossing starts the clock; each later one gives a lap of 2 pi 100 m at 20 m/s.
+        var laps = status.Select(st => Regex.Match(st, @"time: ([\d.]+)")).Where(m => m.Success).Select(m => double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).Distinct().ToList();
+        Assert.Equal(2, laps.Count);
+        Assert.All(laps, l => Assert.InRange(l, 31.3, 31.5));
+        Assert.Matches(@"prog: [\d.]+ / time: 31\.\d{3} / dif: [+-]", status.Last());
+    }
+
+    class Recorder : GpsCommand
+    {
+        public readonly List<string> got = new List<string>();
+        public int parity;
+        readonly string cmd;
+        public Recorder(string cmd) { this.cmd = cmd; }
+        internal override string getCommand() => cmd;
+        internal override void Receive(string line) => got.Add(line);
+        public override void palityErrorOccored() => parity++;
+    }
+
+    [Fact]
+    public void NmeaChannelFramesCommandsAndDeliversOnlyWholeCheckedSentences()
+    {
+        var mgr = new GpsMessageManager();
+        var a = new Recorder("PMTK182,2,9");
+        var b = new Recorder(null);
+        mgr.setGpsCommand(a);
+        mgr.setGpsCommand(new GpsCmd_RmcParser());
+        mgr.setGpsCommand(b);
+        Assert.Equal(1, mgr.getMessageSize());
+        Assert.Equal(Rmc("PMTK182,2,9"), mgr.fetchGpsSendMessage());
+        Assert.Equal("", mgr.fetchGpsSendMessage());
+
+        string rmc = Rmc("GPRMC,010000.00,A,3530.0000,N,13930.0000,E,10.0,0.0,010524,,,A"), bad = Rmc("PMTK001,182,3").Replace("*", "0*");
+        mgr.appendGpsRawMessage(rmc.Substring(0, 20));   // a sentence cut across two reads
+        mgr.appendGpsRawMessage(rmc.Substring(20) + bad);
+        Assert.Equal(new[] { rmc.TrimEnd() }, a.got);
+        Assert.Equal(a.got, b.got);
+        Assert.Equal(1, a.parity);
+        mgr.removeGpsCommand(a);
+        mgr.appendGpsRawMessage(rmc);
+        Assert.Single(a.got);
+        Assert.Equal(2, b.got.Count);
+    }
+
+    [Fact]
+    public void DebugDumpsPrintWhatTheyReadAndWriteTheirFiles()
+    {
+        string dir = NewDir(), cwd = Environment.CurrentDirectory, bin = Path.Combine(dir, "ds.bin"), dbn = Path.Combine(dir, "h.dbn");
+        var rec = new MemoryStream();
+        var w = new BinaryWriter(rec);
+        w.Write(5L); w.Write(6); w.Write(7);
+        for (int i = 0; i < 7; i++) { w.Write(0xC000000000000000UL); w.Write((ushort)(16383 + i)); w.Write(new byte[6]); }   // 1.5 * 2^i
+        File.WriteAllBytes(bin, rec.ToArray().Concat(new byte[5]).ToArray());   // then a cut record
+        File.WriteAllText(dbn, "DriftBox data file\r\ntime(3)\r\n[DATA]\r\n$");
+        var console = Console.Out;
+        var sw = new StringWriter();
+        try
+        {
+            Environment.CurrentDirectory = dir;
+            Console.SetOut(sw);
+            new DsConverter().parse(bin);
+            new DbnConverter().parse(dbn);
+            Log.print("one");
+            Log.print(null);
+            jp.mivalia.socket.Logger.getLogger().setLogfileName(Path.Combine(dir, "socket.log"));
+            jp.mivalia.socket.Logger.getLogger().info("saved");
+            jp.mivalia.socket.Logger.getLogger().debug("shown");
+        }
+        finally
+        {
+            Console.SetOut(console);
+            Environment.CurrentDirectory = cwd;
+        }
+        var lines = sw.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+        Assert.Equal("5.000000 6.000000 7.000000 1.500000 3.000000 6.000000 12.000000 24.000000 48.000000 96.000000 ", lines[0]);
+        Assert.Equal("DriftBox data file", lines[1]);
+        Assert.Equal("time(3) >> 2:time(3),time,3", lines[2]);
+        Assert.Matches(@"^\d+ \[INFO\]\tsaved$", lines[3]);
+        Assert.Matches(@"^\d+ \[DEBUG\]\tshown$", lines[4]);
+        Assert.Equal("one\r\nnull\r\n", File.ReadAllText(Path.Combine(dir, "debuglog.txt")));
+        Assert.Equal(new[] { lines[3] }, File.ReadAllLines(Path.Combine(dir, "socket.log")));
     }
 }

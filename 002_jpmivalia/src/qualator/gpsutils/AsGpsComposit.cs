@@ -193,6 +193,8 @@ namespace jp.mivalia.qualator.gpsutils
                 dataOutputStream.flush();
                 ((OutputStream)arrayOutputStream).flush();
                 byte[] data = arrayOutputStream.toByteArray();
+                // Readers seek in the same file, so the record goes to its own slot.
+                AsGpsComposit.RecordFile.seek((long)(this.m_current_pos - 1) * data.Length);
                 AsGpsComposit.RecordFile.write(data);
                 ((FilterOutputStream)dataOutputStream).close();
                 arrayOutputStream.close();

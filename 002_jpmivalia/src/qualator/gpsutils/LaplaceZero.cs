@@ -677,7 +677,7 @@ namespace jp.mivalia.qualator.gpsutils
                     var instance = Calendar.getInstance();
                     instance.setTimeInMillis(
                         ByteCodeHelper.d2l(crossTime));
-                    var @string = String.format("%02d%02d%05.3f", new object[]
+                    var @string = String.format("%02d%02d%06.3f", new object[]
                     {
                         Integer.valueOf(instance.get(11)), Integer.valueOf(
                             instance.get(12)), Double.valueOf(
@@ -888,7 +888,7 @@ namespace jp.mivalia.qualator.gpsutils
                     var instance = Calendar.getInstance();
                     instance.setTimeInMillis(
                         ByteCodeHelper.d2l(crossTime));
-                    var @string = String.format("%02d%02d%05.3f", new object[]
+                    var @string = String.format("%02d%02d%06.3f", new object[]
                     {
                         Integer.valueOf(instance.get(11)), Integer.valueOf(
                             instance.get(12)), Double.valueOf(
