@@ -578,7 +578,7 @@ namespace FensaTo.net
         {
 
             spd = rmc.getSpdKmh() * (1000.0 / 3600.0);
-            long ms = rmc.getTime();
+            long ms = (long)rmc.getTime();
             r = 0;
 
 

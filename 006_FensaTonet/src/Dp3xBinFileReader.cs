@@ -35,7 +35,7 @@ namespace FensaTo.net
                     {
                         Int64 unixTime = ((FieldOrigine)(origineAry.get(i))).unixtimems;
                         int count = 0;
-                        CrCarInfo crCarInfo = dp3xManager.get(unixTime);
+                        CrCarInfo crCarInfo = dp3xManager.GetCarInfoAtTime(unixTime);
                         // Walks forward in steps of the manager's interval until get returns null;
                         // the sample at the origin time itself is never added, only the ones after
                         // it.
@@ -43,7 +43,7 @@ namespace FensaTo.net
                         {
                             // 履歴の読み込み
                             count += dp3xManager.getInterval();
-                            crCarInfo = dp3xManager.get(unixTime + count);
+                            crCarInfo = dp3xManager.GetCarInfoAtTime(unixTime + count);
                             if (crCarInfo == null)
                             {
                                 break;
@@ -89,6 +89,11 @@ namespace FensaTo.net
                             dp3xrmc.c_gx = crCarInfo.getGx();
                             dp3xrmc.c_gy = crCarInfo.getGy();
                             dp3xrmc.c_ctlr_spd = crCarInfo.getCtrl_sp();
+                            dp3xrmc.c_fuel = (float)crCarInfo.getFuel();
+                            dp3xrmc.c_brake_flag = crCarInfo.getBrake_flag();
+                            dp3xrmc.c_st_angle = crCarInfo.getSt_angle();
+                            dp3xrmc.c_spodo = (float)crCarInfo.getSpodo();
+                            dp3xrmc.c_yrs = crCarInfo.getYrs();
 
                             if (dp3xrmc.df_rpm > 0)
                             {

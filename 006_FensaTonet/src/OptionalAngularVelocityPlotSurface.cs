@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
-using NPlot.Windows.PlotSurface2D;
+using static NPlot.Windows.PlotSurface2D;
 
 namespace FensaTo.net
 {

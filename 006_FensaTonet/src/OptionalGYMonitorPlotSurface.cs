@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Collections;
 using NPlot;
 using NPlot.Windows;
+using Marker = NPlot.Marker;
 
 namespace FensaTo.net
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
-using NPlot.Windows.PlotSurface2D;
+using static NPlot.Windows.PlotSurface2D;
 using FensaTo.net.dp3x_graph;
 
 namespace FensaTo.net

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Data;
 using NPlot.Windows;
 using NPlot;
+using PlotSurface2D = NPlot.Windows.PlotSurface2D;
 using Microsoft.Win32;
 
 namespace FensaTo.net

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using NPlot.Windows;
 using NPlot;
+using PlotSurface2D = NPlot.Windows.PlotSurface2D;
 
 namespace FensaTo.net
 {

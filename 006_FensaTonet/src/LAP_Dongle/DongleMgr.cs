@@ -18,7 +18,7 @@ namespace LAP_Dongle
 
         public const string bps = "115200";
 
-        private Mivalia_SerialPort.SerialPortMdl m_port;
+        private TellaVia.SerialPortMdl m_port;
 
         private DateTime expire = DateTime.Now;
         private List<string> listPermit = new List<string>();
@@ -54,7 +54,7 @@ namespace LAP_Dongle
                 return DongleMgr.ON_NORMAL;
             }
 
-            m_port = new Mivalia_SerialPort.SerialPortMdl();
+            m_port = new TellaVia.SerialPortMdl();
             m_port.setDelegateMsgReceptor(delegate1);
             m_port.doOpen(deviceId,bps );
 
