@@ -145,12 +145,11 @@ namespace FensaTo.net
 	}
 
 	/// <summary>
-	/// One CSV row: progtime[ms], x[m], y[m], speed[km/h], then channels named by the header.
-	/// x/y are metres east/north of 1°N 1°E, turned into 1/128 arc-second on getLineLength128's scale.
+	/// One CSV row as 005's Defi2016Binary.ToCSV writes it: unix time [ms], lon128, lat128,
+	/// speed [km/h], then channels named by the header.
 	/// </summary>
 	public class CsvRmc : Dp3Rmc
 	{
-		private const double ORG128 = 460800;
 		private static string[] s_header = new string[0];
 		public double[] m_vals = new double[0];
 
@@ -173,8 +172,8 @@ namespace FensaTo.net
 			for (int i = 0; i < f.Length; i++)
 				double.TryParse(f[i], NumberStyles.Float, CultureInfo.InvariantCulture, out rmc.m_vals[i]);
 			rmc.m_unixTimeMillisec = (long)rmc.at(0);
-			rmc.m_lon = (uint)Math.Round(ORG128 + rmc.at(1) * 128 / (30.92 * Math.Cos(Math.PI / 180)));
-			rmc.m_lat = (uint)Math.Round(ORG128 + rmc.at(2) * 128 / 31.0);
+			rmc.m_lon = (uint)Math.Round(rmc.at(1));
+			rmc.m_lat = (uint)Math.Round(rmc.at(2));
 			rmc.m_spd = rmc.at(3);
 			return rmc;
 		}
