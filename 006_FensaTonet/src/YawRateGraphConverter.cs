@@ -2,9 +2,14 @@ using System;
 
 namespace FensaTo.net
 {
-	/// <summary>Yaw rate [deg/s]: change of the GPS heading across each record over the time it takes.</summary>
+	/// <summary>
+	/// Yaw rate [deg/s]: change of the GPS heading across each record (legs to the records m_ofs
+	/// before and after) over the time it takes.
+	/// </summary>
 	class YawRateGraphConverter : GraphDataConverter
 	{
+		protected int m_ofs = 2;
+
 		/// <summary>Heading from a to b in degrees, 0 = north, 90 = east.</summary>
 		internal static double getDeg(Dp3Rmc a, Dp3Rmc b)
 		{
@@ -32,9 +37,9 @@ namespace FensaTo.net
 				Dp3Rmc rmc = ary.atProgRmc(i);
 				m_times.Add(rmc.getTime());
 				double v = 0.0;
-				if (i > 0 && i < n - 1)
+				if (i >= m_ofs && i < n - m_ofs)
 				{
-					Dp3Rmc p = ary.atProgRmc(i - 1), q = ary.atProgRmc(i + 1);
+					Dp3Rmc p = ary.atProgRmc(i - m_ofs), q = ary.atProgRmc(i + m_ofs);
 					double dt = (q.getTime() - p.getTime()) / 2;
 					if (dt > 0) v = getTurn(p, rmc, q) / dt;
 				}
