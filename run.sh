@@ -36,6 +36,7 @@ case "${1:-test}" in
       RenvaTecExample) proj=examples/RenvaTecExample/RenvaTecExample.csproj ;;
       logger) proj=stubs/logger/Logger.csproj ;;
       ShareLog) proj=stubs/sharelog/ShareLog.csproj ;;
+      LAP_ZallaLix) proj=001_TellaVia/LAP_ZallaLix.csproj ;;
       *) echo "unknown program: $1" >&2; exit 2 ;;
     esac
     name=$1; shift
