@@ -75,9 +75,9 @@ namespace FensaTo.net
                                 // by zero or a negative value.
                                 if (timeDelta > 0)
                                 {
-                                    // Distance over elapsed seconds, in whatever unit
-                                    // getLineLength128 returns per second.
-                                    dp3rmc.m_spd = distance / timeDelta;
+                                    // Metres over elapsed seconds, stored as km/h like the
+                                    // other readers.
+                                    dp3rmc.m_spd = distance / timeDelta * 3.6;
                                 }
                                 else
                                 {
