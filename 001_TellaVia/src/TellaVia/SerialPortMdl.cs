@@ -14,6 +14,7 @@ namespace TellaVia {
         private ArrayList delegateFunctionAry;
 
         private SerialPort m_serialport;
+        private Thread m_reader;
         private int m_usefor;
 
         public SerialPortMdl() {
@@ -60,7 +61,11 @@ namespace TellaVia {
                     m_serialport = new SerialPort(port, Int32.Parse(bps), System.IO.Ports.Parity.None);
                     m_serialport.Open();
                     SerialPort sp = m_serialport;
-                    new Thread(() => m_serialport_DataReceived(sp, null)) { IsBackground = true }.Start();
+                    // Closing does not wake a blocked read under Mono, and such a reader would take
+                    // bytes of the next port opened: it waits in short slices and ends with its port.
+                    sp.ReadTimeout = 200;
+                    m_reader = new Thread(() => { while (sp.IsOpen) m_serialport_DataReceived(sp, null); }) { IsBackground = true };
+                    m_reader.Start();
                     flag = true;
                 } catch (System.UnauthorizedAccessException e) {
                     try {
@@ -86,6 +91,7 @@ namespace TellaVia {
                 m_serialport.DiscardInBuffer();
                 m_serialport.Close();
                 m_serialport = null;
+                m_reader.Join(1000);
             }
             return true;
         }
