@@ -12,6 +12,7 @@ mkdir -p "$TEMP"
 need=""
 command -v mono >/dev/null || need="$need mono-devel"
 command -v xvfb-run >/dev/null || need="$need xvfb xauth"
+command -v xdotool >/dev/null || need="$need xdotool"
 if [ -n "$need" ]; then
   SUDO=""; [ "$(id -u)" = 0 ] || SUDO=sudo
   $SUDO apt-get update -q && DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y -q $need || exit 1

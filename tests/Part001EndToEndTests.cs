@@ -103,7 +103,7 @@ public class Part001EndToEndTests : IDisposable
             {
                 string log;
                 lock (appOut) log = string.Join("\n", appOut.Skip(Math.Max(0, appOut.Count - 15)));
-                Assert.True(false, what + ": not within " + sec + " s\n" + log + "\n" + string.Join("\n", loggers.Select(l => l.Since(Math.Max(0, l.Mark() - 10)))));
+                Assert.Fail(what + ": not within " + sec + " s\n" + log + "\n" + string.Join("\n", loggers.Select(l => l.Since(Math.Max(0, l.Mark() - 10)))));
             }
         }
     }
