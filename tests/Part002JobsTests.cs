@@ -94,21 +94,29 @@ public class Part002JobsTests
         return l;
     }
 
+    // DriftBox .dbn of the given day: per record UTC 1/100 s of the day, lat and long (minutes x 100000, long
+    // positive west), km/h x 100, heading 90, height x 100; then a record cut short at the end.
+    internal static void WriteDbn(string path, string ddmmyyyy, IEnumerable<(int cs, long lat, long lon, int v, int h)> recs)
+    {
+        var ms = new MemoryStream();
+        byte[] head = Encoding.ASCII.GetBytes("DriftBox data file\r\nFile created on " + ddmmyyyy + "\r\nsats(1)\r\ntime(3)\r\nlat(4)\r\n" +
+            "long(4)\r\nvelocity(2)\r\nheading(2)\r\nheight(3)\r\ncrc(2)\r\n[DATA]\r\n$");
+        ms.Write(head, 0, head.Length);
+        Action<long, int> be = (v, n) => { for (int i = n - 1; i >= 0; i--) ms.WriteByte((byte)(v >> 8 * i)); };
+        foreach (var r in recs)
+        {
+            be(9, 1); be(r.cs, 3); be(r.lat, 4); be(r.lon, 4); be(r.v, 2); be(9000, 2); be(r.h, 3); be(0xABCD, 2);
+        }
+        be(9, 1);
+        File.WriteAllBytes(path, ms.ToArray());
+    }
+
     [Fact]
     public void DbnRecordsComeBackAsSamplesByChannelNameAcrossMidnight()
     {
         string path = Path.Combine(NewDir(), "drift.dbn");
-        var ms = new MemoryStream();
-        byte[] head = Encoding.ASCII.GetBytes("DriftBox data file\r\nFile created on 30/04/2024\r\nsats(1)\r\ntime(3)\r\nlat(4)\r\n" +
-            "long(4)\r\nvelocity(2)\r\nheading(2)\r\nheight(3)\r\ncrc(2)\r\n[DATA]\r\n$");
-        ms.Write(head, 0, head.Length);
-        Action<long, int> be = (v, n) => { for (int i = n - 1; i >= 0; i--) ms.WriteByte((byte)(v >> 8 * i)); };
-        foreach (int cs in new[] { 8639990, 10, 30 })   // 23:59:59.90, then 00:00:00.10 and .30 of the next day
-        {
-            be(9, 1); be(cs, 3); be(213000000, 4); be(-837000000, 4); be(3600, 2); be(9000, 2); be(1250, 3); be(0xABCD, 2);
-        }
-        be(9, 1);   // a record cut short at the end
-        File.WriteAllBytes(path, ms.ToArray());
+        // 23:59:59.90, then 00:00:00.10 and .30 of the next day
+        WriteDbn(path, "30/04/2024", new[] { 8639990, 10, 30 }.Select(cs => (cs, 213000000L, -837000000L, 3600, 1250)));
 
         var conv = new DbnConverter();
         conv.parse(path);
@@ -127,7 +135,7 @@ public class Part002JobsTests
     }
 
     // One MTK record: UTC, valid, lat, lon, height, speed, track, ms (format bits 0-6 and 18), then '*' and an XOR.
-    static byte[] MtkRecord(int utc, double lat, float kmh, ushort ms)
+    internal static byte[] MtkRecord(int utc, double lat, float kmh, ushort ms)
     {
         var m = new MemoryStream();
         var w = new BinaryWriter(m);
@@ -165,15 +173,17 @@ public class Part002JobsTests
         Assert.All(recs, r => { Assert.Equal(Lon128, r.getLonX128()); Assert.Equal(12.5f, r.getHeight()); });
     }
 
+    // VBO of 1 May 2024: per sample UTC hhmmss.ss, lat and long (minutes, long positive west), km/h, heading 90, height 12.5.
+    internal static void WriteVbo(string path, IEnumerable<(double hms, double lat, double lon, double v)> recs) =>
+        File.WriteAllText(path, "File created on 01/05/2024 at 10:00:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\n" +
+            "velocity kmh\r\n\r\n[column names]\r\nsats time lat long velocity heading height\r\n[data]\r\n" + string.Concat(recs.Select(r =>
+            string.Format(System.Globalization.CultureInfo.InvariantCulture, "008 {0:000000.00} {1:+00000.00000;-00000.00000} {2:+00000.00000;-00000.00000} {3:000.000} 090.00 +00012.50\r\n", r.hms, r.lat, r.lon, r.v))));
+
     [Fact]
     public void VboSamplesAreResampledTo200Ms()
     {
         string path = Path.Combine(NewDir(), "run.vbo");
-        File.WriteAllText(path, "File created on 01/05/2024 at 10:00:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\n" +
-            "velocity kmh\r\n\r\n[column names]\r\nsats time lat long velocity heading height\r\n[data]\r\n" +
-            "008 010000.10 +02130.00000 -08370.00000 030.000 090.00 +00012.50\r\n" +
-            "008 010000.40 +02130.00300 -08370.00000 060.000 090.00 +00012.50\r\n" +
-            "008 010000.70 +02130.00600 -08370.00000 090.000 090.00 +00012.50\r\n");
+        WriteVbo(path, new[] { (10000.1, 2130.0, -8370.0, 30.0), (10000.4, 2130.003, -8370.0, 60.0), (10000.7, 2130.006, -8370.0, 90.0) });
         var conv = new VboConverter();
         conv.parse(path);
         var recs = Drain(conv.getCrCarInfo5Hz);
