@@ -42,6 +42,7 @@ case "${1:-test}" in
       LAP_ZallaLix) proj=001_TellaVia/LAP_ZallaLix.csproj ;;
       SelvaNex) proj=004_SelvaNex/SelvaNex.csproj ;;
       LAP_Correct) proj=003_LAPCorrect/LAP_Correct.csproj ;;
+      FensaTo.net) proj=006_FensaTonet/FensaTo.net.csproj ;;
       *) echo "unknown program: $1" >&2; exit 2 ;;
     esac
     name=$1; shift

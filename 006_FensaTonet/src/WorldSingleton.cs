@@ -42,6 +42,7 @@ namespace FensaTo.net
 		private readonly ArrayList m_pecDst = new ArrayList();
 		private dp3PlotSurface2D m_map;
 		private RunningLineInteraction m_mapInteraction;
+		private PlotSurface2D.Interactions.Interaction m_zoom;
 		private ListView m_listView;
 		private bool m_listUpdating;
 		private ToolStripStatusLabel m_status;
@@ -277,7 +278,26 @@ namespace FensaTo.net
 			m_panels.Add(ps);
 			m_interactions.Add(interaction);
 			ps.AddInteraction(interaction);
+			addZoom(ps, interaction);
 			interaction.setPlotSurface(ps);
+		}
+
+		/// <summary>A new host hands over its own panels.</summary>
+		public void clearPlotSurfaces()
+		{
+			m_panels.Clear();
+			m_interactions.Clear();
+		}
+
+		/// <summary>The host's drag-zoom interaction, given to every line panel (the scatter panels follow the range).</summary>
+		public void setZoomInteraction(PlotSurface2D.Interactions.Interaction zoom)
+		{
+			m_zoom = zoom;
+		}
+
+		private void addZoom(OptionalPlotSurface ps, LaplaceLineInteraction interaction)
+		{
+			if (m_zoom != null && interaction is SpeedGraphInteraction) ps.AddInteraction(m_zoom);
 		}
 
 		public ArrayList getPlotSurfaces()
@@ -545,6 +565,8 @@ namespace FensaTo.net
 				LaplaceLineInteraction inter = (LaplaceLineInteraction)m_interactions[i];
 				if (byMeter) inter.drawMarkerByMeter(x); else inter.drawMarkerByTime(x);
 				((OptionalPlotSurface)m_panels[i]).updateMarkerPlot(x);
+				// The scatter panels move their marker points without a repaint of their own.
+				if (inter is ScatterGraphInteraction) ((Control)m_panels[i]).Invalidate();
 			}
 			if (m_mapInteraction != null && m_runs.Count > 0)
 			{
@@ -584,6 +606,7 @@ namespace FensaTo.net
 					ps.clearCarStatusArray();
 					ps.Clear();
 					ps.AddInteraction(inter);
+					addZoom(ps, inter);
 					foreach (CarStatusArray a in m_runs) ps.setCarStatusArray(a);
 					ps.addLinePlot();
 					writeSectors(ps);

@@ -22,6 +22,33 @@ namespace NPlot.Windows
                 public virtual void DoPaint(PaintEventArgs pe, int width, int height) { }
                 public virtual bool DoMouseMove(MouseEventArgs e, Control ctr, KeyEventArgs lastKeyEventArgs) { return false; }
                 public virtual bool DoMouseLeave(EventArgs e, Control ctr) { return false; }
+                public virtual bool DoMouseDown(MouseEventArgs e, Control ctr) { return false; }
+                public virtual bool DoMouseUp(MouseEventArgs e, Control ctr) { return false; }
+            }
+
+            /// <summary>A left-button drag across the plot sets the X axis to the dragged range.</summary>
+            public class HorizontalRangeSelection : Interaction
+            {
+                private int startX = -1;
+
+                public override bool DoMouseDown(MouseEventArgs e, Control ctr)
+                {
+                    startX = e.Button == MouseButtons.Left ? e.X : -1;
+                    return false;
+                }
+
+                public override bool DoMouseUp(MouseEventArgs e, Control ctr)
+                {
+                    PlotSurface2D ps = (PlotSurface2D)ctr;
+                    int x0 = startX;
+                    startX = -1;
+                    if (x0 < 0 || Math.Abs(e.X - x0) < 4 || ps.XAxis1 == null || ps.PhysicalXAxis1Cache == null) return false;
+                    double a = ps.PhysicalXAxis1Cache.PhysicalToWorld(new Point(x0, e.Y), true);
+                    double b = ps.PhysicalXAxis1Cache.PhysicalToWorld(e.Location, true);
+                    ps.XAxis1.WorldMin = Math.Min(a, b);
+                    ps.XAxis1.WorldMax = Math.Max(a, b);
+                    return true;
+                }
             }
         }
 
@@ -119,8 +146,20 @@ namespace NPlot.Windows
         protected override void OnKeyDown(KeyEventArgs e) { lastKey = e; base.OnKeyDown(e); }
         protected override void OnKeyUp(KeyEventArgs e) { lastKey = null; base.OnKeyUp(e); }
 
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            bool redraw = false;
+            foreach (Interactions.Interaction i in interactions.ToArray()) redraw |= i.DoMouseDown(e, this);
+            if (redraw) Refresh();
+        }
+
+        /// <summary>The interactions see the release before the MouseUp handlers do.</summary>
         protected override void OnMouseUp(MouseEventArgs e)
         {
+            bool redraw = false;
+            foreach (Interactions.Interaction i in interactions.ToArray()) redraw |= i.DoMouseUp(e, this);
+            if (redraw) Refresh();
             base.OnMouseUp(e);
             if (e.Button == MouseButtons.Right && RightMenu != null) RightMenu.Menu.Show(this, e.Location);
         }

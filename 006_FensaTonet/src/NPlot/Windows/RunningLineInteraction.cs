@@ -172,6 +172,8 @@ namespace NPlot.Windows
                 ref aryAryDst
                 );
             setPecNum(aryAryOrg.Count);
+            drawMarker(aAry);
+            drawPec(aryAryOrg, aryAryDst);
         }
 
 
@@ -245,6 +247,8 @@ namespace NPlot.Windows
                 ref aryAryDst
                 );
             setPecNum(aryAryOrg.Count);
+            drawMarker(aAry);
+            drawPec(aryAryOrg, aryAryDst);
 
         }
 
