@@ -71,13 +71,13 @@ public class Part006HostTests
     static ToolStripMenuItem MainMenu(Form f, string text) => f.MainMenuStrip.Items.Cast<ToolStripMenuItem>()
         .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).First(m => m.Text.StartsWith(text));
 
-    // Runs the action and closes every modal window it opens; gives their types in order.
+    // Runs the action and closes every modal window it opens on this thread; gives their types in order.
     static List<string> Dialogs(Action open)
     {
         var seen = new List<string>();
         using (var t = new Timer { Interval = 300 })
         {
-            t.Tick += (s, e) => { foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) { seen.Add(f.GetType().Name); f.Close(); } };
+            t.Tick += (s, e) => { foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !f.InvokeRequired).ToList()) { seen.Add(f.GetType().Name); f.Close(); } };
             t.Start();
             open();
         }
