@@ -13,16 +13,16 @@ using Xunit;
 public class Part002Tests
 {
     const string Mac = "00AABBCCDDEE";
-    const double CpLon = 139.5, CpLat = 35.5;
+    internal const double CpLon = 139.5, CpLat = 35.5;
     const int Lon0 = 64281600, Lat0 = 16358400;   // CpLon, CpLat in 1/128 arc-second
     // 1/128 arc-seconds per metre, on the scale 002 measures with (FLSingleton.getLineLength128).
-    static readonly double UnitsPerMX = 128 / (30.92 * Math.Cos(CpLat * Math.PI / 180)), UnitsPerMY = 128 / 31.0;
+    internal static readonly double UnitsPerMX = 128 / (30.92 * Math.Cos(CpLat * Math.PI / 180)), UnitsPerMY = 128 / 31.0;
     static readonly DateTime Day = new DateTime(2024, 5, 1);
 
     // T: tenths of a second since JST midnight.
-    struct Rec { public int T, Lon, Lat; public short Spd; }
+    internal struct Rec { public int T, Lon, Lat; public short Spd; }
 
-    static string NewDir()
+    internal static string NewDir()
     {
         string d = Path.Combine(Path.GetTempPath(), "p002-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(d);
@@ -31,7 +31,7 @@ public class Part002Tests
 
     // DP3: 256-byte little-endian header with a (yyyymmdd, first record index) date table,
     // then 16-byte big-endian records: time hhmmss×10, lon, lat, km/h×10, heading.
-    static void WriteDp3(string path, IList<Rec> recs, params int[] dateAndFirstIndex)
+    internal static void WriteDp3(string path, IList<Rec> recs, params int[] dateAndFirstIndex)
     {
         var b = new byte[256 + 16 * recs.Count];
         Action<int, int> le = (o, v) => BitConverter.GetBytes(v).CopyTo(b, o);
@@ -133,7 +133,7 @@ public class Part002Tests
 
     // A 100 m circle around the course centre, logged 4 m east and 3 m south of it:
     // 5 s standing, 6 laps at 72 km/h (4 m per 0.2 s), then 30 s standing.
-    static List<Rec> Circuit()
+    internal static List<Rec> Circuit()
     {
         var r = new List<Rec>();
         double th = -Math.PI / 2;
@@ -150,7 +150,7 @@ public class Part002Tests
 
     // poi.dat: a zip with one <poi>.dvp whose centre is (lon, lat) and two timing lines across
     // the circle, east (0, start/finish) and west (1), given in degrees.
-    static void WritePoiDat(string dir, string poi, double lon, double lat)
+    internal static void WritePoiDat(string dir, string poi, double lon, double lat)
     {
         Func<double, double, string> pt = (x, y) => string.Format(System.Globalization.CultureInfo.InvariantCulture,
             "{0:F7},{1:F7}", lon + x * UnitsPerMX / 460800, lat + y * UnitsPerMY / 460800);
@@ -163,7 +163,7 @@ public class Part002Tests
         Directory.Delete(src, true);
     }
 
-    static int[] LastOrigin(string dp3x)
+    internal static int[] LastOrigin(string dp3x)
     {
         var mgr = new Dp3xManager(new java.io.File(dp3x));
         var org = mgr.getFieldOrigineAry();
