@@ -68,14 +68,13 @@ namespace LoggerStandIn
                     case "--speed": speed = double.Parse(v, CultureInfo.InvariantCulture); break;
                     case "--start": start = double.Parse(v, CultureInfo.InvariantCulture); break;
                     case "--port": link = v; break;
-                    case "--baud": break; // a pty has no speed
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }
             }
             if (args.Length % 2 != 0)
             {
                 Console.Error.WriteLine("usage: logger [--model TSI_747PROj] [--mac 001C88A1B2C3] [--serial 77012345] [--ver 1.77] [--fmt 0000003F]\n" +
-                    "  [--track file.csv|file.nmea | --points 40 --speed 60 --start 1700000000] [--port /dev/ttyUSB0] [--baud 115200]");
+                    "  [--track file.csv|file.nmea | --points 40 --speed 60 --start 1700000000] [--port /dev/ttyUSB0]");
                 return 2;
             }
             mask0 = mask;

@@ -15,7 +15,6 @@ namespace LAP_ZallaLix
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Button button_regist;
         private System.Windows.Forms.Button button_cancel;
-        private LoggerStatus m_status;
 
         public Form_747ProSRegist()
         {
@@ -76,7 +75,6 @@ namespace LAP_ZallaLix
 
         public void setLoggerStatus(LoggerStatus status)
         {
-            m_status = status;
             label1.Text = status.product_name + " (" + status.mac + status.terminal_id + ")\r\n" + label1.Text;
         }
 

@@ -130,7 +130,7 @@ namespace TellaVia
             }
         }
 
-        protected virtual void closePort()
+        private void closePort()
         {
             if( m_port == null ){
                 return;
