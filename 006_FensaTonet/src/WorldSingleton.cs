@@ -24,7 +24,6 @@ namespace FensaTo.net
 
 		private string m_tempDir = "";
 		private string m_pass = "";
-		private double m_cournerRLimit = 200;
 		private int m_dualGpsLen = 120;
 		private TextBox m_debugTextBox;
 		private int m_ctrlKey = (int)CtrlModeIndex.NORMAL;
@@ -33,8 +32,6 @@ namespace FensaTo.net
 		private bool m_adjustStart = true;
 		private bool m_resetAxes = true;
 		private int m_timeShiftVer;
-		private int m_markerDrawMode = NPlot.Windows.Marker.MODE_NORMAL;
-		private int m_runningLineViewStatus;
 		private readonly ArrayList m_runs = new ArrayList();
 		private readonly ArrayList m_panels = new ArrayList();
 		private readonly ArrayList m_interactions = new ArrayList();
@@ -48,11 +45,6 @@ namespace FensaTo.net
 		private ToolStripStatusLabel m_status;
 		private TabControl m_tabs;
 		private readonly StringBuilder m_msg = new StringBuilder();
-		private readonly StringBuilder m_msgCsv = new StringBuilder();
-		private readonly StringBuilder m_msgCsvTitle = new StringBuilder();
-		/// <summary>Course-map origin (first record of the first run), 1/128 arc-second.</summary>
-		private double m_orgLon;
-		private double m_orgLat;
 
 		private WorldSingleton()
 		{
@@ -125,14 +117,13 @@ namespace FensaTo.net
 			getInstance().m_msg.Append(msg);
 		}
 
+		/// <summary>The CSV form of the status values: nothing here shows it.</summary>
 		public static void appendStatusBarMsgForCsv(string msg)
 		{
-			getInstance().m_msgCsv.Append(msg).Append(',');
 		}
 
 		public static void appendStatusBarMsgForCsvTitle(string msg)
 		{
-			getInstance().m_msgCsvTitle.Append(msg).Append(',');
 		}
 		#endregion
 
@@ -167,9 +158,10 @@ namespace FensaTo.net
 			}
 		}
 
+		/// <summary>Cap of the turning radius [m].</summary>
 		public double getCournerRLimit()
 		{
-			return m_cournerRLimit;
+			return 200;
 		}
 
 		/// <summary>Distance between the antennas of a dual-GPS run [cm].</summary>
@@ -359,33 +351,11 @@ namespace FensaTo.net
 			m_pecOrg.Clear();
 			m_pecDst.Clear();
 		}
-
-		public void setRunningLineMarkerDrawMode(int mode)
-		{
-			m_markerDrawMode = mode;
-		}
-
-		public void setRunningLineViewStatus(int status)
-		{
-			m_runningLineViewStatus = status;
-		}
-
-		/// <summary>The status-bar columns of the last marker move: titles line and values line.</summary>
-		public string getStatusBarMsgForCsv()
-		{
-			return m_msgCsvTitle + "\r\n" + m_msgCsv;
-		}
 		#endregion
 
 		#region runs
 		public void appendCarStatusArray(CarStatusArray ary)
 		{
-			if (m_runs.Count == 0)
-			{
-				Dp3Rmc first = ary.atProgRmc(0);
-				m_orgLon = first.m_lon;
-				m_orgLat = first.m_lat;
-			}
 			ary.setColor(PALETTE[m_runs.Count % PALETTE.Length]);
 			m_runs.Add(ary);
 		}
@@ -558,8 +528,6 @@ namespace FensaTo.net
 		private void updateMarkers(float x, bool byMeter)
 		{
 			m_msg.Length = 0;
-			m_msgCsv.Length = 0;
-			m_msgCsvTitle.Length = 0;
 			for (int i = 0; i < m_panels.Count; i++)
 			{
 				LaplaceLineInteraction inter = (LaplaceLineInteraction)m_interactions[i];
@@ -682,12 +650,13 @@ namespace FensaTo.net
 		#endregion
 
 		#region course map
-		/// <summary>Map position of a record: metres east and north of the origin.</summary>
+		/// <summary>Map position of a record: metres east and north of the origin, the first record of the first run.</summary>
 		private PointF toMap(Dp3Rmc r)
 		{
-			double x = getLineLength128(m_orgLon, r.m_lat, r.m_lon, r.m_lat);
-			double y = getLineLength128(m_orgLon, m_orgLat, m_orgLon, r.m_lat);
-			return new PointF((float)(r.m_lon < m_orgLon ? -x : x), (float)(r.m_lat < m_orgLat ? -y : y));
+			Dp3Rmc o = ((CarStatusArray)m_runs[0]).atProgRmc(0);
+			double x = getLineLength128(o.m_lon, r.m_lat, r.m_lon, r.m_lat);
+			double y = getLineLength128(o.m_lon, o.m_lat, o.m_lon, r.m_lat);
+			return new PointF((float)(r.m_lon < o.m_lon ? -x : x), (float)(r.m_lat < o.m_lat ? -y : y));
 		}
 
 		/// <summary>Seconds from the run start at which it first crosses each sector line (NaN: never).</summary>
@@ -825,16 +794,16 @@ namespace FensaTo.net
 			return tp;
 		}
 
-		/// <summary>Marker.MODE_NORMAL, MODE_RUNNINGLINE or MODE_RUNNINGLINE_ROTATE.</summary>
+		/// <summary>The course-map markers are upright crosses (Marker.MODE_NORMAL), not turned to the heading.</summary>
 		public int getRunningLineMarkerDrawMode()
 		{
-			return m_markerDrawMode;
+			return NPlot.Windows.Marker.MODE_NORMAL;
 		}
 
-		/// <summary>2: the course map is redrawn on every mouse move.</summary>
+		/// <summary>0: the course map is not redrawn on every mouse move (2 would).</summary>
 		public int getRunningLineViewStatus()
 		{
-			return m_runningLineViewStatus;
+			return 0;
 		}
 
 		public PointF getRunningLineWorldToPhysical(float x, float y)
