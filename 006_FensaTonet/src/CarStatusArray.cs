@@ -16,7 +16,6 @@ namespace FensaTo.net
 		private int m_end = -1;
 		private ArrayList m_rmcs;
 		private double[] m_meters;
-		private CarStatusArray m_alt;
 		private bool m_visible = true;
 		private Color m_color = Color.Red;
 		private double m_ofsTime;
@@ -73,11 +72,6 @@ namespace FensaTo.net
 			return m_meters[i];
 		}
 
-		public Dp3BinFileReader getReader()
-		{
-			return m_reader;
-		}
-
 		/// <summary>Local start time of the run.</summary>
 		public DateTime getStartDateTime()
 		{
@@ -89,20 +83,15 @@ namespace FensaTo.net
 			return Path.GetFileNameWithoutExtension(m_reader.getFileName()) + " " + getStartDateTime().ToString("HH:mm:ss");
 		}
 
+		/// <summary>No reader makes a second receiver's (dual GPS) run, so there is none.</summary>
 		public bool isEnableAltCarStatusAry()
 		{
-			return m_alt != null;
+			return false;
 		}
 
-		/// <summary>The same run seen by a second receiver (dual GPS), if one was set.</summary>
 		public CarStatusArray getAltCarStatusAry()
 		{
-			return m_alt;
-		}
-
-		public void setAltCarStatusAry(CarStatusArray alt)
-		{
-			m_alt = alt;
+			return null;
 		}
 
 		public bool isVisible()
