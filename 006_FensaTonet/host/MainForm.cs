@@ -37,10 +37,6 @@ namespace FensaTo.net
         private DebugForm m_debugForm;
         internal int m_dongleStatus;
 
-        public MainForm() : this(new string[0])
-        {
-        }
-
         /// <param name="files">ログファイル（起動時に開く）</param>
         public MainForm(string[] files)
         {
