@@ -33,9 +33,7 @@ namespace System.IO
 
         public override void Write(Int16 value) { put(BitConverter.GetBytes(value)); }
         public override void Write(Int32 value) { put(BitConverter.GetBytes(value)); }
-        public override void Write(Int64 value) { put(BitConverter.GetBytes(value)); }
         public override void Write(UInt16 value) { put(BitConverter.GetBytes(value)); }
         public override void Write(UInt32 value) { put(BitConverter.GetBytes(value)); }
-        public override void Write(UInt64 value) { put(BitConverter.GetBytes(value)); }
     }
 }
