@@ -281,14 +281,10 @@ namespace NPlot
             YAxis1.WorldMin = Math.Min(YAxis1.WorldMin, y0); YAxis1.WorldMax = Math.Max(YAxis1.WorldMax, y1);
         }
 
-        /// <summary>Removes that very object (an equal-looking new one is not found); updateAxes refits the axes to what is left.</summary>
+        /// <summary>Removes that very object (an equal-looking new one is not found); the axes stay (every caller passes updateAxes false).</summary>
         internal void Remove(IDrawable p, bool updateAxes)
         {
             drawables.Remove(p);
-            if (!updateAxes) return;
-            object[] rest = drawables.ToArray();
-            Clear();
-            foreach (IDrawable d in rest) Add(d);
         }
 
         internal void Clear()
