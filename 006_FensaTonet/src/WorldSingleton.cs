@@ -310,13 +310,10 @@ namespace FensaTo.net
 		{
 			m_listView = listView;
 			listView.CheckBoxes = true;
-			if (listView.Columns.Count == 0)
-			{
-				listView.Columns.Add("ログ", 160);
-				listView.Columns.Add("開始", 130);
-				listView.Columns.Add("時間[s]", 70);
-				listView.Columns.Add("距離[m]", 70);
-			}
+			listView.Columns.Add("ログ", 160);
+			listView.Columns.Add("開始", 130);
+			listView.Columns.Add("時間[s]", 70);
+			listView.Columns.Add("距離[m]", 70);
 			listView.ItemChecked += delegate(object sender, ItemCheckedEventArgs e)
 			{
 				if (!m_listUpdating && e.Item.Tag is CarStatusArray)
@@ -699,23 +696,17 @@ namespace FensaTo.net
 		/// <summary>Index of the last record of the run at or before the (shifted) time.</summary>
 		private static int indexAt(CarStatusArray a, double time)
 		{
-			int lo = 0, hi = a.getLength() - 1, found = 0;
-			while (lo <= hi)
-			{
-				int mid = (lo + hi) / 2;
-				if (a.atProgRmc(mid).getTime() <= time) { found = mid; lo = mid + 1; }
-				else hi = mid - 1;
-			}
-			return found;
+			return lastAtOrBefore(a, j => a.atProgRmc(j).getTime(), time);
 		}
 
-		private static int indexAtMeter(CarStatusArray a, double meter)
+		/// <summary>Binary search over the run's records, whose key rises with the index; 0 when none is at or before v.</summary>
+		private static int lastAtOrBefore(CarStatusArray a, Func<int, double> key, double v)
 		{
 			int lo = 0, hi = a.getLength() - 1, found = 0;
 			while (lo <= hi)
 			{
 				int mid = (lo + hi) / 2;
-				if (a.getMeter(mid) <= meter) { found = mid; lo = mid + 1; }
+				if (key(mid) <= v) { found = mid; lo = mid + 1; }
 				else hi = mid - 1;
 			}
 			return found;
@@ -776,7 +767,7 @@ namespace FensaTo.net
 			ArrayList list = new ArrayList();
 			foreach (CarStatusArray a in m_runs)
 			{
-				int i = indexAtMeter(a, meter);
+				int i = lastAtOrBefore(a, a.getMeter, meter);
 				list.Add(markerPoint(a, i, a.atProgRmc(i).getTime(), a.isVisible() && meter <= a.getMeter(a.getLength() - 1)));
 			}
 			return list;
