@@ -134,11 +134,11 @@ namespace java.io
         public override void close() { }                   // as in Java, closing has no effect
     }
 
+    // System.out: the console as it is at each call.
     public class PrintStream : FilterOutputStream
     {
-        readonly IO.TextWriter tw;                         // null: the console as it is at each call
-        internal PrintStream(IO.TextWriter tw) : base(null) { this.tw = tw; }
-        IO.TextWriter W => tw ?? S.Console.Out;
+        internal PrintStream() : base(null) { }
+        IO.TextWriter W => S.Console.Out;
         public void print(string s) => W.Write(s ?? "null");
         public void println() => W.WriteLine();
         public void println(string s) => W.WriteLine(s ?? "null");

@@ -43,7 +43,6 @@ namespace java.lang
         public static int instancehelper_indexOf(string s, string o) => s.IndexOf(o, S.StringComparison.Ordinal);
         public static string instancehelper_substring(string s, int b, int e) => s.Substring(b, e - b);
         public static string newhelper(byte[] b) => Jx.UTF8.GetString(b);
-        public static string newhelper(byte[] b, int off, int len) => Jx.UTF8.GetString(b, off, len);
     }
 
     public class Throwable : S.Exception
@@ -68,7 +67,6 @@ namespace java.lang
     public class ArrayIndexOutOfBoundsException : IndexOutOfBoundsException { public ArrayIndexOutOfBoundsException(string m) : base(m) { } }
     public class NullPointerException : RuntimeException { public NullPointerException(string m) : base(m) { } }
     public class ClassCastException : RuntimeException { public ClassCastException(string m) : base(m) { } }
-    public class ArithmeticException : RuntimeException { public ArithmeticException(string m) : base(m) { } }
 
     public abstract class Number : Object
     {
@@ -78,8 +76,6 @@ namespace java.lang
         public virtual long longValue() => L;
         public virtual double doubleValue() => D;
         public virtual float floatValue() => (float)D;
-        public override bool Equals(object o) => o != null && o.GetType() == GetType() && ((Number)o).L == L && ((Number)o).D.Equals(D);
-        public override int GetHashCode() => L.GetHashCode();
     }
     public sealed class Integer : Number
     {
@@ -144,8 +140,6 @@ namespace java.lang
         public static Boolean valueOf(bool v) => new Boolean(v);
         public bool booleanValue() => v;
         public override string toString() => v ? "true" : "false";
-        public override bool Equals(object o) => o is Boolean b && b.v == v;
-        public override int GetHashCode() => v ? 1231 : 1237;
     }
 
     public static class Math
@@ -157,7 +151,7 @@ namespace java.lang
 
     public static class System
     {
-        static readonly java.io.PrintStream o = new java.io.PrintStream(null);
+        static readonly java.io.PrintStream o = new java.io.PrintStream();
         public static java.io.PrintStream @out => o;
         public static long currentTimeMillis() => S.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         public static void exit(int code) => S.Environment.Exit(code);
@@ -170,10 +164,8 @@ namespace java.lang
         public StringBuilder(string s) { b = new S.Text.StringBuilder(s); }
         public StringBuilder append(string s) { b.Append(s ?? "null"); return this; }
         public StringBuilder append(object o) { b.Append(Jx.Str(o)); return this; }
-        public StringBuilder append(char v) { b.Append(v); return this; }
         public StringBuilder append(int v) { b.Append(v.ToString(Jx.CI)); return this; }
         public StringBuilder append(long v) { b.Append(v.ToString(Jx.CI)); return this; }
-        public StringBuilder append(float v) { b.Append(Jx.Flt(v)); return this; }
         public StringBuilder append(double v) { b.Append(Jx.Dbl(v)); return this; }
         public override string toString() => b.ToString();
     }
@@ -191,7 +183,7 @@ namespace java.lang
 
     public class Thread : Object
     {
-        public const int MIN_PRIORITY = 1, NORM_PRIORITY = 5, MAX_PRIORITY = 10;
+        public const int MIN_PRIORITY = 1, NORM_PRIORITY = 5;
         S.Threading.Thread t;
         int prio = NORM_PRIORITY;
         public virtual void run() { }
@@ -202,7 +194,7 @@ namespace java.lang
                 try { run(); }   // as in Java, an uncaught exception ends only this thread
                 catch (S.Exception e) { S.Console.Error.Write("Exception in thread \"" + t.ManagedThreadId + "\" "); Throwable.instancehelper_printStackTrace(e); }
             }) { IsBackground = true };
-            t.Priority = prio < NORM_PRIORITY ? S.Threading.ThreadPriority.Lowest : prio > NORM_PRIORITY ? S.Threading.ThreadPriority.Highest : S.Threading.ThreadPriority.Normal;
+            t.Priority = prio < NORM_PRIORITY ? S.Threading.ThreadPriority.Lowest : S.Threading.ThreadPriority.Normal;
             t.Start();
         }
         public void join() => t?.Join();
@@ -253,7 +245,7 @@ namespace java.lang
 
         static readonly Rx Spec = new Rx(@"%([-#+ 0,(]*)(\d+)?(?:\.(\d+))?([a-zA-Z%])");
 
-        // java.util.Formatter for %d %x %X %f %s %c %% %n with flags '-', '0', '+', width and precision.
+        // java.util.Formatter for %d %x %X %f %s %c with flag '0', width and precision.
         internal static string Format(string fmt, object[] args)
         {
             int ai = 0;
@@ -263,8 +255,6 @@ namespace java.lang
                 int w = m.Groups[2].Success ? int.Parse(m.Groups[2].Value, CI) : 0;
                 int p = m.Groups[3].Success ? int.Parse(m.Groups[3].Value, CI) : -1;
                 char c = m.Groups[4].Value[0];
-                if (c == 'n') return S.Environment.NewLine;
-                if (c == '%') return Pad("%", w, fl);
                 if (ai >= args.Length) throw new IllegalArgumentException("Format specifier '" + m.Value + "'");
                 object o = args[ai++];
                 string s;
@@ -277,11 +267,10 @@ namespace java.lang
                         if (bits < 64) u &= (1UL << bits) - 1;
                         s = u.ToString(c == 'x' ? "x" : "X"); break;
                     case 'f': s = Fixed(o is Number n ? n.doubleValue() : S.Convert.ToDouble(o, CI), p < 0 ? 6 : p); break;
-                    case 's': s = Str(o); if (p >= 0 && s.Length > p) s = s.Substring(0, p); return Pad(s, w, fl.Replace("0", ""));
-                    case 'c': return Pad((o is Byte bb ? (char)bb.v : o is char ch ? ch : (char)Lng(o)).ToString(), w, fl);
+                    case 's': s = Str(o); break;
+                    case 'c': s = (o is Byte bb ? (char)bb.v : o is char ch ? ch : (char)Lng(o)).ToString(); break;
                     default: throw new IllegalArgumentException("Conversion = '" + c + "'");
                 }
-                if (fl.Contains("+") && s[0] != '-' && c != 'x' && c != 'X') s = "+" + s;
                 return Pad(s, w, fl);
             });
         }
@@ -291,9 +280,8 @@ namespace java.lang
         static string Pad(string s, int w, string fl)
         {
             if (s.Length >= w) return s;
-            if (fl.Contains("-")) return s.PadRight(w);
             if (!fl.Contains("0")) return s.PadLeft(w);
-            int k = s[0] == '-' || s[0] == '+' ? 1 : 0;
+            int k = s[0] == '-' ? 1 : 0;
             return s.Substring(0, k) + new string('0', w - s.Length) + s.Substring(k);
         }
 
@@ -359,7 +347,6 @@ namespace java.lang
             if (e is S.IndexOutOfRangeException) return new ArrayIndexOutOfBoundsException(e.Message);
             if (e is S.ArgumentOutOfRangeException) return new IndexOutOfBoundsException(e.Message);
             if (e is S.InvalidCastException) return new ClassCastException(e.Message);
-            if (e is S.ArithmeticException) return new ArithmeticException(e.Message);
             return new RuntimeException(e.GetType().FullName + ": " + e.Message);
         }
 

@@ -113,7 +113,7 @@ namespace java.util
     // weeks starting on Sunday with at least one day in week 1 (as for ja_JP).
     public sealed class Calendar : java.lang.Object
     {
-        public const int YEAR = 1, MONTH = 2, WEEK_OF_YEAR = 3, DATE = 5, DAY_OF_MONTH = 5, DAY_OF_YEAR = 6, DAY_OF_WEEK = 7,
+        public const int YEAR = 1, MONTH = 2, WEEK_OF_YEAR = 3, DATE = 5, DAY_OF_MONTH = 5,
             HOUR_OF_DAY = 11, MINUTE = 12, SECOND = 13, MILLISECOND = 14, ZONE_OFFSET = 15;
         static readonly S.DateTime Epoch = new S.DateTime(1970, 1, 1);
         readonly S.TimeZoneInfo z;
@@ -137,8 +137,6 @@ namespace java.util
                 case MONTH: return w.Month - 1;
                 case WEEK_OF_YEAR: return Week(w.Date);
                 case DATE: return w.Day;
-                case DAY_OF_YEAR: return w.DayOfYear;
-                case DAY_OF_WEEK: return (int)w.DayOfWeek + 1;
                 case HOUR_OF_DAY: return w.Hour;
                 case MINUTE: return w.Minute;
                 case SECOND: return w.Second;
@@ -174,14 +172,8 @@ namespace java.util
         public void set(int y, int mo, int d, int h, int mi, int s) => Set(y, mo, d, h, mi, s, Wall.Millisecond);
         public void add(int f, int amount)
         {
-            switch (f)
-            {
-                case HOUR_OF_DAY: ms += amount * 3600000L; break;
-                case MINUTE: ms += amount * 60000L; break;
-                case SECOND: ms += amount * 1000L; break;
-                case MILLISECOND: ms += amount; break;
-                default: set(f, get(f) + amount); break;
-            }
+            if (f == HOUR_OF_DAY) ms += amount * 3600000L;
+            else set(f, get(f) + amount);
         }
         public Date getTime() => new Date(ms);
         public long getTimeInMillis() => ms;
