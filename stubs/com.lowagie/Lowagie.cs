@@ -117,29 +117,11 @@ namespace com.lowagie.text.pdf
         // The document's bytes go to the java stream, which is closed with the document (iTextSharp leaves it open).
         public static PdfWriter getInstance(Document d, java.io.OutputStream o)
         {
-            var sink = new JavaOutput(o);
+            var sink = new java.io.OutAdapter(o);
             d.sink = sink;
             return DocumentException.Map(() => new PdfWriter(IP.PdfWriter.GetInstance(d.it, sink)));
         }
         public PdfContentByte getDirectContent() => cb ?? (cb = new PdfContentByte(it.DirectContent));
-
-        sealed class JavaOutput : Stream
-        {
-            readonly java.io.OutputStream os;
-            internal JavaOutput(java.io.OutputStream os) { this.os = os; }
-            public override void Write(byte[] b, int off, int n) => os.write(b, off, n);
-            public override void WriteByte(byte b) => os.write(b);
-            public override void Flush() => os.flush();
-            protected override void Dispose(bool disposing) { if (disposing) os.close(); base.Dispose(disposing); }
-            public override bool CanRead => false;
-            public override bool CanSeek => false;
-            public override bool CanWrite => true;
-            public override long Length => throw new NotSupportedException();
-            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-            public override int Read(byte[] b, int off, int n) => throw new NotSupportedException();
-            public override long Seek(long o, SeekOrigin s) => throw new NotSupportedException();
-            public override void SetLength(long v) => throw new NotSupportedException();
-        }
     }
 
     public class PdfContentByte : java.lang.Object

@@ -31,17 +31,7 @@ namespace org.apache.http
     // A java InputStream over a .NET stream: -1 at the end.
     sealed class StreamInput : java.io.InputStream
     {
-        readonly Stream s;
-        internal StreamInput(Stream s) { this.s = s; }
-        public override int read() => s.ReadByte();
-        public override int read(byte[] b) => read(b, 0, b.Length);
-        public override int read(byte[] b, int off, int len)
-        {
-            if (len == 0) return 0;
-            int n = s.Read(b, off, len);
-            return n > 0 ? n : -1;
-        }
-        public override void close() => s.Dispose();
+        internal StreamInput(Stream s) { st = s; }
     }
 
     sealed class BasicEntity : HttpEntity
