@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace jp.mivalia.qualator.gpsutils
 {
@@ -50,7 +51,10 @@ namespace jp.mivalia.qualator.gpsutils
 			return m_instance;
 		}
 
-		private void loadPoiDat()
+		/// <summary>
+		/// poi.dat（カレントディレクトリ）の各コース（*.dvp）について、コース名（.dvpを除く）と全行を渡します。
+		/// </summary>
+		internal static void readPoiDat(Action<string, List<string>> readCourse)
 		{
 			try
 			{
@@ -64,49 +68,14 @@ namespace jp.mivalia.qualator.gpsutils
 					{
 						continue;
 					}
-					double cpX = 0, cpY = 0;
-					java.util.ArrayList pecs = new java.util.ArrayList();
+					List<string> lines = new List<string>();
 					java.io.BufferedReader dvp = new java.io.BufferedReader(new java.io.InputStreamReader(zip));
 					string data;
 					while ((data = dvp.readLine()) != null)
 					{
-						string[] strs = java.lang.String.instancehelper_split(data, ",");
-						if (strs.Length < 3)
-						{
-							continue;
-						}
-						if (java.lang.String.instancehelper_matches(strs[0], "^;cp"))
-						{
-							cpX = java.lang.Double.parseDouble(strs[1]) * 128 * 3600;
-							cpY = java.lang.Double.parseDouble(strs[2]) * 128 * 3600;
-						}
-						if (java.lang.String.instancehelper_matches(strs[0], "^-{0,1}[0-9]"))
-						{
-							pecs.add(new Pec(data, true));
-						}
+						lines.Add(data);
 					}
-					PecPoi pp = new PecPoi();
-					double maxX = 0, maxY = 0;
-					for (int i = 0; i < pecs.size(); i++)
-					{
-						Pec pec = (Pec)pecs.get(i);
-						PecPoiLine line = new PecPoiLine();
-						line.x1 = toMeter(cpX, cpY, pec.mLonX1_128, cpY);
-						line.y1 = toMeter(cpX, cpY, cpX, pec.mLatY1_128);
-						line.x2 = toMeter(cpX, cpY, pec.mLonX2_128, cpY);
-						line.y2 = toMeter(cpX, cpY, cpX, pec.mLatY2_128);
-						maxX = Math.Max(maxX, Math.Max(Math.Abs(line.x1), Math.Abs(line.x2)));
-						maxY = Math.Max(maxY, Math.Max(Math.Abs(line.y1), Math.Abs(line.y2)));
-						pp.Lines.add(line);
-					}
-					string poi = name.Substring(0, name.Length - 4);
-					pecPoiMap.put(poi, pp);
-					CfgPoiInfo cpi = new CfgPoiInfo();
-					cpi.width = 2 * maxX;
-					cpi.height = 2 * maxY;
-					CfgPoi cp = new CfgPoi();
-					cp.Infos.add(cpi);
-					cfgPoiMap.put(poi, cp);
+					readCourse(name.Substring(0, name.Length - 4), lines);
 				}
 				zip.close();
 				fis.close();
@@ -115,6 +84,53 @@ namespace jp.mivalia.qualator.gpsutils
 			{
 				e.printStackTrace();
 			}
+		}
+
+		private void loadPoiDat()
+		{
+			readPoiDat((poi, lines) =>
+			{
+				double cpX = 0, cpY = 0;
+				java.util.ArrayList pecs = new java.util.ArrayList();
+				foreach (string data in lines)
+				{
+					string[] strs = java.lang.String.instancehelper_split(data, ",");
+					if (strs.Length < 3)
+					{
+						continue;
+					}
+					if (java.lang.String.instancehelper_matches(strs[0], "^;cp"))
+					{
+						cpX = java.lang.Double.parseDouble(strs[1]) * 128 * 3600;
+						cpY = java.lang.Double.parseDouble(strs[2]) * 128 * 3600;
+					}
+					if (java.lang.String.instancehelper_matches(strs[0], "^-{0,1}[0-9]"))
+					{
+						pecs.add(new Pec(data, true));
+					}
+				}
+				PecPoi pp = new PecPoi();
+				double maxX = 0, maxY = 0;
+				for (int i = 0; i < pecs.size(); i++)
+				{
+					Pec pec = (Pec)pecs.get(i);
+					PecPoiLine line = new PecPoiLine();
+					line.x1 = toMeter(cpX, cpY, pec.mLonX1_128, cpY);
+					line.y1 = toMeter(cpX, cpY, cpX, pec.mLatY1_128);
+					line.x2 = toMeter(cpX, cpY, pec.mLonX2_128, cpY);
+					line.y2 = toMeter(cpX, cpY, cpX, pec.mLatY2_128);
+					maxX = Math.Max(maxX, Math.Max(Math.Abs(line.x1), Math.Abs(line.x2)));
+					maxY = Math.Max(maxY, Math.Max(Math.Abs(line.y1), Math.Abs(line.y2)));
+					pp.Lines.add(line);
+				}
+				pecPoiMap.put(poi, pp);
+				CfgPoiInfo cpi = new CfgPoiInfo();
+				cpi.width = 2 * maxX;
+				cpi.height = 2 * maxY;
+				CfgPoi cp = new CfgPoi();
+				cp.Infos.add(cpi);
+				cfgPoiMap.put(poi, cp);
+			});
 		}
 
 		/// <summary>

@@ -22,42 +22,23 @@ namespace jp.mivalia.qualator.gpsutils
 		public virtual int checkPoi(java.util.ArrayList rmcArray, int start, int end)
 		{
 			List<KeyValuePair<double, string>> found = new List<KeyValuePair<double, string>>();
-			try
+			CourseInfoMgr.readPoiDat((poi, lines) =>
 			{
-				java.io.FileInputStream fis = new java.io.FileInputStream("poi.dat");
-				java.util.zip.ZipInputStream zip = new java.util.zip.ZipInputStream(fis);
-				java.util.zip.ZipEntry entry;
-				while ((entry = zip.getNextEntry()) != null)
+				foreach (string data in lines)
 				{
-					string name = entry.getName();
-					if (!name.EndsWith(".dvp", StringComparison.Ordinal))
+					string[] strs = java.lang.String.instancehelper_split(data, ",");
+					if (strs.Length < 3 || !java.lang.String.instancehelper_matches(strs[0], "^;cp"))
 					{
 						continue;
 					}
-					java.io.BufferedReader dvp = new java.io.BufferedReader(new java.io.InputStreamReader(zip));
-					string data;
-					while ((data = dvp.readLine()) != null)
+					double len = getNearestLength(rmcArray, start, end, java.lang.Double.parseDouble(strs[1]), java.lang.Double.parseDouble(strs[2]));
+					if (len <= NEAR_METER)
 					{
-						string[] strs = java.lang.String.instancehelper_split(data, ",");
-						if (strs.Length < 3 || !java.lang.String.instancehelper_matches(strs[0], "^;cp"))
-						{
-							continue;
-						}
-						double len = getNearestLength(rmcArray, start, end, java.lang.Double.parseDouble(strs[1]), java.lang.Double.parseDouble(strs[2]));
-						if (len <= NEAR_METER)
-						{
-							found.Add(new KeyValuePair<double, string>(len, name.Substring(0, name.Length - 4)));
-						}
-						break;
+						found.Add(new KeyValuePair<double, string>(len, poi));
 					}
+					break;
 				}
-				zip.close();
-				fis.close();
-			}
-			catch (java.lang.Exception e)
-			{
-				e.printStackTrace();
-			}
+			});
 			mPoiNames = found.OrderBy(kv => kv.Key).Select(kv => kv.Value).ToList();
 			return mPoiNames.Count;
 		}
