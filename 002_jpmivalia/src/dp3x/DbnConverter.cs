@@ -143,14 +143,7 @@ public class DbnConverter : java.lang.Object
 			jp.mivalia.dp3x.DbnConverter.ParseInfo p = (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i);
 			switch (p.key.ToLowerInvariant())
 			{
-				case "time":
-					long t = (long)p.val * 10L;
-					// a time of day going back by more than half a day is the next day
-					if (lastTime >= 0 && t < lastTime - 43200000L)
-						day = day.AddDays(1);
-					lastTime = t;
-					ci.setUnixtime((long)(day - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds + t);
-					break;
+				case "time": ci.setUnixtime(unixtime(ref day, ref lastTime, (long)p.val * 10L)); break;
 				case "lat": ci.setLatY128((long)Math.Round(p.val / 100000.0 / 60.0 * 460800.0)); break;
 				case "long": ci.setLonX128((long)Math.Round(-p.val / 100000.0 / 60.0 * 460800.0)); break;
 				case "velocity": ci.setSpdKmh((float)(p.val / 100.0)); break;
@@ -159,6 +152,27 @@ public class DbnConverter : java.lang.Object
 			}
 		}
 		return ci;
+	}
+
+	/// <summary>
+	/// The date of a "dd/mm/yyyy" in a header line, else day.
+	/// </summary>
+	internal static DateTime headerDay(string line, DateTime day)
+	{
+		global::System.Text.RegularExpressions.Match d = global::System.Text.RegularExpressions.Regex.Match(line, "(\\d{1,2})/(\\d{1,2})/(\\d{4})");
+		return d.Success ? new DateTime(int.Parse(d.Groups[3].Value), int.Parse(d.Groups[2].Value), int.Parse(d.Groups[1].Value), 0, 0, 0, DateTimeKind.Utc) : day;
+	}
+
+	/// <summary>
+	/// UTC ms of the time of day t (ms) on day; a time of day going back by more than half a day
+	/// is the next day.
+	/// </summary>
+	internal static long unixtime(ref DateTime day, ref long lastTime, long t)
+	{
+		if (lastTime >= 0 && t < lastTime - 43200000L)
+			day = day.AddDays(1);
+		lastTime = t;
+		return (long)(day - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds + t;
 	}
 
 	/// <summary>
@@ -203,9 +217,7 @@ public class DbnConverter : java.lang.Object
 					{
 						{
 							java.lang.System.@out.print(str1);
-							global::System.Text.RegularExpressions.Match d = global::System.Text.RegularExpressions.Regex.Match(str1, "(\\d{1,2})/(\\d{1,2})/(\\d{4})");
-							if (d.Success)
-								day = new DateTime(int.Parse(d.Groups[3].Value), int.Parse(d.Groups[2].Value), int.Parse(d.Groups[1].Value), 0, 0, 0, DateTimeKind.Utc);
+							day = headerDay(str1, day);
 							java.util.regex.Matcher m = keyPatter.matcher(java.lang.CharSequence.Cast(str1));
 							if (m.find() == true && m.groupCount() == 2)
 							{

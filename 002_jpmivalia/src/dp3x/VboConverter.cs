@@ -33,9 +33,7 @@ namespace jp.mivalia.dp3x {
 				if (line.Length == 0)
 					continue;
 				if (section == "") {
-					System.Text.RegularExpressions.Match d = System.Text.RegularExpressions.Regex.Match(line, "(\\d{1,2})/(\\d{1,2})/(\\d{4})");
-					if (d.Success)
-						day = new DateTime(int.Parse(d.Groups[3].Value), int.Parse(d.Groups[2].Value), int.Parse(d.Groups[1].Value), 0, 0, 0, DateTimeKind.Utc);
+					day = DbnConverter.headerDay(line, day);
 				} else if (section == "[column names]") {
 					names = line.ToLowerInvariant().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 				} else if (section == "[data]") {
@@ -48,11 +46,7 @@ namespace jp.mivalia.dp3x {
 						switch (names[i]) {
 							case "time":
 								long t = (long)x / 10000 * 3600000L + (long)x / 100 % 100 * 60000L + (long)Math.Round(x % 100 * 1000.0);
-								// a time of day going back by more than half a day is the next day
-								if (lastTime >= 0 && t < lastTime - 43200000L)
-									day = day.AddDays(1);
-								lastTime = t;
-								ci.setUnixtime((long)(day - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds + t);
+								ci.setUnixtime(DbnConverter.unixtime(ref day, ref lastTime, t));
 								break;
 							case "lat": ci.setLatY128((long)Math.Round(x / 60.0 * 460800.0)); break;
 							case "long": ci.setLonX128((long)Math.Round(-x / 60.0 * 460800.0)); break;
