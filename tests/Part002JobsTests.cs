@@ -10,6 +10,7 @@ using jp.mivalia.cr.model;
 using jp.mivalia.dp3x;
 using jp.mivalia.qualator.gpsutils;
 using Xunit;
+using static Part002Tests;
 
 // 002's library jobs that no program starts (J3-J14); joins the current-directory collection like Part002Tests.
 [Collection("CurrentDirectory")]
@@ -17,66 +18,19 @@ public class Part002JobsTests
 {
     const long Lat128 = 16358400, Lon128 = 64281600;   // 35.5 N, 139.5 E in 1/128 arc-second
 
-    static string NewDir()
-    {
-        string d = Path.Combine(Path.GetTempPath(), "p002j-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(d);
-        return d;
-    }
-
     static long Ms(int y, int mo, int d, int h, int mi, int s, int ms) =>
         new DateTimeOffset(y, mo, d, h, mi, s, ms, TimeSpan.Zero).ToUnixTimeMilliseconds();
 
-    static readonly double UX = 128 / (30.92 * Math.Cos(35.5 * Math.PI / 180)), UY = 128 / 31.0;   // 1/128" per metre
-
     // Degrees of a point x metres east and y metres north of 139.5 E, 35.5 N.
     static string Deg(double x, double y) => string.Format(System.Globalization.CultureInfo.InvariantCulture,
-        "{0:F7},{1:F7}", 139.5 + x * UX / 460800, 35.5 + y * UY / 460800);
+        "{0:F7},{1:F7}", 139.5 + x * UnitsPerMX / 460800, 35.5 + y * UnitsPerMY / 460800);
 
-    // DP3 of 1 May 2024: 256-byte header, then per point (tenths of a second after 10:00 JST,
-    // metres east and north, km/h x 10) a 16-byte big-endian record.
-    static void WriteDp3(string path, IList<(int t, double x, double y, int spd)> pts)
-    {
-        var b = new byte[256 + 16 * pts.Count];
-        Action<int, int> le = (o, v) => BitConverter.GetBytes(v).CopyTo(b, o);
-        Action<int, int, int> be = (o, v, len) => { for (int i = 0; i < len; i++) b[o + i] = (byte)(v >> 8 * (len - 1 - i)); };
-        le(0, 0x100); le(12, b.Length); le(128, 256); le(132, b.Length); le(136, 20240501); le(140, 256);
-        Encoding.ASCII.GetBytes(new string('0', 16) + "00AABBCCDDEE").CopyTo(b, 16);
-        for (int i = 0; i < pts.Count; i++)
-        {
-            int o = 256 + 16 * i, t = 360000 + pts[i].t;
-            be(o, t / 36000 * 100000 + t / 600 % 60 * 1000 + t % 600, 4);
-            be(o + 4, (int)Math.Round(Lon128 + pts[i].x * UX), 4);
-            be(o + 8, (int)Math.Round(Lat128 + pts[i].y * UY), 4);
-            be(o + 12, pts[i].spd, 2);
-        }
-        File.WriteAllBytes(path, b);
-    }
-
-    // 5 s standing, 6 laps of a 100 m circle around 139.5 E, 35.5 N at 72 km/h (31.4 s a lap,
-    // 0.2 s a point), 30 s standing.
-    static List<(int t, double x, double y, int spd)> Circle()
-    {
-        var r = new List<(int, double, double, int)>();
-        double th = -Math.PI / 2;
-        for (int i = 0; i < 25 + 943 + 150; i++)
-        {
-            bool moving = i >= 25 && i < 25 + 943;
-            if (moving) th += 0.04;
-            r.Add((2 * i, 100 * Math.Cos(th), 100 * Math.Sin(th), moving ? 720 : 0));
-        }
-        return r;
-    }
-
-    // circuit.mivalia (the circle) and poi.dat with the course "testpark" on the circle's centre,
-    // timing lines across its east (0, start/finish) and west (1) sides.
+    // circuit.mivalia (Part002Tests' circle) and poi.dat with the course "testpark" on the circle's centre.
     static string WriteCircuit(string dir)
     {
         string log = Path.Combine(dir, "circuit.mivalia");
-        WriteDp3(log, Circle());
-        using (var z = new ZipArchive(File.Create(Path.Combine(dir, "poi.dat")), ZipArchiveMode.Create))
-        using (var w = new StreamWriter(z.CreateEntry("testpark.dvp").Open()))
-            w.Write(";poi,testpark,0,1\r\n;cp," + Deg(0, 0) + "\r\n0," + Deg(80, 0) + "," + Deg(120, 0) + "\r\n1," + Deg(-120, 0) + "," + Deg(-80, 0) + "\r\n");
+        WriteDp3(log, Circuit(), 20240501, 0);
+        WritePoiDat(dir, "testpark", CpLon, CpLat);
         return log;
     }
 
@@ -281,7 +235,7 @@ public class Part002JobsTests
         Assert.Equal("testpark", f["poi"]);
         Assert.Equal("3", f["lapnum"]);
         Assert.InRange(int.Parse(f["lapx1000"]), 31000, 32000);   // a 628 m lap at 72 km/h
-        Assert.Equal(((int.Parse(f["lonx128"]) + int.Parse(f["laty128"])) / 3.73).ToString("F0"), f["upkey"]);
+        Assert.Equal(((int)((int.Parse(f["lonx128"]) + int.Parse(f["laty128"])) / 3.73)).ToString(), f["upkey"]);
         string name = Path.GetFileNameWithoutExtension(txt);
         using (var z = ZipFile.OpenRead(Path.ChangeExtension(txt, ".zip")))
             Assert.Equal(new[] { ".1.dp3x", ".2.dp3x", ".3.dp3x", ".dp3x", ".js", "index.html" },
@@ -317,7 +271,7 @@ public class Part002JobsTests
         var w = new BinaryWriter(img);
         for (int i = 0; i < 10; i++)
         {
-            w.Write(1714525200 + i); w.Write((ushort)2); w.Write(35.5 + i * 10 * UY / 460800); w.Write(139.5); w.Write(12.5f); w.Write(36f);
+            w.Write(1714525200 + i); w.Write((ushort)2); w.Write(35.5 + i * 10 * UnitsPerMY / 460800); w.Write(139.5); w.Write(12.5f); w.Write(36f);
             w.Write((ushort)0x002A);
         }
         w.Write(Enumerable.Repeat((byte)0xFF, 32).ToArray());
@@ -344,7 +298,7 @@ public class Part002JobsTests
         for (int i = 0; i < pts.Length; i++)
         {
             Assert.InRange(pts[i][1] - Lon128, -1, 1);
-            Assert.InRange(pts[i][2] - (Lat128 + 10 * i * UY), -1, 1);
+            Assert.InRange(pts[i][2] - (Lat128 + 10 * i * UnitsPerMY), -1, 1);
             Assert.InRange(pts[i][3], 359, 360);   // km/h x 10, via knots
         }
     }
@@ -355,7 +309,7 @@ public class Part002JobsTests
         string dir = NewDir(), log = Path.Combine(dir, "run.mivalia"), outp = Path.Combine(dir, "zero.mivalia"), csv = Path.Combine(dir, "pec.csv");
         // North at 36 km/h for 40 s, logged 5 m east of the road; reference lines across the road
         // 100 m and 300 m on, passed at 10 s and 30 s (listed 0.6 s early, as the code expects).
-        WriteDp3(log, Enumerable.Range(0, 201).Select(i => (2 * i, 5.0, 2.0 * i, 360)).ToList());
+        WriteDp3(log, Enumerable.Range(0, 201).Select(i => new Rec { T = 360000 + 2 * i, Lon = (int)Math.Round(Lon128 + 5 * UnitsPerMX), Lat = (int)Math.Round(Lat128 + 2.0 * i * UnitsPerMY), Spd = 360 }).ToList(), 20240501, 0);
         File.WriteAllText(csv, "1," + Deg(-20, 100) + "," + Deg(20, 100) + "\r\n0,10:00:09.4\r\n2," + Deg(-20, 300) + "," + Deg(20, 300) + "\r\n0,10:00:29.4\r\n");
         var lz = new LaplaceZero(log, outp, csv);
         lz.doZero();
@@ -367,7 +321,7 @@ public class Part002JobsTests
         Assert.Equal(before.Select(p => p[2]), after.Select(p => p[2]));
         // From 5 s before the first line on, the track is moved 5 m west onto the road.
         for (int i = 0; i < after.Length; i++)
-            if (i < 24 || i > 25) Assert.InRange((after[i][1] - Lon128) / UX, i < 24 ? 4.5 : -0.5, i < 24 ? 5.5 : 0.5);
+            if (i < 24 || i > 25) Assert.InRange((after[i][1] - Lon128) / UnitsPerMX, i < 24 ? 4.5 : -0.5, i < 24 ? 5.5 : 0.5);
     }
 
     [Fact]
@@ -381,13 +335,13 @@ public class Part002JobsTests
         timer.setCircuitMode();
         timer.addPec(Deg(80, 0) + "," + Deg(120, 0));   // across the circle's east side
         var status = new List<string>();
-        foreach (var p in Circle().Skip(20).Take(5 + 157 * 3 + 20))
+        foreach (var p in Circuit().Skip(20).Take(5 + 157 * 3 + 20))
         {
-            double lat = 35.5 + p.y * UY / 460800, lon = 139.5 + p.x * UX / 460800;
-            var t = new DateTime(2024, 5, 1, 1, 0, 0).AddMilliseconds(p.t * 100);
+            double lat = p.Lat / 460800.0, lon = p.Lon / 460800.0;
+            var t = new DateTime(2024, 5, 1, 1, 0, 0).AddMilliseconds((p.T - 360000) * 100);
             comp.parseNMEA0183(Rmc(string.Format(System.Globalization.CultureInfo.InvariantCulture,
                 "GPRMC,{0:HHmmss.ff},A,{1:00}{2:00.000000},N,{3:000}{4:00.000000},E,{5:F2},0.0,010524,,,A",
-                t, (int)lat, (lat - (int)lat) * 60, (int)lon, (lon - (int)lon) * 60, p.spd / 18.52)));
+                t, (int)lat, (lat - (int)lat) * 60, (int)lon, (lon - (int)lon) * 60, p.Spd / 18.52)));
             timer.doVisitRmcInfo();
             status.Add(timer.getStatus());
         }
