@@ -92,8 +92,9 @@ public class Part006HostTests
         Assert.Equal(2, list.Items.Count);
         Assert.All(Panels.Where(p => p.getPanelNo() == OptionalPlotSurface.PANEL_GPS), p => { Assert.Equal(2, p.getCarStatusArrayLength()); Assert.NotNull(p.XAxis1); });
         Assert.Equal(13, Panels.Count(p => p.Parent == form.Controls.OfType<TabControl>().First().TabPages[0]));
-        // The map shows both runs' lines: the drive heads north about 80 m a run.
-        Assert.InRange(Find<dp3PlotSurface2D>(form).Inner.YAxis1.WorldMax, 150, 170);
+        // The map spans both runs' lines: the drive heads north about 80 m a run (a marker move may re-centre it).
+        var mapY = Find<dp3PlotSurface2D>(form).Inner.YAxis1;
+        Assert.InRange(mapY.WorldMax - mapY.WorldMin, 150, 170);
 
         // The runs list sorts by the clicked column, a second click reverses it (the first run is 0.2 s longer).
         Raise(list, "OnColumnClick", new ColumnClickEventArgs(2));
