@@ -148,16 +148,17 @@ public class Part002Tests
         return r;
     }
 
-    // poi.dat: a zip with one <poi>.dvp whose centre is (lon, lat) and two timing lines across
-    // the circle, east (0, start/finish) and west (1), given in degrees.
-    internal static void WritePoiDat(string dir, string poi, double lon, double lat)
+    // poi.dat: a zip with one <poi>.dvp whose centre is (lon, lat) and timing lines {id, x1, y1, x2, y2} in metres
+    // from it, by default two across the circle, east (0, start/finish) and west (1); written in degrees.
+    internal static void WritePoiDat(string dir, string poi, double lon, double lat, params double[][] lines)
     {
+        if (lines.Length == 0) lines = new[] { new double[] { 0, 80, 0, 120, 0 }, new double[] { 1, -120, 0, -80, 0 } };
         Func<double, double, string> pt = (x, y) => string.Format(System.Globalization.CultureInfo.InvariantCulture,
             "{0:F7},{1:F7}", lon + x * UnitsPerMX / 460800, lat + y * UnitsPerMY / 460800);
         string src = Path.Combine(dir, "dvp");
         Directory.CreateDirectory(src);
-        File.WriteAllText(Path.Combine(src, poi + ".dvp"), string.Join("\r\n",
-            ";poi," + poi + ",0,1", ";cp," + pt(0, 0), "0," + pt(80, 0) + "," + pt(120, 0), "1," + pt(-120, 0) + "," + pt(-80, 0)) + "\r\n");
+        File.WriteAllText(Path.Combine(src, poi + ".dvp"), string.Join("\r\n", new[] { ";poi," + poi + ",0,1", ";cp," + pt(0, 0) }
+            .Concat(lines.Select(l => l[0] + "," + pt(l[1], l[2]) + "," + pt(l[3], l[4])))) + "\r\n");
         File.Delete(Path.Combine(dir, "poi.dat"));
         ZipFile.CreateFromDirectory(src, Path.Combine(dir, "poi.dat"));
         Directory.Delete(src, true);

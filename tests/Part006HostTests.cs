@@ -158,6 +158,56 @@ public class Part006HostTests
     }
 
     [Fact]
+    public void SectorLinesComeFromTheCourseInPoiDatUnderTheFirstRunAndLineTheRunsUp()
+    {
+        string cwd = Environment.CurrentDirectory, dir = Part006Tests.NewDir();
+        try
+        {
+            // The drive's course: timing lines across the road 40 m (id -1, never a sector start) and 120 m north of its
+            // start, which only the second run reaches.
+            Part002Tests.WritePoiDat(dir, "dragway", Part002Tests.CpLon, Part002Tests.CpLat,
+                new double[] { -1, -10, 40, 10, 40 }, new double[] { 0, -10, 120, 10, 120 });
+            Environment.CurrentDirectory = dir;
+            var form = Open(".mivalia");
+            var org = new ArrayList(); var dst = new ArrayList();
+            World.getPecLineMarkerArrayList(ref org, ref dst);
+            Assert.Equal(1, org.Count);
+            Assert.InRange(((System.Drawing.PointF)org[0]).Y, 119.5, 120.5);
+            Assert.InRange(((System.Drawing.PointF)dst[0]).X, 9.5, 10.5);
+
+            // The time-adjust dialog offers the sector; aligning on it puts the second run on the line at time 0.
+            List<string> items = null;
+            using (var t = new Timer { Interval = 300 })
+            {
+                t.Tick += (s, e) => Application.OpenForms.OfType<Form_TimeAdjust>().ToList().ForEach(f =>
+                {
+                    var list = Find<ListBox>(f);
+                    items = list.Items.Cast<string>().ToList();
+                    list.SelectedIndex = 1;
+                    f.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                });
+                t.Start();
+                PanelMenu(Speed, "横位置の調整").PerformClick();
+            }
+            Assert.Equal(new[] { "記録開始のタイミングで合わせる", "セクター1の開始で合わせる" }, items);
+            var at = World.getRunningLineMarkerArrayList(0f).Cast<TimePointF>().ToList();
+            Assert.InRange(at[1].getY(), 118, 120.5);
+            Assert.Equal(0, at[0].getY(), 3);
+            form.Hide();
+
+            // Each opening sets them afresh: no poi.dat, no sector lines.
+            Environment.CurrentDirectory = Part006Tests.NewDir();
+            Open(".mivalia").Hide();
+            Assert.Equal(0, World.getMaxSectorNum());
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+            World.setAdjustCondition(0, true);
+        }
+    }
+
+    [Fact]
     public void CanPanelsShowTheDp3xChannelsAndTheCsvTabOnePanelPerColumn()
     {
         var form = Open(".dp3x", ".csv");

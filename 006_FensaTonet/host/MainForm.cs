@@ -118,6 +118,8 @@ namespace FensaTo.net
                 mgr.Add(Path.GetFullPath(file));
             }
             mgr.Split(new StopGoDataSplitter());
+            // セクターラインは poi.dat の、最初の走行の近くのコースから
+            WorldSingleton.getInstance().loadPecLines();
             // 全走行が入る軸で描き直す
             WorldSingleton.getInstance().enableUpdateGraphWhenUpdate();
             WorldSingleton.getInstance().updateListView();

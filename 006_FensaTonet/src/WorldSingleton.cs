@@ -348,6 +348,37 @@ namespace FensaTo.net
 			m_pecOrg.Clear();
 			m_pecDst.Clear();
 		}
+
+		/// <summary>
+		/// Sets the sector lines afresh from poi.dat (current folder): the timing lines, in the file's order, of the course
+		/// whose centre lies nearest the first run's first record within PecSelector.NEAR_METER; none when no course is near.
+		/// </summary>
+		public void loadPecLines()
+		{
+			clearPecLines();
+			if (m_runs.Count == 0) return;
+			Dp3Rmc o = ((CarStatusArray)m_runs[0]).atProgRmc(0);
+			AsGpsRmcLeaf first = new AsGpsRmcLeaf("");
+			first.m_LonX128 = (int)o.m_lon;
+			first.m_LatY128 = (int)o.m_lat;
+			java.util.ArrayList rmc = new java.util.ArrayList();
+			rmc.add(first);
+			PecSelector selector = new PecSelector();
+			if (selector.checkPoi(rmc, 0, 1) == 0) return;
+			string course = selector.getPoiName(0);
+			CourseInfoMgr.readPoiDat((poi, lines) =>
+			{
+				if (poi != course) return;
+				foreach (string data in lines)
+				{
+					// 002's timing-line ids; a line with a negative id never starts a sector
+					if (!java.lang.String.instancehelper_matches(data.Split(',')[0], "^[0-9]")) continue;
+					Pec pec = new Pec(data, true);
+					addPecLine(toMap(new Dp3Rmc { m_lon = (uint)pec.mLonX1_128, m_lat = (uint)pec.mLatY1_128 }),
+						toMap(new Dp3Rmc { m_lon = (uint)pec.mLonX2_128, m_lat = (uint)pec.mLatY2_128 }));
+				}
+			});
+		}
 		#endregion
 
 		#region runs
