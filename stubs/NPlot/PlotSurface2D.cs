@@ -180,7 +180,7 @@ namespace NPlot
     public class TextItem : IDrawable
     {
         private static readonly Font font = new Font(FontFamily.GenericSansSerif, 8.25f);
-        private readonly PointD at;
+        internal readonly PointD at;
         private readonly string text;
 
         public TextItem(PointD position, string text) { at = position; this.text = text; }
@@ -269,10 +269,12 @@ namespace NPlot
         internal int LegendZOrder;
         internal SmoothingMode SmoothingMode = SmoothingMode.Default;
 
-        /// <summary>Appends; the axes are made on the first plot with data and widened to hold every plot's data.</summary>
+        /// <summary>Appends; the axes are made on the first plot with data and widened to hold every plot's data and every text's point.</summary>
         internal void Add(IDrawable p)
         {
             drawables.Add(p);
+            TextItem t = p as TextItem;
+            if (t != null && YAxis1 != null) { YAxis1.WorldMin = Math.Min(YAxis1.WorldMin, t.at.Y); YAxis1.WorldMax = Math.Max(YAxis1.WorldMax, t.at.Y); }
             SequencePlot sp = p as SequencePlot;
             double x0 = double.MaxValue, x1 = double.MinValue, y0 = double.MaxValue, y1 = double.MinValue;
             if (sp == null || !sp.Widen(ref x0, ref x1, ref y0, ref y1)) return;
@@ -363,8 +365,12 @@ namespace NPlot
 
             if (Legend != null && LegendZOrder < 0) Legend.Draw(g, font, area, bounds, drawables);
             Region oldClip = g.Clip;
-            g.SetClip(new Rectangle(area.X, area.Y, area.Width + 1, area.Height + 1));
-            foreach (IDrawable d in drawables.ToArray()) d.Draw(g, px, py);
+            foreach (IDrawable d in drawables.ToArray())
+            {
+                // Lines and points keep to the plot area; a text above its point may rise past it.
+                if (d is TextItem) g.Clip = oldClip; else g.SetClip(new Rectangle(area.X, area.Y, area.Width + 1, area.Height + 1));
+                d.Draw(g, px, py);
+            }
             g.Clip = oldClip;
             g.DrawRectangle(Pens.Black, area);
             if (Legend != null && LegendZOrder >= 0) Legend.Draw(g, font, area, bounds, drawables);
