@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
@@ -665,13 +666,12 @@ namespace FensaTo.net
 				SpeedGraphConverter cnv = new SpeedGraphConverter();
 				cnv.setCarStatusArray(a);
 				double[] sct = getSectorCross(a);
-				double pre = 0;
 				for (int s = 0; s < sct.Length; s++)
 				{
 					if (double.IsNaN(sct[s])) continue;
+					double pre = sct.Where(c => c < sct[s]).DefaultIfEmpty(0).Max();
 					float x = m_xOrder == 0 ? (float)sct[s] : (float)meterAt(a, sct[s]);
 					ps.writeSct((sct[s] - pre).ToString("0.00"), x, cnv);
-					pre = sct[s];
 				}
 			}
 		}
