@@ -82,6 +82,7 @@ namespace SelvaNex
                         };
                         proc.Start();
                         proc.BeginOutputReadLine();
+                        proc.WaitForExit();
                     }
                 }
                 catch (Exception)
