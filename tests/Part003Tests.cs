@@ -73,6 +73,12 @@ public class Part003Tests
             Assert.Equal(bytes, File.ReadAllBytes(dp3x));
             Assert.Equal(Part002Tests.LastOrigin(dp3x), Part002Tests.LastOrigin(Path.Combine(dir, "run(1).dp3x")));
             Assert.Equal(2, msgs.Count(m => m == "補正処理が完了しました。"));
+
+            // A log that cannot be read fails the conversion, so that the caller reports it and not its completion.
+            string bad = Path.Combine(dir, "bad.mivalia");
+            File.WriteAllBytes(bad, new byte[20]);
+            Assert.ThrowsAny<Exception>(() => c.doConvert(new java.io.File(bad)));
+            Assert.Equal(2, msgs.Count(m => m == "補正処理が完了しました。"));
         }
         finally
         {

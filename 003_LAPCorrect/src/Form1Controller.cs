@@ -88,6 +88,7 @@ namespace LAP_Correct
             catch (Exception ex)
             {
                 Log.d(ex.ToString());
+                throw;
             }
         }
 
