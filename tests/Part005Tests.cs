@@ -43,13 +43,14 @@ public class Part005Tests
 
     static string Nmea(double deg) => ((int)deg * 100 + (deg - (int)deg) * 60).ToString("0.0000", Inv);
 
-    // The track as a logger download: $GPRMC sentences through 001's AsGpsComposit into a .mivalia file.
-    static string Mivalia()
+    // A track (by default the one above) as a logger download: $GPRMC sentences through 001's
+    // AsGpsComposit into a .mivalia file.
+    static string Mivalia(IEnumerable<double[]> track = null, string name = "run.mivalia")
     {
         Directory.CreateDirectory(Dir);
         var comp = new AsGpsComposit();
         comp.setLoggerMacAddress("00AABBCCDDEE");
-        foreach (var p in Track())
+        foreach (var p in track ?? Track())
         {
             var u = DateTimeOffset.FromUnixTimeMilliseconds((long)p[0]).UtcDateTime;
             string body = string.Format(Inv, "GPRMC,{0:HHmmss}.0,A,{1},N,{2},E,{3:0.000},0.0,{0:ddMMyy},,,A", u, Nmea(p[2]), Nmea(p[1]), p[3] / 1.852);
@@ -57,7 +58,7 @@ public class Part005Tests
         }
         var ms = new MemoryStream();
         comp.ToDp3Binary(new BinaryWriter(ms));
-        string path = Path.Combine(Dir, "run.mivalia");
+        string path = Path.Combine(Dir, name);
         File.WriteAllBytes(path, ms.ToArray());
         return path;
     }
@@ -90,6 +91,14 @@ public class Part005Tests
         Assert.Same(item.defaultScope, vm.scopeList.Single());
         Assert.Same(win, vm.loadItem(path, null, track[30][0], 60000));
         Assert.Equal(2, vm.listLoadItem.Count);
+        // 184 records: a window in the later half, and one from the second record.
+        string even = Mivalia(track.Skip(1), "even.mivalia");
+        foreach (int i in new[] { 120, 2 })
+        {
+            var w = vm.loadItem(even, null, track[i][0], 30000);
+            Assert.Equal(track[i][0], w.inner.orgUnixtimeMs);
+            Assert.Equal(31, w.inner.data.Count);
+        }
 
         Assert.Throws<NotImplementedException>(() => vm.loadItem("a.f3", new byte[256]));
         var e = Assert.Throws<NotImplementedException>(() => vm.loadItem("a.nmea", new byte[256]));
@@ -206,6 +215,13 @@ public class Part005Tests
         var outline = Assert.Single(poi.course);
         Near(-FLSingleton.getLineLengthDeg(139.5, 35.5, 139.501, 35.5), outline[0][0], 0.01);
         Near(FLSingleton.getLineLengthDeg(139.5, 35.5, 139.5, 35.5001), outline[1][1], 0.01);
+
+        // The same course from a text file named in the list.
+        string course = Path.Combine(Dir, "course.txt");
+        File.WriteAllLines(course, new[] { Start[0], "", "139.5,35.5", "139.501,35.5001" });
+        var fromFile = vm.getPoiListByLonLatDeg(Lon0, Lat0, new List<string> { course }).Single();
+        Assert.Equal(Start, fromFile.pec);
+        Assert.Equal(2, Assert.Single(fromFile.course).Count);
 
         var before = item.getLaptimeScopeList(poi.pec).Select(s => s.getTripTimeMs()).ToList();
         float x0 = item.inner.data[0][item.inner.getIndex("xMetric[m]")];

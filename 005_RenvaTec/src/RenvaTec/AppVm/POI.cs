@@ -39,29 +39,28 @@ namespace RenvaTec.AppVm
 		public POI(string lineOrPath)
 		{
 			var line = "";
+			List<string> txtLines = null;
 
 			// とりあえず nmea txt
 			if (File.Exists(lineOrPath)) {
 				using (var fs = new FileStream(lineOrPath, FileMode.Open, FileAccess.Read))
 				using (var sr = new StreamReader(fs)) {
 
-					var txtLines = new List<string>();
+					txtLines = new List<string>();
 					while (!sr.EndOfStream) {
 						var txt = sr.ReadLine();
+						txtLines.Add(txt);
 						// The first line starting with '0' gives lon/lat in fields 1 and 2, used
 						// for cp, min and max alike.
-						if (txt != null && txt.Length > 0 && txt[0] == '0') {
+						if (line.Length == 0 && txt != null && txt.Length > 0 && txt[0] == '0') {
 							var splitted = txt.Split(',');
 							line = lineOrPath + "," + splitted[1] + "," + splitted[2] + "," + splitted[1] + "," + splitted[2] + "," + splitted[1] + "," + splitted[2];
-							break;
 						}
 					}
 
 					if (line.Length == 0) {
 						throw new FormatException("nolines");
 					}
-
-					this.loadTxt(txtLines);
 				}
 			}
 			else {
@@ -104,6 +103,12 @@ namespace RenvaTec.AppVm
 					min[i] = max[i];
 					max[i] = left;
 				}
+			}
+
+			// The file's timing lines and outlines; the outlines are offsets from cp, so they
+			// are read once cp is set.
+			if (txtLines != null) {
+				this.loadTxt(txtLines);
 			}
 		}
 

@@ -164,7 +164,9 @@ namespace RenvaTec.Data.Binary
             long size = (mem.Length - dataOrigin) / 16;
             size /= 2;
             // Halving search on record index, which assumes record times ascend through the file.
-            for (long step = size; step > 1; step /= 2)
+            // The step is halved rounding up and the index kept within the last record, so the
+            // search ends no more than two records from the target.
+            for (long step = size; step > 1; step = (step + 1) / 2)
             {
               mem.Seek(dataOrigin + size * 16, SeekOrigin.Begin); // 16 は16行でhmssのlongが上がる単位
               int val = r.ReadInt32();
@@ -176,6 +178,10 @@ namespace RenvaTec.Data.Binary
               else if (d < fromUnixtimeMs)
               {
                 size += step;
+                if ((dataOrigin + size * 16) >= mem.Length)
+                {
+                  size = (mem.Length - dataOrigin) / 16 - 1;
+                }
               }
               else
               {
