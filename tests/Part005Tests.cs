@@ -148,6 +148,19 @@ public class Part005Tests
         var open = item.getLaptimeScopeList(new List<string> { Start[0], Line(1, -R - 15, -R + 15) }, false);
         Assert.Equal(new[] { 1, 1, 1 }, open.Select(s => s.fromToInfo.subInfo.Count));   // start to the last line
         Near(Math.PI * R / 12.5 * 1000, open[1].getTripTimeMs(), 250);
+        var none = item.getLaptimeScopeList(new List<string> { Line(0, 2 * R, 2 * R + 30) });   // never crossed
+        Assert.Empty(none);
+        Assert.Equal(0f, item.getBestBestScope(none, 1).getTripTimeMs());
+
+        // A standing start 0.5 m behind the line, 2 m/s² up to 10 m/s, then once round and past the line.
+        var standing = new List<double[]>();
+        for (int s = 0; s <= 70; s++)
+        {
+            double th = (-0.5 + (s <= 5 ? s * s : 25 + 10 * (s - 5))) / R;
+            standing.Add(new[] { T0 + s * 1000, Lon0 + R * Math.Sin(th) / (30.92 * 3600 * Math.Cos(Lat0 * Math.PI / 180)), Lat0 + R * Math.Cos(th) / 111600, Math.Min(2 * s, 10) * 3.6 });
+        }
+        var lap = Assert.Single(vm.loadItem(Mivalia(standing, "standing.mivalia")).getLaptimeScopeList(Start));
+        Near((5 + (2 * Math.PI * R + 0.5 - 25) / 10 - Math.Sqrt(0.5)) * 1000, lap.getTripTimeMs(), 250);
 
         float end = item.inner.data.Last()[0];
         var recent = item.getRecentScope(30000);
@@ -192,6 +205,20 @@ public class Part005Tests
         vm.setSeekPos(250);
         Near(20000, prog(), 300);
         Near(250, dist(), 0.5);
+
+        // Playing along a live lap timer (held 400 ms behind its plot's end), whose plot is then
+        // taken off: playback runs on to the end.
+        var live = vm.loadItem(AnalyzeVm.LAPTIMER_KEYWORD);
+        live.prepareLaptimer(Start);
+        foreach (var p in Track().Take(3))
+            live.addAsLive(p[0], p[1], p[2], p[3]);
+        var recent = live.getRecentScope(1000);
+        vm.setDrawScope(recent);
+        vm.playStatus = AnalyzeVm.PlayStatus.PLAY;
+        Thread.Sleep(800);
+        vm.setLiveDrawScope(recent);
+        Thread.Sleep(1500);
+        Assert.Equal(AnalyzeVm.PlayStatus.STOP, vm.playStatus);
     }
 
     [Fact]

@@ -432,11 +432,13 @@ namespace RenvaTec.AppVm {
               }
 
               stopMsg += "|";
-              float ofsTimeMs = fromToInfo.tripTimeMs;
+              float ofsTimeMs = (fromToInfo != null) ? fromToInfo.tripTimeMs : 0f;
               stopMsg += "|";
               // Keeps the end 400 ms past the live data, so the stop check below does not fire
-              // while data keeps arriving.
-              maxProgTime = ofsTimeMs + 400;
+              // while data keeps arriving. Without a live scope the end is left as it is.
+              if(fromToInfo != null) {
+                maxProgTime = ofsTimeMs + 400;
+              }
               // The playhead is held 400 ms behind the live trip end. With tripTimeMs 10000 and t
               // 9800, the offset drops by 200 and t becomes 9600.
               if((fromToInfo != null) && (t >= (ofsTimeMs - 400))) {  //最後の400ms

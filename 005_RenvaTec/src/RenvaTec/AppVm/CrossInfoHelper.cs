@@ -513,7 +513,7 @@ namespace RenvaTec.AppVm {
 
 			// The quadratic root below needs a nonzero acc. 0/0 gives NaN when two points share a
 			// time and speed.
-			var acc = (speedPd - speedPs) / backTime / 1000;
+			var acc = (speedPd - speedPs) / backTime * 1000;
 
 			if (Double.IsNaN(acc)) acc = 0;
 

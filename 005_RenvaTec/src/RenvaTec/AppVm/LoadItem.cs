@@ -316,7 +316,7 @@ namespace RenvaTec.AppVm
 
 			// Each sector takes the scope with the smallest time for it; scopes without that
 			// sector sort last. A sector no scope has is skipped, so the result can hold fewer
-			// than sectorSize parts.
+			// than sectorSize parts; with none at all it is an empty 0..0 scope.
 			for (var i = 0; i < sectorSize; i += 1) {
 				var bestScope = listScope.OrderBy(s => (i < s.fromToInfo.subInfo.Count) ? s.fromToInfo.subInfo[i].tripTimeMs : float.MaxValue)
 					.FirstOrDefault();
@@ -327,7 +327,7 @@ namespace RenvaTec.AppVm
 			}
 
 
-			var bni = new FromToInfo(subInfoList);
+			var bni = subInfoList.Count == 0 ? new FromToInfo(0, 0, inner) : new FromToInfo(subInfoList);
 
 			return new Scope(inner, bni);
 		}
