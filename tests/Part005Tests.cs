@@ -43,13 +43,14 @@ public class Part005Tests
 
     static string Nmea(double deg) => ((int)deg * 100 + (deg - (int)deg) * 60).ToString("0.0000", Inv);
 
-    // The track as a logger download: $GPRMC sentences through 001's AsGpsComposit into a .mivalia file.
-    static string Mivalia()
+    // A track (by default the one above) as a logger download: $GPRMC sentences through 001's
+    // AsGpsComposit into a .mivalia file.
+    static string Mivalia(IEnumerable<double[]> track = null, string name = "run.mivalia")
     {
         Directory.CreateDirectory(Dir);
         var comp = new AsGpsComposit();
         comp.setLoggerMacAddress("00AABBCCDDEE");
-        foreach (var p in Track())
+        foreach (var p in track ?? Track())
         {
             var u = DateTimeOffset.FromUnixTimeMilliseconds((long)p[0]).UtcDateTime;
             string body = string.Format(Inv, "GPRMC,{0:HHmmss}.0,A,{1},N,{2},E,{3:0.000},0.0,{0:ddMMyy},,,A", u, Nmea(p[2]), Nmea(p[1]), p[3] / 1.852);
@@ -57,7 +58,7 @@ public class Part005Tests
         }
         var ms = new MemoryStream();
         comp.ToDp3Binary(new BinaryWriter(ms));
-        string path = Path.Combine(Dir, "run.mivalia");
+        string path = Path.Combine(Dir, name);
         File.WriteAllBytes(path, ms.ToArray());
         return path;
     }
@@ -90,6 +91,14 @@ public class Part005Tests
         Assert.Same(item.defaultScope, vm.scopeList.Single());
         Assert.Same(win, vm.loadItem(path, null, track[30][0], 60000));
         Assert.Equal(2, vm.listLoadItem.Count);
+        // 184 records: a window in the later half, and one from the second record.
+        string even = Mivalia(track.Skip(1), "even.mivalia");
+        foreach (int i in new[] { 120, 2 })
+        {
+            var w = vm.loadItem(even, null, track[i][0], 30000);
+            Assert.Equal(track[i][0], w.inner.orgUnixtimeMs);
+            Assert.Equal(31, w.inner.data.Count);
+        }
 
         Assert.Throws<NotImplementedException>(() => vm.loadItem("a.f3", new byte[256]));
         var e = Assert.Throws<NotImplementedException>(() => vm.loadItem("a.nmea", new byte[256]));
@@ -139,6 +148,19 @@ public class Part005Tests
         var open = item.getLaptimeScopeList(new List<string> { Start[0], Line(1, -R - 15, -R + 15) }, false);
         Assert.Equal(new[] { 1, 1, 1 }, open.Select(s => s.fromToInfo.subInfo.Count));   // start to the last line
         Near(Math.PI * R / 12.5 * 1000, open[1].getTripTimeMs(), 250);
+        var none = item.getLaptimeScopeList(new List<string> { Line(0, 2 * R, 2 * R + 30) });   // never crossed
+        Assert.Empty(none);
+        Assert.Equal(0f, item.getBestBestScope(none, 1).getTripTimeMs());
+
+        // A standing start 0.5 m behind the line, 2 m/s² up to 10 m/s, then once round and past the line.
+        var standing = new List<double[]>();
+        for (int s = 0; s <= 70; s++)
+        {
+            double th = (-0.5 + (s <= 5 ? s * s : 25 + 10 * (s - 5))) / R;
+            standing.Add(new[] { T0 + s * 1000, Lon0 + R * Math.Sin(th) / (30.92 * 3600 * Math.Cos(Lat0 * Math.PI / 180)), Lat0 + R * Math.Cos(th) / 111600, Math.Min(2 * s, 10) * 3.6 });
+        }
+        var lap = Assert.Single(vm.loadItem(Mivalia(standing, "standing.mivalia")).getLaptimeScopeList(Start));
+        Near((5 + (2 * Math.PI * R + 0.5 - 25) / 10 - Math.Sqrt(0.5)) * 1000, lap.getTripTimeMs(), 250);
 
         float end = item.inner.data.Last()[0];
         var recent = item.getRecentScope(30000);
@@ -183,6 +205,20 @@ public class Part005Tests
         vm.setSeekPos(250);
         Near(20000, prog(), 300);
         Near(250, dist(), 0.5);
+
+        // Playing along a live lap timer (held 400 ms behind its plot's end), whose plot is then
+        // taken off: playback runs on to the end.
+        var live = vm.loadItem(AnalyzeVm.LAPTIMER_KEYWORD);
+        live.prepareLaptimer(Start);
+        foreach (var p in Track().Take(3))
+            live.addAsLive(p[0], p[1], p[2], p[3]);
+        var recent = live.getRecentScope(1000);
+        vm.setDrawScope(recent);
+        vm.playStatus = AnalyzeVm.PlayStatus.PLAY;
+        Thread.Sleep(800);
+        vm.setLiveDrawScope(recent);
+        Thread.Sleep(1500);
+        Assert.Equal(AnalyzeVm.PlayStatus.STOP, vm.playStatus);
     }
 
     [Fact]
@@ -206,6 +242,13 @@ public class Part005Tests
         var outline = Assert.Single(poi.course);
         Near(-FLSingleton.getLineLengthDeg(139.5, 35.5, 139.501, 35.5), outline[0][0], 0.01);
         Near(FLSingleton.getLineLengthDeg(139.5, 35.5, 139.5, 35.5001), outline[1][1], 0.01);
+
+        // The same course from a text file named in the list.
+        string course = Path.Combine(Dir, "course.txt");
+        File.WriteAllLines(course, new[] { Start[0], "", "139.5,35.5", "139.501,35.5001" });
+        var fromFile = vm.getPoiListByLonLatDeg(Lon0, Lat0, new List<string> { course }).Single();
+        Assert.Equal(Start, fromFile.pec);
+        Assert.Equal(2, Assert.Single(fromFile.course).Count);
 
         var before = item.getLaptimeScopeList(poi.pec).Select(s => s.getTripTimeMs()).ToList();
         float x0 = item.inner.data[0][item.inner.getIndex("xMetric[m]")];
