@@ -87,8 +87,8 @@ public class CrCarInfo : global::java.lang.Object {
         if (a.Length < 15)
             return;
         
-        // i tracks the next field, so the phone block below continues where the first block
-        // stopped.
+        // i tracks the next field of the first block; the phone block below starts at its own
+        // fixed column.
         int i = 0;
         try {
             unixtime = global::java.lang.Long.parseLong(a[i]);
@@ -134,27 +134,32 @@ public class CrCarInfo : global::java.lang.Object {
         catch (global::java.lang.Exception) {
         }
         
-        // This block sits outside the try, so a non-numeric phone field throws out of the method.
         // It expects tm at index 15 and nine values at 16 to 24; more than 25 fields are ignored.
+        // Like the first block, a bad value keeps the fields before it and drops the rest.
         if (a.Length > 24) {
-            p_gx = (float) global::java.lang.Double.parseDouble(a[i]);
-            i++;
-            p_gy = (float) global::java.lang.Double.parseDouble(a[i]);
-            i++;
-            p_gz = (float) global::java.lang.Double.parseDouble(a[i]);
-            i++;
-            p_ori_azi = (float) global::java.lang.Double.parseDouble(a[i]);
-            i++;
-            p_ori_pitch = (float) global::java.lang.Double.parseDouble(a[i]);
-            i++;
-            p_ori_roll = (float) global::java.lang.Double.parseDouble(a[i]);
-            i++;
-            p_gyro_x = (float) global::java.lang.Double.parseDouble(a[i]);
-            i++;
-            p_gyro_y = (float) global::java.lang.Double.parseDouble(a[i]);
-            i++;
-            p_gyro_z = (float) global::java.lang.Double.parseDouble(a[i]);
-            i++;
+            i = 16;
+            try {
+                p_gx = (float) global::java.lang.Double.parseDouble(a[i]);
+                i++;
+                p_gy = (float) global::java.lang.Double.parseDouble(a[i]);
+                i++;
+                p_gz = (float) global::java.lang.Double.parseDouble(a[i]);
+                i++;
+                p_ori_azi = (float) global::java.lang.Double.parseDouble(a[i]);
+                i++;
+                p_ori_pitch = (float) global::java.lang.Double.parseDouble(a[i]);
+                i++;
+                p_ori_roll = (float) global::java.lang.Double.parseDouble(a[i]);
+                i++;
+                p_gyro_x = (float) global::java.lang.Double.parseDouble(a[i]);
+                i++;
+                p_gyro_y = (float) global::java.lang.Double.parseDouble(a[i]);
+                i++;
+                p_gyro_z = (float) global::java.lang.Double.parseDouble(a[i]);
+                i++;
+            }
+            catch (global::java.lang.Exception) {
+            }
         }
     }
     
