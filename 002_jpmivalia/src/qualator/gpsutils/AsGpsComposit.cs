@@ -412,6 +412,13 @@ namespace jp.mivalia.qualator.gpsutils
                 groupStart.loadFromRandomAccessFile(current.getIndex());
                 groupIndexes.add((object)Integer.valueOf(current.getIndex()));
             }
+            // The last time group has no later record to close it, so it is written here.
+            for (int n = 0; n < groupIndexes.size(); ++n)
+            {
+                output.loadFromRandomAccessFile(((Integer)groupIndexes.get(n)).intValue());
+                output.m_timex10 = output.m_timex10 + n * (10 / groupIndexes.size());
+                output.ToDp3Binary(bw);
+            }
             this.dispose();
         }
 
