@@ -71,7 +71,9 @@ namespace jp.mivalia.qualator.gpsutils
             AsGpsRmcLeaf bf = new AsGpsRmcLeaf(g);
             bf.m_LonX128 = (int)(bf.m_LonX128 + (long)(bc * bd));
             bf.m_LatY128 = (int)(bf.m_LatY128 + (long)(bc * be));
-            bf.m_timex10 += (int)(y * 10d);
+            // The target time in tenths since midnight, written back as hhmmss times ten.
+            int t = (int)Math.Round(x * 10d);
+            bf.m_timex10 = t / 36000 * 100000 + t / 600 % 60 * 1000 + t % 600;
             bf.m_SpdKmhx10 = (short)(int)(bf.m_SpdKmhx10 + (i.m_SpdKmhx10 - g.m_SpdKmhx10) * bc);
             bf.mGx = (float)(bf.mGx + (i.mGx - g.mGx) * bc);
             bf.mGy = (float)(bf.mGy + (i.mGy - g.mGy) * bc);
@@ -153,15 +155,19 @@ namespace jp.mivalia.qualator.gpsutils
                 if (isParityOk(nmeaMsg))
                 {
                     // 460800 is 3600 * 128, so one unit is 1/128 of an arc second. Adding 0.5
-                    // rounds to the nearest unit for non-negative values. Field 5 is longitude and
-                    // field 3 is latitude. The hemisphere letters are not read, so the values are
-                    // stored as unsigned degrees.
+                    // rounds to the nearest unit. Field 5 is longitude and field 3 is latitude;
+                    // W and S make them negative.
                     m_LonX128 = (int)(0.5 + 460800d * convGpsTxtToKmlDeg((string)m_GpsSplit.get(5)));
                     m_LatY128 = (int)(0.5 + 460800d * convGpsTxtToKmlDeg((string)m_GpsSplit.get(3)));
+                    if ("W".Equals(m_GpsSplit.get(6)))
+                        m_LonX128 = -m_LonX128;
+                    if ("S".Equals(m_GpsSplit.get(4)))
+                        m_LatY128 = -m_LatY128;
                     // Field 7 is speed in knots, and 1.852 converts it to km/h. The result is
-                    // stored times ten and truncated. For example, 10.0 knots gives 185.
-                    m_SpdKmhx10 = (short) (int) (java.lang.Double.parseDouble((string)m_GpsSplit.get(7)) * 1.852 * 10d);
-                    m_DirectionDeg = (short) (int) java.lang.Double.parseDouble((string)m_GpsSplit.get(8));
+                    // stored times ten and truncated. For example, 10.0 knots gives 185. An empty
+                    // speed or course, as sent while standing, reads as 0.
+                    m_SpdKmhx10 = (short) (int) (java.lang.Double.parseDouble("0" + (string)m_GpsSplit.get(7)) * 1.852 * 10d);
+                    m_DirectionDeg = (short) (int) java.lang.Double.parseDouble("0" + (string)m_GpsSplit.get(8));
                     m_date = java.lang.Integer.parseInt((string)m_GpsSplit.get(9));
                     
                     // This shifts the time of day forward by nine hours in hhmmss times ten units.
@@ -537,11 +543,11 @@ namespace jp.mivalia.qualator.gpsutils
             java.util.Calendar calendar = java.util.Calendar.getInstance(java.util.TimeZone.getTimeZone("UTC"));
             calendar.setTimeInMillis(rmc.mMillis);
             string msg = "RMC,";
-            msg += java.lang.String.format("%d%02d%02d.%d,A,", new object[]{java.lang.Integer.valueOf(calendar.get(java.util.Calendar.HOUR_OF_DAY)), java.lang.Integer.valueOf(calendar.get(java.util.Calendar.MINUTE)), java.lang.Integer.valueOf(calendar.get(java.util.Calendar.SECOND)), java.lang.Integer.valueOf(calendar.get(java.util.Calendar.MILLISECOND) / 100)});
+            msg += java.lang.String.format("%02d%02d%02d.%d,A,", new object[]{java.lang.Integer.valueOf(calendar.get(java.util.Calendar.HOUR_OF_DAY)), java.lang.Integer.valueOf(calendar.get(java.util.Calendar.MINUTE)), java.lang.Integer.valueOf(calendar.get(java.util.Calendar.SECOND)), java.lang.Integer.valueOf(calendar.get(java.util.Calendar.MILLISECOND) / 100)});
             // The minutes field is padded to 13 characters, giving two integer digits, a point and
-            // ten decimals. The hemisphere is always printed as N and E.
-            msg += java.lang.String.format("%d%013.10f,N,", new object[]{java.lang.Long.valueOf((long)degg), java.lang.Double.valueOf(minn)});
-            msg += java.lang.String.format("%d%013.10f,E,", new object[]{java.lang.Long.valueOf((long)a), java.lang.Double.valueOf(b)});
+            // ten decimals. Negative values are printed unsigned, as S and W.
+            msg += java.lang.String.format("%d%013.10f," + (LatY128 < 0 ? "S," : "N,"), new object[]{java.lang.Long.valueOf((long)java.lang.Math.abs(degg)), java.lang.Double.valueOf(java.lang.Math.abs(minn))});
+            msg += java.lang.String.format("%d%013.10f," + (LonX128 < 0 ? "W," : "E,"), new object[]{java.lang.Long.valueOf((long)java.lang.Math.abs(a)), java.lang.Double.valueOf(java.lang.Math.abs(b))});
             // 0.539956803 converts km/h back to knots.
             msg += java.lang.String.format("%.1f,%d,", new object[]{java.lang.Double.valueOf(0.539956803 * m_SpdKmhx10 / 10d), java.lang.Short.valueOf(rmc.m_DirectionDeg)});
             msg += java.lang.String.format("%02d%02d%02d,,,A", new object[]{java.lang.Integer.valueOf(calendar.get(java.util.Calendar.DAY_OF_MONTH)), java.lang.Integer.valueOf(calendar.get(java.util.Calendar.MONTH) + 1), java.lang.Integer.valueOf(calendar.get(java.util.Calendar.YEAR) - 2000)});
