@@ -156,12 +156,13 @@ namespace jp.mivalia.qualator.gpsutils
 			// date written below follows the shifted time.
 			cal.add(Calendar.HOUR_OF_DAY, -9);
 			string body = "RMC,";
-			body = body + java.lang.String.format("%d%02d%02d.%d,A,", new object[] {
+			body = body + java.lang.String.format("%02d%02d%02d.%d,A,", new object[] {
 				java.lang.Integer.valueOf(cal.get(Calendar.HOUR_OF_DAY)), java.lang.Integer.valueOf(cal.get(Calendar.MINUTE)),
 				java.lang.Integer.valueOf(cal.get(Calendar.SECOND)), java.lang.Integer.valueOf(cal.get(Calendar.MILLISECOND) / 100) });
-			// Latitude comes from hei and longitude from lat. The N/E hemispheres are fixed.
-			body = body + java.lang.String.format("%d%013.10f,N,", new object[] { java.lang.Long.valueOf((long)x2), java.lang.Double.valueOf(y2) });
-			body = body + java.lang.String.format("%d%013.10f,E,", new object[] { java.lang.Long.valueOf((long)x1), java.lang.Double.valueOf(y1) });
+			// Latitude comes from hei and longitude from lat. Negative values are written unsigned,
+			// as S and W.
+			body = body + java.lang.String.format("%d%013.10f," + (hei < 0 ? "S," : "N,"), new object[] { java.lang.Long.valueOf((long)java.lang.Math.abs(x2)), java.lang.Double.valueOf(java.lang.Math.abs(y2)) });
+			body = body + java.lang.String.format("%d%013.10f," + (lat < 0 ? "W," : "E,"), new object[] { java.lang.Long.valueOf((long)java.lang.Math.abs(x1)), java.lang.Double.valueOf(java.lang.Math.abs(y1)) });
 			// speed is in tenths of km/h, and 0.539956803 converts km/h to knots, e.g. 1000 gives
 			// 54.0.
 			body = body + java.lang.String.format("%.1f,%d,", new object[] { java.lang.Double.valueOf(0.539956803 * speed / 10.0), java.lang.Long.valueOf(num_sat) });
@@ -294,11 +295,15 @@ namespace jp.mivalia.qualator.gpsutils
 
 		public virtual bool skip(long size) {
 			long total_size = 0;
-			// Skip may return fewer bytes than asked, so it loops. A stream that keeps returning 0
-			// at end of data would never leave the loop.
+			// Skip may return fewer bytes than asked, so it loops; a skip of 0 means the end of the
+			// data, and the target cannot be reached.
 			while (total_size < size) {
 				try {
-					total_size = total_size + mIs.skip(size - total_size);
+					long skipped = mIs.skip(size - total_size);
+					if (skipped <= 0) {
+						return false;
+					}
+					total_size = total_size + skipped;
 				}
 				catch (java.io.IOException e) {
 					catchIOException(e);
