@@ -62,6 +62,9 @@ namespace jp.mivalia.qualator.gpsutils {
                     byte[] data = new byte[1024];
                     while (stream.read(data) > 0) {
                         buffer.append(byte2char(data));
+                        // byte2char stops at the first zero byte, so a shorter read next time
+                        // brings none of this read's bytes along.
+                        Array.Clear(data, 0, data.Length);
                     }
                     stream.close();
                     entity.consumeContent();
