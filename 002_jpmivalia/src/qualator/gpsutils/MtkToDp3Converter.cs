@@ -868,7 +868,7 @@ namespace jp.mivalia.qualator.gpsutils
 			if (msg.Length < 8)
 				return 0;
 			string v = flip4(msg);
-			return Integer.parseInt(v, 16);
+			return (int) Long.parseLong(v, 16);
 		}
 
 		protected internal virtual short ParseUInt16(string msg)
@@ -887,7 +887,7 @@ namespace jp.mivalia.qualator.gpsutils
 			if (msg.Length < 4)
 				return 0;
 			string v = flip2(msg);
-			return Short.parseShort(v, 16);
+			return (short) Integer.parseInt(v, 16);
 		}
 
 		protected internal virtual Double ParseDouble(string msg)
@@ -906,7 +906,8 @@ namespace jp.mivalia.qualator.gpsutils
 			if (msg.Length < 16)
 				return Double.valueOf(0d);
 			string v = flip8(msg);
-			long a = Long.parseLong(v, 16);
+			// Parsed as two halves, so a value with its sign bit set keeps its bits.
+			long a = (Long.parseLong(v.Substring(0, 8), 16) << 32) | Long.parseLong(v.Substring(8), 16);
 			return Double.valueOf(Double.longBitsToDouble(a));
 		}
 
@@ -926,7 +927,7 @@ namespace jp.mivalia.qualator.gpsutils
 			if (msg.Length < 8)
 				return 0.0f;
 			string v = flip4(msg);
-			int f = Integer.parseInt(v, 16);
+			int f = (int) Long.parseLong(v, 16);
 			return Float.intBitsToFloat(f);
 		}
 
@@ -946,7 +947,7 @@ namespace jp.mivalia.qualator.gpsutils
 			if (msg.Length < 8)
 				return 0;
 			string v = flip4(msg);
-			int u4 = Integer.parseInt(v, 16);
+			int u4 = (int) Long.parseLong(v, 16);
 			return u4;
 		}
 
@@ -966,7 +967,7 @@ namespace jp.mivalia.qualator.gpsutils
 			if (msg.Length < 4)
 				return 0;
 			string v = flip2(msg);
-			return Short.parseShort(v, 16);
+			return (short) Integer.parseInt(v, 16);
 		}
 
 		protected internal virtual string getDummyRMC()
@@ -974,10 +975,9 @@ namespace jp.mivalia.qualator.gpsutils
 			string s = "GPRMC,";
 			s += m_hhmmss;
 			s += ",A,";
-			// The hemisphere is always written as N and E, so negative coordinates keep only their
-			// sign inside the number.
-			s = s + degToRmcDegMin(m_latitude) + ",N,";
-			s = s + degToRmcDegMin(m_longitude) + ",E,";
+			// Negative coordinates are written unsigned, as S and W.
+			s = s + degToRmcDegMin(Math.abs(m_latitude)) + (m_latitude < 0 ? ",S," : ",N,");
+			s = s + degToRmcDegMin(Math.abs(m_longitude)) + (m_longitude < 0 ? ",W," : ",E,");
 			// Speed is multiplied by 0.539956803 to turn km/h into knots; for example, 100 km/h is
 			// written as 54.0.
 			s = s + String.format("%03.1f", Double.valueOf(m_speed*0.539956803d)) + ",";
