@@ -30,8 +30,7 @@ namespace jp.mivalia.qualator.gpsutils
             this.fos = (FileOutputStream)null;
             try
             {
-                // If the file cannot be opened, fos stays null and print throws a
-                // NullPointerException instead of an IOException.
+                // If the file cannot be opened, fos stays null and print writes nothing.
                 this.fos = new FileOutputStream("debuglog.txt");
             }
             catch (FileNotFoundException)
@@ -47,6 +46,8 @@ namespace jp.mivalia.qualator.gpsutils
         {
             if (Log.instance == null)
                 Log.instance = new Log();
+            if (Log.instance.fos == null)
+                return;
             // A null message is written as the text null; each line ends with CRLF.
             msg = java.lang.String.valueOf((object)msg) + "\r\n";
             try
