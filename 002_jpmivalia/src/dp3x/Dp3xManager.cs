@@ -61,13 +61,19 @@ namespace jp.mivalia.dp3x {
                 fis.close();
                 // The sample buffer must be sized from the parsed header before any read, because
                 // every position below is computed in units of this size.
-                bufField = global::java.nio.ByteBuffer.allocate(header.geteFieldSize());
+                fieldSize = header.geteFieldSize();
+                bufField = global::java.nio.ByteBuffer.allocate(fieldSize);
                 bufField.order(global::java.nio.ByteOrder.LITTLE_ENDIAN);
                 if ((raf == null))
                 {
                     raf = new global::java.io.RandomAccessFile(this.file, "r");
                 }
                 int originAdr = header.getLogOrigineAddress();
+                // A log with no field yet ends at its header.
+                if ((originAdr >= raf.length()))
+                {
+                    return;
+                }
                 raf.seek(((long)(originAdr)));
                 if ((bufOrgine == null))
                 {
@@ -106,6 +112,8 @@ namespace jp.mivalia.dp3x {
                                 + " => " 
                                 + ((global::java.text.DateFormat)(this.sdf)).format(calEnd.getTime())));
                 }
+                // An append goes on from the last field, which it closes and links to the next.
+                this.fieldOrigine = new FieldOrigine(forg);
             }
             catch (global::System.Exception ex)
             {
@@ -279,9 +287,9 @@ namespace jp.mivalia.dp3x {
                 createNewField(ci);
             }
             diff = (ci.getLonX128() - fieldOrigine.orgCi.getLonX128());
-            // Longitude deltas from the origin must stay within ±32767. Latitude uses a narrower
-            // ±32512 limit below, so the two checks are not symmetric.
-            if (((diff > 32767L) 
+            // Longitude deltas from the origin must stay within -32767..32766, since 32767 (0x7FFF)
+            // marks an undefined value. Latitude uses a narrower ±32512 limit below.
+            if (((diff > 32766L) 
                         || (diff < -32767L)))
             {
                 log.debug("delta getLonX128 > 0x7fff createNewField");
@@ -947,6 +955,10 @@ namespace jp.mivalia.dp3x {
                             - ((long)(header.geteFieldSize())));
                 raf.seek(pos);
                 FieldOrigine forg = getFieldOrigine(pos);
+                if ((forg == null))
+                {
+                    return null;
+                }
                 if (!_readCrCarInfo(cians, forg))
                 {
                     return null;
