@@ -116,8 +116,8 @@ namespace jp.mivalia.socket {
 						}
 						this.parse(strArray[j]);
 					}
-				} else {
-					// Only the last incomplete line is kept; an earlier one is overwritten.
+				} else if (j == count - 1) {
+					// Only the last line can be incomplete and is kept; an earlier one is dropped.
 					this.m_restmsg = strArray[j];
 				}
 			}
@@ -156,9 +156,10 @@ namespace jp.mivalia.socket {
 					if (strArray[4].CompareTo("S") == 0) {
 						this.m_LatY128 *= -1;
 					}
-					// Knots to km/h times 10. Example: 74.30 kn gives 1376.
-					this.m_SpdKmhx10 = (short) (double.Parse(strArray[7], CultureInfo.InvariantCulture) * 1.852 * 10.0);
-					this.m_DirectionDeg = (short) double.Parse(strArray[8], CultureInfo.InvariantCulture);
+					// Knots to km/h times 10. Example: 74.30 kn gives 1376. An empty speed or course,
+					// as sent while standing, reads as 0.
+					this.m_SpdKmhx10 = (short) (double.Parse("0" + strArray[7], CultureInfo.InvariantCulture) * 1.852 * 10.0);
+					this.m_DirectionDeg = (short) double.Parse("0" + strArray[8], CultureInfo.InvariantCulture);
 					this.m_date = long.Parse(strArray[9], CultureInfo.InvariantCulture);
 					this.m_timex10 = (long) (double.Parse(Regex.Replace(strArray[1], "^0", ""), CultureInfo.InvariantCulture) * 10.0);
 					// Date is ddmmyy. Example: 050413 gives day 5, month 4, year 2013.
