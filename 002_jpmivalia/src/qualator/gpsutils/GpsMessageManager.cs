@@ -128,8 +128,8 @@ public class GpsMessageManager : java.lang.Object
             java.util.regex.Pattern pat = pattern;
             java.lang.CharSequence obj = java.lang.CharSequence.Cast(msgArray[i]);
             java.util.regex.Matcher matcher = pat.matcher(obj);
-            // Lines without a *XX marker are treated as incomplete. Every such line overwrites
-            // m_restmsg, so only the last one survives.
+            // A line without a *XX marker is kept as incomplete only when it is the last one; an
+            // earlier one is a whole line and is dropped.
             if (matcher.find())
             {
                 int checkSum = 0;
@@ -179,7 +179,7 @@ public class GpsMessageManager : java.lang.Object
                     mm0.Receive(msgArray[i]);
                 }
             }
-            else
+            else if (i == n - 1)
             {
                 m_restmsg = msgArray[i];
             }
