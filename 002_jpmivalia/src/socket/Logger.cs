@@ -27,9 +27,10 @@ public class Logger : java.lang.Object {
 		global::jp.mivalia.socket.Logger.instance /* instance */ = null;
 	}
 
+	[MethodImpl(MethodImplOptions.Synchronized)]
 	public static Logger getLogger()
 	{
-		// Created lazily on first call.
+		// Created lazily on first call, by one caller at a time.
 		if (global::jp.mivalia.socket.Logger.instance /* instance */ == null)
 		{
 			{
