@@ -265,13 +265,14 @@ public class Part002JobsTests
     {
         string dir = NewDir(), zip = Path.Combine(dir, "dump.zip"), dp3 = Path.Combine(dir, "mtk.mivalia");
         // The flash: a 0x210-byte header, 10 one-second records (UTC, VALID, LAT, LON, HEIGHT,
-        // SPEED, each followed by 2 bytes) going north at 36 km/h, then FF filler.
+        // SPEED, each followed by 2 bytes) going north at 36 km/h south of the equator, west of
+        // Greenwich and below sea level, then FF filler.
         var img = new MemoryStream();
         img.Write(new byte[0x210], 0, 0x210);
         var w = new BinaryWriter(img);
         for (int i = 0; i < 10; i++)
         {
-            w.Write(1714525200 + i); w.Write((ushort)2); w.Write(35.5 + i * 10 * UnitsPerMY / 460800); w.Write(139.5); w.Write(12.5f); w.Write(36f);
+            w.Write(1714525200 + i); w.Write((ushort)2); w.Write(-35.5 + i * 10 * UnitsPerMY / 460800); w.Write(-139.5); w.Write(-12.5f); w.Write(36f);
             w.Write((ushort)0x002A);
         }
         w.Write(Enumerable.Repeat((byte)0xFF, 32).ToArray());
@@ -293,12 +294,11 @@ public class Part002JobsTests
 
         Assert.Equal("00AABBCCDDEE", Encoding.ASCII.GetString(File.ReadAllBytes(dp3), 32, 12));
         var pts = ReadDp3(dp3);
-        // The last record (the last same-time group) is not written.
-        Assert.Equal(Enumerable.Range(0, 9).Select(i => 1714525200000L + 1000 * i), pts.Select(p => p[0]));
+        Assert.Equal(Enumerable.Range(0, 10).Select(i => 1714525200000L + 1000 * i), pts.Select(p => p[0]));
         for (int i = 0; i < pts.Length; i++)
         {
-            Assert.InRange(pts[i][1] - Lon128, -1, 1);
-            Assert.InRange(pts[i][2] - (Lat128 + 10 * i * UnitsPerMY), -1, 1);
+            Assert.InRange(pts[i][1] + Lon128, -1, 1);
+            Assert.InRange(pts[i][2] - (-Lat128 + 10 * i * UnitsPerMY), -1, 1);
             Assert.InRange(pts[i][3], 359, 360);   // km/h x 10, via knots
         }
     }
@@ -396,7 +396,7 @@ public class Part002JobsTests
         var rec = new MemoryStream();
         var w = new BinaryWriter(rec);
         w.Write(5L); w.Write(6); w.Write(7);
-        for (int i = 0; i < 7; i++) { w.Write(0xC000000000000000UL); w.Write((ushort)(16383 + i)); w.Write(new byte[6]); }   // 1.5 * 2^i
+        for (int i = 0; i < 7; i++) { w.Write(0xC000000000000000UL); w.Write((ushort)(16383 + i | (i == 6 ? 0x8000 : 0))); w.Write(new byte[6]); }   // 1.5 * 2^i, the last negative
         File.WriteAllBytes(bin, rec.ToArray().Concat(new byte[5]).ToArray());   // then a cut record
         File.WriteAllText(dbn, "DriftBox data file\r\ntime(3)\r\n[DATA]\r\n$");
         var console = Console.Out;
@@ -419,7 +419,7 @@ public class Part002JobsTests
             Environment.CurrentDirectory = cwd;
         }
         var lines = sw.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
-        Assert.Equal("5.000000 6.000000 7.000000 1.500000 3.000000 6.000000 12.000000 24.000000 48.000000 96.000000 ", lines[0]);
+        Assert.Equal("5.000000 6.000000 7.000000 1.500000 3.000000 6.000000 12.000000 24.000000 48.000000 -96.000000 ", lines[0]);
         Assert.Equal("DriftBox data file", lines[1]);
         Assert.Equal("time(3) >> 2:time(3),time,3", lines[2]);
         Assert.Matches(@"^\d+ \[INFO\]\tsaved$", lines[3]);

@@ -256,4 +256,139 @@ public class Part002Tests
         Assert.Equal(expected, Millis(new LaplaceAnalyzer(a)));
         Assert.Equal(expected, Millis(new LaplaceAnalyzer(b)));
     }
+
+    [Fact]
+    public void Dp3xReopenedTakesAppendedSamplesAndGetCurrentAnswersNullWithoutSamples()
+    {
+        string dir = NewDir();
+        ConvertStraight(dir, out var recs, out var dp3x);
+        long t = Utc(Day, recs[14].T) + 20000;
+        var mgr = new Dp3xManager(new java.io.File(dp3x));
+        var ci = new jp.mivalia.cr.model.CrCarInfo();
+        ci.setUnixtime(t); ci.setLonX128(Lon0 + 100); ci.setLatY128(Lat0 + 200); ci.setSpdKmh(20f);
+        mgr.append(ci);
+        mgr.close();
+        mgr = new Dp3xManager(new java.io.File(dp3x));
+        Assert.Equal(new long[] { Lon0 + 100, Lat0 + 200 }, new[] { mgr.getCurrent().getLonX128(), mgr.getCurrent().getLatY128() });
+        Assert.Equal(new long[] { t, Lon0 + 100, Lat0 + 200 }, new[] { mgr.GetCarInfoAtTime(t).getUnixtime(), mgr.GetCarInfoAtTime(t).getLonX128(), mgr.GetCarInfoAtTime(t).getLatY128() });
+        Assert.InRange(mgr.GetCarInfoAtTime(Utc(Day, recs[14].T)).getLatY128() - recs[14].Lat, -1, 1);
+        mgr.close();
+
+        // A new log with its header written but no sample yet.
+        var empty = new Dp3xManager(new java.io.File(Path.Combine(dir, "empty.dp3x")));
+        empty.appendHwId(Mac);
+        empty.appendFieldId(FieldDef.AF_BTGPS_LON());
+        empty.prepareHeader();
+        Assert.Null(empty.getCurrent());
+        empty.close();
+    }
+
+    [Fact]
+    public void Dp3CutShortInsideItsHeaderConvertsToALogWithoutFields()
+    {
+        string dir = NewDir(), dp3 = Path.Combine(dir, "cut.mivalia"), dp3x = Path.Combine(dir, "cut.dp3x");
+        WriteDp3(dp3, Straight(), 20240501, 0);
+        File.WriteAllBytes(dp3, File.ReadAllBytes(dp3).Take(100).ToArray());
+        Assert.True(System.Threading.Tasks.Task.Run(() => Dp3xManager.convertDp3ToDp3x(dp3, dp3x)).Wait(30000), "the conversion hangs");
+        var mgr = new Dp3xManager(new java.io.File(dp3x));
+        Assert.Equal(0, mgr.getFieldOrigineAry().size());
+        mgr.close();
+    }
+
+    static string Rmc(string body) => "$" + body + "*" + GpsMessageManager.GetCheckSum(body);
+
+    [Fact]
+    public void RmcSentencesCarryTwoDigitHoursAndFixesKeepValidTimes()
+    {
+        // 10:00:00.0 JST is 01:00:00.0 UTC, written with a leading zero.
+        string dp3 = Path.Combine(NewDir(), "run.mivalia");
+        WriteDp3(dp3, Straight(), 20240501, 0);
+        var parser = new Dp3BinParser(new java.io.FileInputStream(dp3));
+        parser.parseHeader();
+        Assert.StartsWith("$RMC,010000.0,A,", parser.readPointAsRmc());
+        parser.close();
+        var a = new AsGpsRmcLeaf(Rmc("GPRMC,010055.00,A,3530.0000,N,13930.0000,E,19.4,0.0,010524,,,A"));
+        Assert.StartsWith("$RMC,010055.0,A,", AsGpsRmcLeaf.toAsRmcString(a));
+
+        // Between 10:00:55 and 10:01:05 JST, 10:01:00 lies halfway.
+        var b = new AsGpsRmcLeaf(Rmc("GPRMC,010105.00,A,3530.1000,N,13930.0000,E,19.4,0.0,010524,,,A"));
+        var mid = AsGpsRmcLeaf.getIntermidiate(100100.0, a, b);
+        Assert.Equal(1001000, mid.m_timex10);
+        Assert.Equal((a.m_LatY128 + b.m_LatY128) / 2, mid.m_LatY128);
+
+        // Standing, with empty speed and course: the fix keeps its time and place.
+        string standing = Rmc("GPRMC,010000.00,A,3530.0000,N,13930.0000,E,,,010524,,,A");
+        var leaf = new AsGpsRmcLeaf(standing);
+        Assert.Equal(new long[] { 1000000, 240501, Utc(Day, 360000), Lat0, 0 }, new long[] { leaf.m_timex10, leaf.m_date, leaf.mMillis, leaf.m_LatY128, leaf.m_SpdKmhx10 });
+        var ci = Dp3xManager.parseCrCarInfo(standing + "\r\n");
+        Assert.Equal(new long[] { Utc(Day, 360000), Lon0, Lat0 }, new[] { ci.getUnixtime(), ci.getLonX128(), ci.getLatY128() });
+        Assert.Equal(0f, ci.getSpdKmh());
+    }
+
+    [Fact]
+    public void CarInfoLineReadsThePhoneValuesFromTheirColumnsWhateverFieldIsBad()
+    {
+        // time, lon, lat, speed, gx, gy, spodo, fuel, hv_accp, brake, shift, sd_sw, st_angle, ctrl_sp, yrs, tm, 9 phone values
+        string head = "1714525200000,64281600,16358400,{0},0.1,0.2,100.0,20.0,5.0,1,D,0,3.0,40.0,0.5,10:00:00,";
+        var ci = new jp.mivalia.cr.model.CrCarInfo(string.Format(head, "x") + "1,2,3,4,5,6,7,8,9");
+        Assert.Equal(16358400, ci.getLatY128());
+        Assert.Equal(new[] { 1f, 2f, 3f, 4f, 5f, 6f, 7f, 8f, 9f }, new[] { ci.getP_gx(), ci.getP_gy(), ci.getP_gz(),
+            ci.getP_ori_azi(), ci.getP_ori_pitch(), ci.getP_ori_roll(), ci.getP_gyro_x(), ci.getP_gyro_y(), ci.getP_gyro_z() });
+        // A phone value left empty keeps the values before it and drops the rest, as the first block does.
+        ci = new jp.mivalia.cr.model.CrCarInfo(string.Format(head, "36.0") + "1,2,,4,5,6,7,8,9");
+        Assert.Equal(36f, ci.getSpdKmh());
+        Assert.Equal(new[] { 1f, 2f, -1f, -1f }, new[] { ci.getP_gx(), ci.getP_gy(), ci.getP_gz(), ci.getP_ori_azi() });
+    }
+
+    [Fact]
+    public void HttpAnswerLongerThanOneReadIsReadWhole()
+    {
+        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        var http = new System.Net.HttpListener();
+        http.Prefixes.Add("http://localhost:" + port + "/");
+        http.Start();
+        try
+        {
+            var serve = System.Threading.Tasks.Task.Run(() =>
+            {
+                var ctx = http.GetContext();
+                byte[] body = Encoding.ASCII.GetBytes("pad=" + new string('x', 1100) + "\r\nuid=42");
+                ctx.Response.ContentLength64 = body.Length;
+                ctx.Response.OutputStream.Write(body, 0, body.Length);
+                ctx.Response.Close();
+            });
+            var client = new Dp3HttpClient();
+            client.poling(new[] { "http://localhost:" + port + "/poll" });
+            Assert.True(serve.Wait(10000));
+            Assert.Equal("42", client.getResponseByKey("uid"));
+            Assert.Equal(1100, client.getResponseByKey("pad").Length);
+        }
+        finally
+        {
+            http.Stop();
+        }
+    }
+
+    [Fact]
+    public void DebugLogThatCannotBeCreatedLeavesPrintHarmless()
+    {
+        string dir = NewDir(), cwd = Environment.CurrentDirectory;
+        Directory.CreateDirectory(Path.Combine(dir, "debuglog.txt"));   // the log's name is taken by a folder
+        var instance = typeof(Log).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        try
+        {
+            Environment.CurrentDirectory = dir;
+            instance.SetValue(null, null);
+            Log.print("lost");
+            Log.print("lost again");
+        }
+        finally
+        {
+            instance.SetValue(null, null);
+            Environment.CurrentDirectory = cwd;
+        }
+    }
 }
