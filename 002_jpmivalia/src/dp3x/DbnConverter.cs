@@ -204,97 +204,91 @@ public class DbnConverter : java.lang.Object
 			day = global::System.IO.File.GetLastWriteTimeUtc(filepath).Date;
 			lastTime = -1;
 			next = 0;
+			java.io.RandomAccessFile br = null;
 			try
 			{
-				java.io.RandomAccessFile br = new java.io.RandomAccessFile(@in, "r");
-				try
+				br = new java.io.RandomAccessFile(@in, "r");
+				String s;
+				while ((s = br.readLine()) != null)
 				{
-					String s;
-					while ((s = br.readLine()) != null)
+					String str1 = s;
+					// Header lines are echoed until a line that is exactly "[DATA]". Fields keep
+					// the order they appear in.
+					if (!java.lang.String.instancehelper_matches(str1, "\\[DATA\\]"))
 					{
-						String str1 = s;
-						// Header lines are echoed until a line that is exactly "[DATA]". Fields keep
-						// the order they appear in.
-						if (!java.lang.String.instancehelper_matches(str1, "\\[DATA\\]"))
 						{
+							java.lang.System.@out.print(str1);
+							day = headerDay(str1, day);
+							java.util.regex.Matcher m = keyPatter.matcher(java.lang.CharSequence.Cast(str1));
+							if (m.find() == true && m.groupCount() == 2)
 							{
-								java.lang.System.@out.print(str1);
-								day = headerDay(str1, day);
-								java.util.regex.Matcher m = keyPatter.matcher(java.lang.CharSequence.Cast(str1));
-								if (m.find() == true && m.groupCount() == 2)
 								{
-									{
-										java.lang.System.@out.print(" >> " + m.groupCount() + ":" + m.group(0) + "," + m.group(1) + "," + m.group(2));
-										jp.mivalia.dp3x.DbnConverter.ParseInfo parseInfo = new jp.mivalia.dp3x.DbnConverter.ParseInfo(this);
-										parseInfo.key /* key */ = m.group(1);
-										parseInfo.size /* size */ = java.lang.Integer.parseInt(m.group(2));
-										dataFormat.add((object)parseInfo);
-									}
+									java.lang.System.@out.print(" >> " + m.groupCount() + ":" + m.group(0) + "," + m.group(1) + "," + m.group(2));
+									jp.mivalia.dp3x.DbnConverter.ParseInfo parseInfo = new jp.mivalia.dp3x.DbnConverter.ParseInfo(this);
+									parseInfo.key /* key */ = m.group(1);
+									parseInfo.size /* size */ = java.lang.Integer.parseInt(m.group(2));
+									dataFormat.add((object)parseInfo);
 								}
-								java.lang.System.@out.println();
 							}
+							java.lang.System.@out.println();
 						}
-						else
+					}
+					else
+					{
 						{
+							break;
+						}
+					}
+				}
+				java.nio.ByteBuffer mByteBuffer1 = java.nio.ByteBuffer.allocate(1);
+				java.nio.ByteBuffer mByteBuffer5 = java.nio.ByteBuffer.allocate(2);
+				java.nio.ByteBuffer mByteBuffer3 = java.nio.ByteBuffer.allocate(4);
+				java.nio.ByteBuffer mByteBuffer4 = java.nio.ByteBuffer.allocate(4);
+				mByteBuffer1.order(java.nio.ByteOrder.BIG_ENDIAN);
+				mByteBuffer5.order(java.nio.ByteOrder.BIG_ENDIAN);
+				mByteBuffer3.order(java.nio.ByteOrder.BIG_ENDIAN);
+				mByteBuffer4.order(java.nio.ByteOrder.BIG_ENDIAN);
+				// Skips one byte after the marker line before the first field.
+				br.seek(br.getFilePointer() + 1);
+				int dataSize = 0;
+				for (int i = 0; i < dataFormat.size(); i++)
+				{
+					// For example, widths 1, 2 and 4 sum to 7.
+					dataSize += ((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i)).size /* size */;
+				}
+				// Records of the header's fields follow back to back up to the end of the file.
+				while (dataSize > 0 && br.getFilePointer() + dataSize <= br.length())
+				{
+				for (int i = 0; i < dataFormat.size(); i++)
+				{
+					{
+						double result = 0f;
+						switch (((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i)).size /* size */)
+						{
+							case 1:
 							{
+								result = read(mByteBuffer1, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
+								break;
+							}
+							case 2:
+							{
+								result = read(mByteBuffer5, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
+								break;
+							}
+							case 3:
+							{
+								result = read(mByteBuffer3, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
+								break;
+							}
+							case 4:
+							{
+								result = read(mByteBuffer4, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
 								break;
 							}
 						}
 					}
-					java.nio.ByteBuffer mByteBuffer1 = java.nio.ByteBuffer.allocate(1);
-					java.nio.ByteBuffer mByteBuffer5 = java.nio.ByteBuffer.allocate(2);
-					java.nio.ByteBuffer mByteBuffer3 = java.nio.ByteBuffer.allocate(4);
-					java.nio.ByteBuffer mByteBuffer4 = java.nio.ByteBuffer.allocate(4);
-					mByteBuffer1.order(java.nio.ByteOrder.BIG_ENDIAN);
-					mByteBuffer5.order(java.nio.ByteOrder.BIG_ENDIAN);
-					mByteBuffer3.order(java.nio.ByteOrder.BIG_ENDIAN);
-					mByteBuffer4.order(java.nio.ByteOrder.BIG_ENDIAN);
-					// Skips one byte after the marker line before the first field.
-					br.seek(br.getFilePointer() + 1);
-					int dataSize = 0;
-					for (int i = 0; i < dataFormat.size(); i++)
-					{
-						// For example, widths 1, 2 and 4 sum to 7.
-						dataSize += ((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i)).size /* size */;
-					}
-					// Records of the header's fields follow back to back up to the end of the file.
-					while (dataSize > 0 && br.getFilePointer() + dataSize <= br.length())
-					{
-					for (int i = 0; i < dataFormat.size(); i++)
-					{
-						{
-							double result = 0f;
-							switch (((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i)).size /* size */)
-							{
-								case 1:
-								{
-									result = read(mByteBuffer1, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
-									break;
-								}
-								case 2:
-								{
-									result = read(mByteBuffer5, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
-									break;
-								}
-								case 3:
-								{
-									result = read(mByteBuffer3, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
-									break;
-								}
-								case 4:
-								{
-									result = read(mByteBuffer4, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
-									break;
-								}
-							}
-						}
-					}
-					records.add(toCrCarInfo(dataFormat));
-					}
 				}
-				finally
-				{
-					br.close();
+				records.add(toCrCarInfo(dataFormat));
 				}
 			}
 			catch (java.io.FileNotFoundException e)
@@ -304,6 +298,13 @@ public class DbnConverter : java.lang.Object
 			catch (java.io.IOException e)
 			{
 				java.lang.Throwable.instancehelper_printStackTrace(e);
+			}
+			finally
+			{
+				if (br != null)
+				{
+					br.close();
+				}
 			}
 		}
 	}

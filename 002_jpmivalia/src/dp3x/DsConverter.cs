@@ -35,63 +35,64 @@ namespace jp.mivalia.dp3x {
 		/// <param name="filepath"> ログファイルのパス </param>
 		public virtual void parse(string filepath) {
 			File file = new File(filepath);
+			BufferedInputStream bufferedInputStream = null;
 			try {
-				BufferedInputStream bufferedInputStream = new BufferedInputStream(new FileInputStream(file));
-				try {
-					int truncated = 0;
-					while (true) {
-						// Each record is an 8-byte value, two 4-byte values, then seven
-						// extended-precision values.
-						double value = this.readbin(bufferedInputStream, 8);
-						if (value < 0.0) {
-							break;
-						}
-						java.lang.System.@out.print(java.lang.String.format("%f ", new object[] {java.lang.Double.valueOf(value)}));
-						value = this.readbin(bufferedInputStream, 4);
-						if (value < 0.0) {
-							break;
-						}
-						java.lang.System.@out.print(java.lang.String.format("%f ", new object[] {java.lang.Double.valueOf(value)}));
-						value = this.readbin(bufferedInputStream, 4);
-						if (value < 0.0) {
-							break;
-						}
-						java.lang.System.@out.print(java.lang.String.format("%f ", new object[] {java.lang.Double.valueOf(value)}));
-						for (int i = 0; i < 7; i++) {
-							double mantissa = this.readbin(bufferedInputStream, 8);
-							if (mantissa < 0.0) {
-								truncated = 1;
-								break;
-							}
-							double exponent = this.readbin(bufferedInputStream, 2);
-							if (exponent < 0.0) {
-								truncated = 1;
-								break;
-							}
-							// A 64-bit mantissa and a 16-bit field of the sign bit and an exponent with
-							// bias 16384; the extra 62 scales the integer mantissa into a fraction.
-							double converted = (exponent >= 32768.0 ? -mantissa : mantissa) * Math.Pow(2.0, exponent % 32768.0 - 16384.0 - 62.0);
-							java.lang.System.@out.print(java.lang.String.format("%f ", new object[] {java.lang.Double.valueOf(converted)}));
-							// Six padding bytes follow each value and are read but not printed.
-							value = this.readbin(bufferedInputStream, 6);
-							if (value < 0.0) {
-								truncated = 1;
-								break;
-							}
-						}
-						if (truncated != 0) {
-							// A record cut short ends output without a final newline.
-							break;
-						}
-						java.lang.System.@out.println();
+				bufferedInputStream = new BufferedInputStream(new FileInputStream(file));
+				int truncated = 0;
+				while (true) {
+					// Each record is an 8-byte value, two 4-byte values, then seven
+					// extended-precision values.
+					double value = this.readbin(bufferedInputStream, 8);
+					if (value < 0.0) {
+						break;
 					}
-				} finally {
-					bufferedInputStream.close();
+					java.lang.System.@out.print(java.lang.String.format("%f ", new object[] {java.lang.Double.valueOf(value)}));
+					value = this.readbin(bufferedInputStream, 4);
+					if (value < 0.0) {
+						break;
+					}
+					java.lang.System.@out.print(java.lang.String.format("%f ", new object[] {java.lang.Double.valueOf(value)}));
+					value = this.readbin(bufferedInputStream, 4);
+					if (value < 0.0) {
+						break;
+					}
+					java.lang.System.@out.print(java.lang.String.format("%f ", new object[] {java.lang.Double.valueOf(value)}));
+					for (int i = 0; i < 7; i++) {
+						double mantissa = this.readbin(bufferedInputStream, 8);
+						if (mantissa < 0.0) {
+							truncated = 1;
+							break;
+						}
+						double exponent = this.readbin(bufferedInputStream, 2);
+						if (exponent < 0.0) {
+							truncated = 1;
+							break;
+						}
+						// A 64-bit mantissa and a 16-bit field of the sign bit and an exponent with
+						// bias 16384; the extra 62 scales the integer mantissa into a fraction.
+						double converted = (exponent >= 32768.0 ? -mantissa : mantissa) * Math.Pow(2.0, exponent % 32768.0 - 16384.0 - 62.0);
+						java.lang.System.@out.print(java.lang.String.format("%f ", new object[] {java.lang.Double.valueOf(converted)}));
+						// Six padding bytes follow each value and are read but not printed.
+						value = this.readbin(bufferedInputStream, 6);
+						if (value < 0.0) {
+							truncated = 1;
+							break;
+						}
+					}
+					if (truncated != 0) {
+						// A record cut short ends output without a final newline.
+						break;
+					}
+					java.lang.System.@out.println();
 				}
 			} catch (FileNotFoundException e) {
 				e.printStackTrace();
 			} catch (IOException e) {
 				e.printStackTrace();
+			} finally {
+				if (bufferedInputStream != null) {
+					bufferedInputStream.close();
+				}
 			}
 		}
 	}

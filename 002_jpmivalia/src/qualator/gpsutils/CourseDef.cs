@@ -85,47 +85,41 @@ namespace jp.mivalia.qualator.gpsutils
 				dataindex[i] = ((java.lang.Integer)ci.Indices.get(i)).intValue();
 			}
 			int len = dataindex.Length - 1;
+			FileInputStream fis = null;
 			try
 			{
-				FileInputStream fis = new FileInputStream("l4j.dat");
-				try
+				fis = new FileInputStream("l4j.dat");
+				course = new int[len][][];
+				for (int i = 0; i < len; i++)
 				{
-					course = new int[len][][];
-					for (int i = 0; i < len; i++)
+					int start = dataindex[i];
+					int end = dataindex[i + 1];
+					// Each point is two 4-byte ints, so a 40-byte range holds 5 points; a
+					// remainder under 8 bytes is dropped.
+					int cin = (end - start) / 8;
+					course[i] = new int[cin][];
+					for (int k = 0; k < cin; k++)
 					{
-						int start = dataindex[i];
-						int end = dataindex[i + 1];
-						// Each point is two 4-byte ints, so a 40-byte range holds 5 points; a
-						// remainder under 8 bytes is dropped.
-						int cin = (end - start) / 8;
-						course[i] = new int[cin][];
-						for (int k = 0; k < cin; k++)
-						{
-							course[i][k] = new int[2];
-						}
-					}
-					// Segments are read one after another from the first offset, which assumes the
-					// ranges touch with no gaps between them.
-					fis.skip(dataindex[0]);
-					for (int i = 0; i < len; i++)
-					{
-						int start = dataindex[i];
-						int end = dataindex[i + 1];
-						int j = 0;
-						for (int m = start; m + 8 <= end; m += 8)
-						{
-							// ByteBuffer defaults to big-endian, so the file stores x then y as
-							// big-endian ints.
-							course[i][j][0] = readInt(fis);
-							course[i][j][1] = readInt(fis);
-							j++;
-						}
-						fis.skip((end - start) % 8);
+						course[i][k] = new int[2];
 					}
 				}
-				finally
+				// Segments are read one after another from the first offset, which assumes the
+				// ranges touch with no gaps between them.
+				fis.skip(dataindex[0]);
+				for (int i = 0; i < len; i++)
 				{
-					fis.close();
+					int start = dataindex[i];
+					int end = dataindex[i + 1];
+					int j = 0;
+					for (int m = start; m + 8 <= end; m += 8)
+					{
+						// ByteBuffer defaults to big-endian, so the file stores x then y as
+						// big-endian ints.
+						course[i][j][0] = readInt(fis);
+						course[i][j][1] = readInt(fis);
+						j++;
+					}
+					fis.skip((end - start) % 8);
 				}
 			}
 			catch (FileNotFoundException)
@@ -133,6 +127,13 @@ namespace jp.mivalia.qualator.gpsutils
 			}
 			catch (IOException)
 			{
+			}
+			finally
+			{
+				if (fis != null)
+				{
+					fis.close();
+				}
 			}
 			return course;
 		}
