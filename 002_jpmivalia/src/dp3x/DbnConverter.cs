@@ -204,9 +204,10 @@ public class DbnConverter : java.lang.Object
 			day = global::System.IO.File.GetLastWriteTimeUtc(filepath).Date;
 			lastTime = -1;
 			next = 0;
+			java.io.RandomAccessFile br = null;
 			try
 			{
-				java.io.RandomAccessFile br = new java.io.RandomAccessFile(@in, "r");
+				br = new java.io.RandomAccessFile(@in, "r");
 				String s;
 				while ((s = br.readLine()) != null)
 				{
@@ -289,7 +290,6 @@ public class DbnConverter : java.lang.Object
 				}
 				records.add(toCrCarInfo(dataFormat));
 				}
-				br.close();
 			}
 			catch (java.io.FileNotFoundException e)
 			{
@@ -298,6 +298,13 @@ public class DbnConverter : java.lang.Object
 			catch (java.io.IOException e)
 			{
 				java.lang.Throwable.instancehelper_printStackTrace(e);
+			}
+			finally
+			{
+				if (br != null)
+				{
+					br.close();
+				}
 			}
 		}
 	}

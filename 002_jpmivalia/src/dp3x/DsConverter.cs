@@ -35,8 +35,9 @@ namespace jp.mivalia.dp3x {
 		/// <param name="filepath"> ログファイルのパス </param>
 		public virtual void parse(string filepath) {
 			File file = new File(filepath);
+			BufferedInputStream bufferedInputStream = null;
 			try {
-				BufferedInputStream bufferedInputStream = new BufferedInputStream(new FileInputStream(file));
+				bufferedInputStream = new BufferedInputStream(new FileInputStream(file));
 				int truncated = 0;
 				while (true) {
 					// Each record is an 8-byte value, two 4-byte values, then seven
@@ -67,9 +68,9 @@ namespace jp.mivalia.dp3x {
 							truncated = 1;
 							break;
 						}
-						// A 64-bit mantissa and a 16-bit exponent with bias 16384; the extra 62
-						// scales the integer mantissa into a fraction.
-						double converted = mantissa * Math.Pow(2.0, exponent - 16384.0 - 62.0);
+						// A 64-bit mantissa and a 16-bit field of the sign bit and an exponent with
+						// bias 16384; the extra 62 scales the integer mantissa into a fraction.
+						double converted = (exponent >= 32768.0 ? -mantissa : mantissa) * Math.Pow(2.0, exponent % 32768.0 - 16384.0 - 62.0);
 						java.lang.System.@out.print(java.lang.String.format("%f ", new object[] {java.lang.Double.valueOf(converted)}));
 						// Six padding bytes follow each value and are read but not printed.
 						value = this.readbin(bufferedInputStream, 6);
@@ -84,11 +85,14 @@ namespace jp.mivalia.dp3x {
 					}
 					java.lang.System.@out.println();
 				}
-				bufferedInputStream.close();
 			} catch (FileNotFoundException e) {
 				e.printStackTrace();
 			} catch (IOException e) {
 				e.printStackTrace();
+			} finally {
+				if (bufferedInputStream != null) {
+					bufferedInputStream.close();
+				}
 			}
 		}
 	}

@@ -85,9 +85,10 @@ namespace jp.mivalia.qualator.gpsutils
 				dataindex[i] = ((java.lang.Integer)ci.Indices.get(i)).intValue();
 			}
 			int len = dataindex.Length - 1;
+			FileInputStream fis = null;
 			try
 			{
-				FileInputStream fis = new FileInputStream("l4j.dat");
+				fis = new FileInputStream("l4j.dat");
 				course = new int[len][][];
 				for (int i = 0; i < len; i++)
 				{
@@ -110,7 +111,7 @@ namespace jp.mivalia.qualator.gpsutils
 					int start = dataindex[i];
 					int end = dataindex[i + 1];
 					int j = 0;
-					for (int m = start; m < end; m += 8)
+					for (int m = start; m + 8 <= end; m += 8)
 					{
 						// ByteBuffer defaults to big-endian, so the file stores x then y as
 						// big-endian ints.
@@ -118,14 +119,21 @@ namespace jp.mivalia.qualator.gpsutils
 						course[i][j][1] = readInt(fis);
 						j++;
 					}
+					fis.skip((end - start) % 8);
 				}
-				fis.close();
 			}
 			catch (FileNotFoundException)
 			{
 			}
 			catch (IOException)
 			{
+			}
+			finally
+			{
+				if (fis != null)
+				{
+					fis.close();
+				}
 			}
 			return course;
 		}
