@@ -325,6 +325,35 @@ public class Part002JobsTests
     }
 
     [Fact]
+    public void PositionCalibrationNearMidnightTakesSlantedLinesInBothModesAndACrossingAtTheLogsEnd()
+    {
+        string dir = NewDir(), log = Path.Combine(dir, "run.mivalia"), csv = Path.Combine(dir, "pec.csv");
+        // As above from 00:03:55, with lines slanting at right angles to each other on the 1/128" grid: the first
+        // falling to the right, its centre on the road at 100 m (00:04:05), the second rising at 300 m (00:04:25),
+        // a third crossed by the log between its last two points; then a blank line.
+        WriteDp3(log, Enumerable.Range(0, 201).Select(i => new Rec { T = 2350 + 2 * i, Lon = (int)Math.Round(Lon128 + 5 * UnitsPerMX), Lat = (int)Math.Round(Lat128 + 2.0 * i * UnitsPerMY), Spd = 360 }).ToList(), 20240501, 0);
+        double h = 100 / UnitsPerMX, v = 100 / UnitsPerMY, y3 = 399 - 5 * v / h;
+        File.WriteAllText(csv, "1," + Deg(-h, 100 + v) + "," + Deg(h, 100 - v) + "\r\n0,00:04:04.4\r\n2," + Deg(-h, 300 - v) + "," + Deg(h, 300 + v) +
+            "\r\n0,00:04:24.4\r\n3," + Deg(-h, y3 - v) + "," + Deg(h, y3 + v) + "\r\n0,00:04:" + (y3 / 10 - 5.6).ToString("00.000", System.Globalization.CultureInfo.InvariantCulture) + "\r\n\r\n");
+        var before = ReadDp3(log);
+        foreach (bool circuit in new[] { false, true })
+        {
+            string outp = Path.Combine(dir, circuit + ".mivalia");
+            var lz = new LaplaceZero(log, outp, csv);
+            if (circuit) lz.doZeroCircuit(); else lz.doZero();
+            lz.saveCalibratedData();
+            var after = ReadDp3(outp);
+            // doZero moves the track from 5 s before the first line on; doZeroCircuit moves all of it by the first
+            // line's offset across it and the second's along it.
+            for (int i = 0; i < after.Length; i++)
+            {
+                Assert.InRange((after[i][1] - Lon128) / UnitsPerMX, circuit || i > 20 ? -0.5 : 4.5, circuit || i > 20 ? 0.5 : 5.5);
+                Assert.InRange((after[i][2] - before[i][2]) / UnitsPerMY, -0.5, 0.5);
+            }
+        }
+    }
+
+    [Fact]
     public void LiveLapTimerTimesLapsAndComparesWithTheBestLap()
     {
         string dir = NewDir();

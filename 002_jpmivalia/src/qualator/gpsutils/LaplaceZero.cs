@@ -368,10 +368,10 @@ namespace jp.mivalia.qualator.gpsutils
         /// <summary>
         /// Combines two offsets using the direction of holder's reference line. The part of
         /// holder's offset across the line is kept, and the part along the line is taken from
-        /// helper. θ is the line's angle from the lon axis, with both deltas taken as absolute
-        /// values, so θ lies in [0, π/2]. sin²θ, cos²θ and ½·sin2θ are the terms of the projection
-        /// onto the unit vector (cosθ, sinθ). Example: θ = 0 keeps holder's lat offset and helper's
-        /// lon offset.
+        /// helper. θ is the line's angle from the lon axis, negative for a line falling to the
+        /// right; the terms do not change when θ turns by π, so either end may come first. sin²θ,
+        /// cos²θ and ½·sin2θ are the terms of the projection onto the unit vector (cosθ, sinθ).
+        /// Example: θ = 0 keeps holder's lat offset and helper's lon offset.
         /// </summary>
         private DiffHolder updateDiffHolderByHelperInfo(DiffHolder holder, DiffHolder helper)
         {
@@ -381,10 +381,10 @@ namespace jp.mivalia.qualator.gpsutils
             }
 
             var num3 = Math.Atan2(
-                Math.Abs(DiffHolder.ReadPec(holder).mLatY1_128 -
-                         DiffHolder.ReadPec(holder).mLatY2_128),
-                Math.Abs(DiffHolder.ReadPec(holder).mLonX1_128 -
-                         DiffHolder.ReadPec(holder).mLonX2_128));
+                DiffHolder.ReadPec(holder).mLatY1_128 -
+                DiffHolder.ReadPec(holder).mLatY2_128,
+                DiffHolder.ReadPec(holder).mLonX1_128 -
+                DiffHolder.ReadPec(holder).mLonX2_128);
             var num4 = DiffHolder.ReadDiffLonX128(holder) * Math.Pow(Math.Sin(num3), 2.0) -
                        0.5 * DiffHolder.ReadDiffLatY128(holder) * Math.Sin(2.0 * num3);
             var num5 = DiffHolder.ReadDiffLatY128(holder) * Math.Pow(Math.Cos(num3), 2.0) -
@@ -691,9 +691,10 @@ namespace jp.mivalia.qualator.gpsutils
                     AsGpsRmcLeaf asGpsRmcLeaf3 = null;
                     AsGpsRmcLeaf asGpsRmcLeaf4 = null;
                     // If the reference time is at or after the computed crossing, the search goes
-                    // forward from i. Otherwise it goes backward from i+1. Either way it looks for
-                    // the pair of points whose times, divided by 10, enclose the reference time.
-                    // If no pair is found, both stay null.
+                    // forward from i. Otherwise it goes backward from i, since a reference time
+                    // before the crossing cannot lie after point i+1. Either way it looks for the
+                    // pair of points whose times, divided by 10, enclose the reference time. If no
+                    // pair is found, both stay null.
                     if (num5 >= d.doubleValue())
                     {
                         for (var k = i; k < m_RmcArray.size() - 1; k++)
@@ -712,7 +713,7 @@ namespace jp.mivalia.qualator.gpsutils
                     }
                     else
                     {
-                        for (var num6 = i + 1; num6 > 0; num6 += -1)
+                        for (var num6 = i; num6 > 0; num6 += -1)
                         {
                             asGpsRmcLeaf3 = (AsGpsRmcLeaf)m_RmcArray.get(num6);
                             asGpsRmcLeaf4 = (AsGpsRmcLeaf)m_RmcArray.get(num6 + 1);
@@ -769,8 +770,9 @@ namespace jp.mivalia.qualator.gpsutils
                                 (int)(pecCalibrateData.pec.mLatYC_128 -
                                       intermidiate.getLatY128());
                             // Offsets are interpolated only between crossings less than 300 s
-                            // apart. Otherwise this crossing only becomes the new starting point.
-                            if (num7 - num2 < 300.0)
+                            // apart. Otherwise, and at the first crossing, this crossing only
+                            // becomes the new starting point.
+                            if (num != -1 && num7 - num2 < 300.0)
                             {
                                 calibrate(num, i, num3, num4, num8, num9);
                             }
@@ -919,7 +921,7 @@ namespace jp.mivalia.qualator.gpsutils
                     }
                     else
                     {
-                        for (var num4 = i + 1; num4 > 0; num4 += -1)
+                        for (var num4 = i; num4 > 0; num4 += -1)
                         {
                             asGpsRmcLeaf3 = (AsGpsRmcLeaf)m_RmcArray.get(num4);
                             asGpsRmcLeaf4 = (AsGpsRmcLeaf)m_RmcArray.get(num4 + 1);

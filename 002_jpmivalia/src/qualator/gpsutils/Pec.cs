@@ -154,7 +154,7 @@ namespace jp.mivalia.qualator.gpsutils
 			if (isDvp)
 			{
 				// Splits off only the leading id so the remaining text is parsed as an ordinary
-				// marker line; a line with no comma leaves ss[1] out of range.
+				// marker line; a line with no comma sets no points.
 				string[] ss = pec.Split(new[] { ',' }, 2);
 				try
 				{
@@ -164,7 +164,7 @@ namespace jp.mivalia.qualator.gpsutils
 				{
 					mPecId = -1;
 				}
-				setPecByString(ss[1]);
+				setPecByString(ss.Length > 1 ? ss[1] : null);
 
 			}
 			else
