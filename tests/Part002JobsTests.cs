@@ -380,6 +380,8 @@ public class Part002JobsTests
         Assert.Equal(2, laps.Count);
         Assert.All(laps, l => Assert.InRange(l, 31.3, 31.5));
         Assert.Matches(@"prog: [\d.]+ / time: 31\.\d{3} / dif: [+-]", status.Last());
+        // Each lap at the best lap's pace trails its point at the same elapsed time by under a fix, whatever the heading.
+        Assert.All(status.Where(st => st.Contains("dif:")), st => Assert.Matches(@"dif: \+0\.\d -?\d", st));
     }
 
     class Recorder : GpsCommand

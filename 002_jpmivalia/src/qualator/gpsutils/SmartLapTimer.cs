@@ -144,7 +144,8 @@ namespace jp.mivalia.qualator.gpsutils
 			else
 			{
 				// The outer branches handle the window crossing the 180/-180 boundary, e.g.
-				// heading 135 accepts bearings above 45 or below -135.
+				// heading 135 accepts bearings above 45 or below -135, and heading -135 bearings
+				// below -45 or above 135.
 				if (depCur > 90)
 				{
 					if ((depCur - 90 < depBest) || (depBest < - 270 + depCur))
@@ -154,7 +155,7 @@ namespace jp.mivalia.qualator.gpsutils
 				}
 				if (depCur < - 90)
 				{
-					if ((depCur + 90 < depBest) || (depBest < 270 + depCur))
+					if ((depBest < depCur + 90) || (270 + depCur < depBest))
 					{
 						isDelay = false;
 					}
@@ -258,8 +259,8 @@ namespace jp.mivalia.qualator.gpsutils
 			mPreRmc.loadFromRandomAccessFile(mRmc.getIndex());
 			mRmc.loadFromRandomAccessFile(iRmcLength - 1);
 			mPecLength = (double) (getNearestPec(mWorkPec));
-			// mChataringAvoid stays set until the nearest-point distance is negative, so one pass
-			// through a point counts once.
+			// mChataringAvoid skips the crossing test for the fix after a crossing, whose segment
+			// starts at the crossing's end fix, so one pass through a point counts once.
 			if ((mPecLength >= 0) && (! mChataringAvoid))
 			{
 				mWorkPec.getCrossTime(mPreRmc, mRmc);
@@ -293,8 +294,9 @@ namespace jp.mivalia.qualator.gpsutils
 					{
 						mCrossedPecAry.add(p);
 						crossedPecIndex++;
-						// A new circuit lap restarts the best-lap comparison.
+						// A new circuit lap restarts the best-lap comparison and its elapsed time.
 						mBestTimeProgressOfs = - 1;
+						mProgTime = 0;
 					}
 					
 					if (crossedPecIndex > 1)
