@@ -208,7 +208,8 @@ public class Part002JobsTests
     public void ShareUploadSendsTheRunsZipAndFieldsToTheShareServer()
     {
         string dir = NewDir(), store = Path.Combine(dir, "store"), cwd = Environment.CurrentDirectory;
-        string log = WriteCircuit(dir);
+        string log = WriteCircuit(dir), log2 = Path.Combine(dir, "later.mivalia");
+        WriteDp3(log2, Circuit().Select(r => { r.T += 36000; return r; }).ToList(), 20240501, 0);   // an hour later
         var server = Process.Start(new ProcessStartInfo("mono", "\"" + RepoFile("stubs/sharelog/bin/Debug/ShareLog.exe") + "\" \"" + store + "\"")
             { UseShellExecute = false, RedirectStandardOutput = true });
         try
@@ -219,6 +220,9 @@ public class Part002JobsTests
             var share = ShareInfoMgr.getInstance();
             share.setUserId("tester");
             share.setNewQueue(log);
+            // The second log is queued while the worker works on the first.
+            for (int i = 0; i < 600 && !File.Exists(Path.ChangeExtension(log, ".dp3x")); i++) System.Threading.Thread.Sleep(20);
+            share.setNewQueue(log2);
             share.waitWorkerJoin();
         }
         finally
@@ -227,20 +231,24 @@ public class Part002JobsTests
             server.Kill();
             server.WaitForExit();
         }
-        // One run: its fields and its zip, stored under unixtime.lonx128.laty128.md5.
-        string txt = Directory.GetFiles(store, "*.txt").Single();
-        var f = File.ReadAllLines(txt).Select(l => l.Split('=')).ToDictionary(a => a[0], a => a[1]);
-        Assert.Equal(Path.GetFileNameWithoutExtension(txt), string.Join(".", f["unixtime"], f["lonx128"], f["laty128"], f["md5"]));
-        Assert.Equal("tester", f["id"]);
-        Assert.Equal("testpark", f["poi"]);
-        Assert.Equal("3", f["lapnum"]);
-        Assert.InRange(int.Parse(f["lapx1000"]), 31000, 32000);   // a 628 m lap at 72 km/h
-        Assert.Equal(((int)((int.Parse(f["lonx128"]) + int.Parse(f["laty128"])) / 3.73)).ToString(), f["upkey"]);
-        string name = Path.GetFileNameWithoutExtension(txt);
-        using (var z = ZipFile.OpenRead(Path.ChangeExtension(txt, ".zip")))
-            Assert.Equal(new[] { ".1.dp3x", ".2.dp3x", ".3.dp3x", ".dp3x", ".js", "index.html" },
-                z.Entries.Select(e => e.FullName.Substring(name.Length)).OrderBy(e => e, StringComparer.Ordinal));
-        Assert.Equal(new[] { name + ".zip" }, Directory.GetFiles(dir, name + "*").Select(Path.GetFileName));   // zipped files are removed
+        // One run of each log, an hour apart: its fields and its zip, stored under unixtime.lonx128.laty128.md5.
+        var txts = Directory.GetFiles(store, "*.txt");
+        Assert.Equal(2, txts.Length);
+        foreach (string txt in txts)
+        {
+            var f = File.ReadAllLines(txt).Select(l => l.Split('=')).ToDictionary(a => a[0], a => a[1]);
+            Assert.Equal(Path.GetFileNameWithoutExtension(txt), string.Join(".", f["unixtime"], f["lonx128"], f["laty128"], f["md5"]));
+            Assert.Equal("tester", f["id"]);
+            Assert.Equal("testpark", f["poi"]);
+            Assert.Equal("3", f["lapnum"]);
+            Assert.InRange(int.Parse(f["lapx1000"]), 31000, 32000);   // a 628 m lap at 72 km/h
+            Assert.Equal(((int)((int.Parse(f["lonx128"]) + int.Parse(f["laty128"])) / 3.73)).ToString(), f["upkey"]);
+            string name = Path.GetFileNameWithoutExtension(txt);
+            using (var z = ZipFile.OpenRead(Path.ChangeExtension(txt, ".zip")))
+                Assert.Equal(new[] { ".1.dp3x", ".2.dp3x", ".3.dp3x", ".dp3x", ".js", "index.html" },
+                    z.Entries.Select(e => e.FullName.Substring(name.Length)).OrderBy(e => e, StringComparer.Ordinal));
+            Assert.Equal(new[] { name + ".zip" }, Directory.GetFiles(dir, name + "*").Select(Path.GetFileName));   // zipped files are removed
+        }
     }
 
     [Fact]

@@ -8,7 +8,7 @@ namespace java.util
 
     public interface Iterator { bool hasNext(); object next(); }
     public interface Collection { }
-    public interface List : Collection { bool add(object o); Iterator iterator(); }
+    public interface List : Collection { bool add(object o); object get(int i); int size(); Iterator iterator(); }
     public interface Set : Collection { Iterator iterator(); }
     public interface Map { object put(object k, object v); }
     public interface Comparator { int compare(object o1, object o2); bool equals(object obj); }
@@ -16,22 +16,25 @@ namespace java.util
     public class ArrayList : java.lang.Object, List
     {
         internal G.List<object> l = new G.List<object>();
+        int modCount;   // as in Java, an iterator fails once the list is added to or removed from under it
         public ArrayList() { }
         public ArrayList(Collection c) { l.AddRange(((ArrayList)c).l); }
-        public virtual bool add(object o) { l.Add(o); return true; }
+        public virtual bool add(object o) { l.Add(o); modCount++; return true; }
         public virtual object get(int i) => i >= 0 && i < l.Count ? l[i] : throw new java.lang.IndexOutOfBoundsException("Index: " + i + ", Size: " + l.Count);
         public virtual int size() => l.Count;
-        public virtual void clear() => l.Clear();
-        public virtual object remove(int i) { object o = get(i); l.RemoveAt(i); return o; }
+        public virtual void clear() { l.Clear(); modCount++; }
+        public virtual object remove(int i) { object o = get(i); l.RemoveAt(i); modCount++; return o; }
         public virtual Iterator iterator() => new It(this);
         sealed class It : Iterator
         {
-            readonly ArrayList a; int i;
-            internal It(ArrayList a) { this.a = a; }
+            readonly ArrayList a; readonly int mod; int i;
+            internal It(ArrayList a) { this.a = a; mod = a.modCount; }
             public bool hasNext() => i < a.size();
-            public object next() => a.get(i++);
+            public object next() => a.modCount == mod ? a.get(i++) : throw new ConcurrentModificationException();
         }
     }
+
+    public class ConcurrentModificationException : java.lang.RuntimeException { }
 
     // Collections.synchronizedList: a view of the same elements whose calls are locked.
     internal sealed class SyncList : ArrayList

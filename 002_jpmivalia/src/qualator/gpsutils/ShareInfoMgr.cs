@@ -194,12 +194,12 @@ namespace jp.mivalia.qualator.gpsutils
 
 			public override void run()
 			{
-                // The iterator of a synchronized list is not locked, so a path added by
-                // setNewQueue while this loop runs can disturb the iteration.
-                java.util.Iterator it = ShareInfoMgr.GetFileQueue(this.owner).iterator();
-				while (it.hasNext())
+                // The queue is read by index, since setNewQueue may add a path while this loop
+                // runs; each added path is taken in turn.
+                java.util.List queue = ShareInfoMgr.GetFileQueue(this.owner);
+				for (int i = 0; i < queue.size(); i++)
 				{
-                    string fname = (string)it.next();
+                    string fname = (string)queue.get(i);
 					string fid = this.getFileId(fname);
 					if (!this.isHostActive())
 					{
