@@ -153,43 +153,90 @@ public class Part002JobsTests
     [Fact]
     public void ReportGivesJsIndexAndPdfWithCourseFigureAndGraphsOnThePage()
     {
-        string dir = NewDir(), cwd = Environment.CurrentDirectory, dp3x = Path.Combine(dir, "circuit.dp3x");
+        string dir = NewDir(), cwd = Environment.CurrentDirectory;
+        WriteCircuit(dir);
+        // A log that starts and ends moving is lapped data: its report has the real best lap alone, with no best-best.
+        WriteDp3(Path.Combine(dir, "lapped.mivalia"), Circuit().Skip(25).Take(943).ToList(), 20240501, 0);
         try
         {
-            Dp3xManager.convertDp3ToDp3x(WriteCircuit(dir), dp3x);
+            Environment.CurrentDirectory = dir;
+            foreach (string log in new[] { "circuit", "lapped" })
+            {
+                string dp3x = Path.Combine(dir, log + ".dp3x");
+                Dp3xManager.convertDp3ToDp3x(Path.Combine(dir, log + ".mivalia"), dp3x);
+                var la = new LaplaceAnalyzer(dp3x);
+                la.setIsColor(true);
+                la.splitDp3ByStopAndGo(20, 20);
+                LaplaceAnalyzer.writeResultToFile(la);
+                string prefix = (string)la.getOutputBaseNames().get(0);
+                Assert.StartsWith("//20110707-01\r\nfunction rundata() { return [[\"" + log + "(best)\",[[", File.ReadAllText(prefix + ".js"));
+                Assert.Contains("function laptimes() { return [\r\n[\"" + log + "\",", File.ReadAllText(prefix + ".js"));
+                Assert.Equal(log == "circuit", File.ReadAllText(prefix + ".js").Contains("(best-best)"));
+                Assert.Contains(prefix + ".js", File.ReadAllText(prefix + "index.html"));
+
+                byte[] pdf = File.ReadAllBytes(prefix + ".pdf");
+                string raw = Encoding.GetEncoding(28591).GetString(pdf);
+                Assert.StartsWith("%PDF", raw);
+                Assert.Contains("/HeiseiKakuGo-W5", raw);
+                Assert.Contains("/UniJIS-UCS2-H", raw);
+                // Every text and path point lies on its page: the course figure (timing lines in red,
+                // run lines) and the four graphs, then the lap tables.
+                var reader = new iTextSharp.text.pdf.PdfReader(pdf);
+                var labels = new List<string>();
+                bool redLines = false;
+                for (int p = 1; p <= reader.NumberOfPages; p++)
+                {
+                    string c = Encoding.GetEncoding(28591).GetString(reader.GetPageContent(p));
+                    redLines |= c.Contains("1 0.50196 0.50196 RG");
+                    labels.AddRange(Regex.Matches(c, @"\(([A-Za-z][^)]*)\)Tj").Cast<Match>().Select(m => m.Groups[1].Value));
+                    foreach (Match m in Regex.Matches(c, @"(-?[\d.]+) (-?[\d.]+) (?:m|l|Tm)\b"))
+                    {
+                        Assert.InRange(double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 595.3);
+                        Assert.InRange(double.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 842);
+                    }
+                }
+                Assert.True(redLines);
+                Assert.Equal(new[] { "Lat.[G]", "Lon.[G]", "Runtime [sec]", "Speed [km/h]" }, labels.Distinct().OrderBy(l => l, StringComparer.Ordinal));
+            }
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+        }
+    }
+
+    [Fact]
+    public void ReportOfEachRunHoldsThatRunAndComparesWithTheCoursesHistory()
+    {
+        string dir = NewDir(), cwd = Environment.CurrentDirectory, dp3x = Path.Combine(dir, "two.dp3x");
+        // Two sessions one after the other, each ending in a 30 s stop: two runs. With history, the second run is
+        // compared with the course's previous and best runs, both the first.
+        var c = Circuit();
+        WriteDp3(Path.Combine(dir, "two.mivalia"), c.Concat(c.Select(r => { r.T += 2 * c.Count; return r; })).ToList(), 20240501, 0);
+        WritePoiDat(dir, "testpark", CpLon, CpLat);
+        Dp3xManager.convertDp3ToDp3x(Path.Combine(dir, "two.mivalia"), dp3x);
+        try
+        {
             Environment.CurrentDirectory = dir;
             var la = new LaplaceAnalyzer(dp3x);
             la.setIsColor(true);
+            la.setIsHisoryEnable(true);
             la.splitDp3ByStopAndGo(20, 20);
             LaplaceAnalyzer.writeResultToFile(la);
-            string prefix = (string)la.getOutputBaseNames().get(0);
-            Assert.StartsWith("//20110707-01\r\nfunction rundata() { return [[\"circuit(best)\",[[", File.ReadAllText(prefix + ".js"));
-            Assert.Contains("function laptimes() { return [\r\n[\"circuit\",", File.ReadAllText(prefix + ".js"));
-            Assert.Contains(prefix + ".js", File.ReadAllText(prefix + "index.html"));
-
-            byte[] pdf = File.ReadAllBytes(prefix + ".pdf");
-            string raw = Encoding.GetEncoding(28591).GetString(pdf);
-            Assert.StartsWith("%PDF", raw);
-            Assert.Contains("/HeiseiKakuGo-W5", raw);
-            Assert.Contains("/UniJIS-UCS2-H", raw);
-            // Every text and path point lies on its page: the course figure (timing lines in red,
-            // run lines) and the four graphs, then the lap tables.
-            var reader = new iTextSharp.text.pdf.PdfReader(pdf);
-            var labels = new List<string>();
-            bool redLines = false;
-            for (int p = 1; p <= reader.NumberOfPages; p++)
+            var prefixes = la.getOutputBaseNames();
+            Assert.Equal(2, prefixes.size());
+            for (int i = 0; i < 2; i++)
             {
-                string c = Encoding.GetEncoding(28591).GetString(reader.GetPageContent(p));
-                redLines |= c.Contains("1 0.50196 0.50196 RG");
-                labels.AddRange(Regex.Matches(c, @"\(([A-Za-z][^)]*)\)Tj").Cast<Match>().Select(m => m.Groups[1].Value));
-                foreach (Match m in Regex.Matches(c, @"(-?[\d.]+) (-?[\d.]+) (?:m|l|Tm)\b"))
-                {
-                    Assert.InRange(double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 595.3);
-                    Assert.InRange(double.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 842);
-                }
+                string js = File.ReadAllText(prefixes.get(i) + ".js");
+                Assert.Single(Regex.Matches(js, "function rundata"));
+                Assert.Equal(i == 0 ? new[] { "two(best)", "two(best-best)" } : new[] { "two(best)", "two(best-best)", "前回(best)", "ベスト(best)" },
+                    Regex.Matches(js.Remove(js.IndexOf("function laptimes")), @"\[""([^""]*)"",\[\[").Cast<Match>().Select(m => m.Groups[1].Value));
+                byte[] pdf = File.ReadAllBytes(prefixes.get(i) + ".pdf");
+                Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf));
+                // The compared runs' lines are drawn in the third and fourth colours.
+                string page = Encoding.GetEncoding(28591).GetString(new iTextSharp.text.pdf.PdfReader(pdf).GetPageContent(1));
+                Assert.Equal(i == 1, page.Contains("0.75294 0 0 RG") && page.Contains("0.37255 0.28627 0.47843 RG"));
             }
-            Assert.True(redLines);
-            Assert.Equal(new[] { "Lat.[G]", "Lon.[G]", "Runtime [sec]", "Speed [km/h]" }, labels.Distinct().OrderBy(l => l, StringComparer.Ordinal));
         }
         finally
         {

@@ -752,8 +752,6 @@ public class LaplaceAnalyzer : Object
     public static void writeResultToFile(ArrayList anaArray)
     {
         OutputStreamWriter fw = null;
-        StringBuilder bufForRmc = new StringBuilder();
-        StringBuilder bufForLap = new StringBuilder();
         try
         {
             LaplaceAnalyzer firstAna = (LaplaceAnalyzer)anaArray.get(0);
@@ -763,6 +761,8 @@ public class LaplaceAnalyzer : Object
             // first run, and only when the course names match.
             for (int index = 0; index < anaRes.mResultHolderAry.size(); index++)
             {
+                StringBuilder bufForRmc = new StringBuilder();
+                StringBuilder bufForLap = new StringBuilder();
                 ResultHolder aRes = (ResultHolder)anaRes.mResultHolderAry.get(index);
                 ResultHelper lastResultHelper = aRes.resultHelpter;
                 String prefix = aRes.mFileNamePrefix;

@@ -210,7 +210,7 @@ namespace jp.mivalia.qualator.gpsutils
 			try
 			{
 				// The whole PDF is built in memory and only copied to os when the document closes;
-				// any exception leaves os untouched.
+				// any exception is printed and leaves os untouched.
 				Document document = getPdfWriter("checkout");
 
                 Font font32white = getFont(16, FONT_GOSICK, 0, 0, 0);
@@ -223,8 +223,9 @@ namespace jp.mivalia.qualator.gpsutils
 				drawGraph(document);
 				writeDocument(os, document);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				java.lang.Throwable.instancehelper_printStackTrace(e);
 			}
         }
 
@@ -654,8 +655,10 @@ namespace jp.mivalia.qualator.gpsutils
 
             cb.setRGBColorFill(0, 0, 0);
 
-            float _maxGridForRuntime = -100000000;
-            float _minGridForRuntime = 100000000;
+            // The range starts at 0, the reference line's runtime, so it also holds when the
+            // reference is the only line.
+            float _maxGridForRuntime = 0;
+            float _minGridForRuntime = 0;
 
             // The first line (the real best lap) is the reference; the others get a runtime gap
             // against it, and the reference itself keeps runtime 0.
