@@ -153,43 +153,90 @@ public class Part002JobsTests
     [Fact]
     public void ReportGivesJsIndexAndPdfWithCourseFigureAndGraphsOnThePage()
     {
-        string dir = NewDir(), cwd = Environment.CurrentDirectory, dp3x = Path.Combine(dir, "circuit.dp3x");
+        string dir = NewDir(), cwd = Environment.CurrentDirectory;
+        WriteCircuit(dir);
+        // A log that starts and ends moving is lapped data: its report has the real best lap alone, with no best-best.
+        WriteDp3(Path.Combine(dir, "lapped.mivalia"), Circuit().Skip(25).Take(943).ToList(), 20240501, 0);
         try
         {
-            Dp3xManager.convertDp3ToDp3x(WriteCircuit(dir), dp3x);
+            Environment.CurrentDirectory = dir;
+            foreach (string log in new[] { "circuit", "lapped" })
+            {
+                string dp3x = Path.Combine(dir, log + ".dp3x");
+                Dp3xManager.convertDp3ToDp3x(Path.Combine(dir, log + ".mivalia"), dp3x);
+                var la = new LaplaceAnalyzer(dp3x);
+                la.setIsColor(true);
+                la.splitDp3ByStopAndGo(20, 20);
+                LaplaceAnalyzer.writeResultToFile(la);
+                string prefix = (string)la.getOutputBaseNames().get(0);
+                Assert.StartsWith("//20110707-01\r\nfunction rundata() { return [[\"" + log + "(best)\",[[", File.ReadAllText(prefix + ".js"));
+                Assert.Contains("function laptimes() { return [\r\n[\"" + log + "\",", File.ReadAllText(prefix + ".js"));
+                Assert.Equal(log == "circuit", File.ReadAllText(prefix + ".js").Contains("(best-best)"));
+                Assert.Contains(prefix + ".js", File.ReadAllText(prefix + "index.html"));
+
+                byte[] pdf = File.ReadAllBytes(prefix + ".pdf");
+                string raw = Encoding.GetEncoding(28591).GetString(pdf);
+                Assert.StartsWith("%PDF", raw);
+                Assert.Contains("/HeiseiKakuGo-W5", raw);
+                Assert.Contains("/UniJIS-UCS2-H", raw);
+                // Every text and path point lies on its page: the course figure (timing lines in red,
+                // run lines) and the four graphs, then the lap tables.
+                var reader = new iTextSharp.text.pdf.PdfReader(pdf);
+                var labels = new List<string>();
+                bool redLines = false;
+                for (int p = 1; p <= reader.NumberOfPages; p++)
+                {
+                    string c = Encoding.GetEncoding(28591).GetString(reader.GetPageContent(p));
+                    redLines |= c.Contains("1 0.50196 0.50196 RG");
+                    labels.AddRange(Regex.Matches(c, @"\(([A-Za-z][^)]*)\)Tj").Cast<Match>().Select(m => m.Groups[1].Value));
+                    foreach (Match m in Regex.Matches(c, @"(-?[\d.]+) (-?[\d.]+) (?:m|l|Tm)\b"))
+                    {
+                        Assert.InRange(double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 595.3);
+                        Assert.InRange(double.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 842);
+                    }
+                }
+                Assert.True(redLines);
+                Assert.Equal(new[] { "Lat.[G]", "Lon.[G]", "Runtime [sec]", "Speed [km/h]" }, labels.Distinct().OrderBy(l => l, StringComparer.Ordinal));
+            }
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+        }
+    }
+
+    [Fact]
+    public void ReportOfEachRunHoldsThatRunAndComparesWithTheCoursesHistory()
+    {
+        string dir = NewDir(), cwd = Environment.CurrentDirectory, dp3x = Path.Combine(dir, "two.dp3x");
+        // Two sessions one after the other, each ending in a 30 s stop: two runs. With history, the second run is
+        // compared with the course's previous and best runs, both the first.
+        var c = Circuit();
+        WriteDp3(Path.Combine(dir, "two.mivalia"), c.Concat(c.Select(r => { r.T += 2 * c.Count; return r; })).ToList(), 20240501, 0);
+        WritePoiDat(dir, "testpark", CpLon, CpLat);
+        Dp3xManager.convertDp3ToDp3x(Path.Combine(dir, "two.mivalia"), dp3x);
+        try
+        {
             Environment.CurrentDirectory = dir;
             var la = new LaplaceAnalyzer(dp3x);
             la.setIsColor(true);
+            la.setIsHisoryEnable(true);
             la.splitDp3ByStopAndGo(20, 20);
             LaplaceAnalyzer.writeResultToFile(la);
-            string prefix = (string)la.getOutputBaseNames().get(0);
-            Assert.StartsWith("//20110707-01\r\nfunction rundata() { return [[\"circuit(best)\",[[", File.ReadAllText(prefix + ".js"));
-            Assert.Contains("function laptimes() { return [\r\n[\"circuit\",", File.ReadAllText(prefix + ".js"));
-            Assert.Contains(prefix + ".js", File.ReadAllText(prefix + "index.html"));
-
-            byte[] pdf = File.ReadAllBytes(prefix + ".pdf");
-            string raw = Encoding.GetEncoding(28591).GetString(pdf);
-            Assert.StartsWith("%PDF", raw);
-            Assert.Contains("/HeiseiKakuGo-W5", raw);
-            Assert.Contains("/UniJIS-UCS2-H", raw);
-            // Every text and path point lies on its page: the course figure (timing lines in red,
-            // run lines) and the four graphs, then the lap tables.
-            var reader = new iTextSharp.text.pdf.PdfReader(pdf);
-            var labels = new List<string>();
-            bool redLines = false;
-            for (int p = 1; p <= reader.NumberOfPages; p++)
+            var prefixes = la.getOutputBaseNames();
+            Assert.Equal(2, prefixes.size());
+            for (int i = 0; i < 2; i++)
             {
-                string c = Encoding.GetEncoding(28591).GetString(reader.GetPageContent(p));
-                redLines |= c.Contains("1 0.50196 0.50196 RG");
-                labels.AddRange(Regex.Matches(c, @"\(([A-Za-z][^)]*)\)Tj").Cast<Match>().Select(m => m.Groups[1].Value));
-                foreach (Match m in Regex.Matches(c, @"(-?[\d.]+) (-?[\d.]+) (?:m|l|Tm)\b"))
-                {
-                    Assert.InRange(double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 595.3);
-                    Assert.InRange(double.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture), 0, 842);
-                }
+                string js = File.ReadAllText(prefixes.get(i) + ".js");
+                Assert.Single(Regex.Matches(js, "function rundata"));
+                Assert.Equal(i == 0 ? new[] { "two(best)", "two(best-best)" } : new[] { "two(best)", "two(best-best)", "前回(best)", "ベスト(best)" },
+                    Regex.Matches(js.Remove(js.IndexOf("function laptimes")), @"\[""([^""]*)"",\[\[").Cast<Match>().Select(m => m.Groups[1].Value));
+                byte[] pdf = File.ReadAllBytes(prefixes.get(i) + ".pdf");
+                Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf));
+                // The compared runs' lines are drawn in the third and fourth colours.
+                string page = Encoding.GetEncoding(28591).GetString(new iTextSharp.text.pdf.PdfReader(pdf).GetPageContent(1));
+                Assert.Equal(i == 1, page.Contains("0.75294 0 0 RG") && page.Contains("0.37255 0.28627 0.47843 RG"));
             }
-            Assert.True(redLines);
-            Assert.Equal(new[] { "Lat.[G]", "Lon.[G]", "Runtime [sec]", "Speed [km/h]" }, labels.Distinct().OrderBy(l => l, StringComparer.Ordinal));
         }
         finally
         {
@@ -208,7 +255,8 @@ public class Part002JobsTests
     public void ShareUploadSendsTheRunsZipAndFieldsToTheShareServer()
     {
         string dir = NewDir(), store = Path.Combine(dir, "store"), cwd = Environment.CurrentDirectory;
-        string log = WriteCircuit(dir);
+        string log = WriteCircuit(dir), log2 = Path.Combine(dir, "later.mivalia");
+        WriteDp3(log2, Circuit().Select(r => { r.T += 36000; return r; }).ToList(), 20240501, 0);   // an hour later
         var server = Process.Start(new ProcessStartInfo("mono", "\"" + RepoFile("stubs/sharelog/bin/Debug/ShareLog.exe") + "\" \"" + store + "\"")
             { UseShellExecute = false, RedirectStandardOutput = true });
         try
@@ -219,6 +267,9 @@ public class Part002JobsTests
             var share = ShareInfoMgr.getInstance();
             share.setUserId("tester");
             share.setNewQueue(log);
+            // The second log is queued while the worker works on the first.
+            for (int i = 0; i < 600 && !File.Exists(Path.ChangeExtension(log, ".dp3x")); i++) System.Threading.Thread.Sleep(20);
+            share.setNewQueue(log2);
             share.waitWorkerJoin();
         }
         finally
@@ -227,20 +278,24 @@ public class Part002JobsTests
             server.Kill();
             server.WaitForExit();
         }
-        // One run: its fields and its zip, stored under unixtime.lonx128.laty128.md5.
-        string txt = Directory.GetFiles(store, "*.txt").Single();
-        var f = File.ReadAllLines(txt).Select(l => l.Split('=')).ToDictionary(a => a[0], a => a[1]);
-        Assert.Equal(Path.GetFileNameWithoutExtension(txt), string.Join(".", f["unixtime"], f["lonx128"], f["laty128"], f["md5"]));
-        Assert.Equal("tester", f["id"]);
-        Assert.Equal("testpark", f["poi"]);
-        Assert.Equal("3", f["lapnum"]);
-        Assert.InRange(int.Parse(f["lapx1000"]), 31000, 32000);   // a 628 m lap at 72 km/h
-        Assert.Equal(((int)((int.Parse(f["lonx128"]) + int.Parse(f["laty128"])) / 3.73)).ToString(), f["upkey"]);
-        string name = Path.GetFileNameWithoutExtension(txt);
-        using (var z = ZipFile.OpenRead(Path.ChangeExtension(txt, ".zip")))
-            Assert.Equal(new[] { ".1.dp3x", ".2.dp3x", ".3.dp3x", ".dp3x", ".js", "index.html" },
-                z.Entries.Select(e => e.FullName.Substring(name.Length)).OrderBy(e => e, StringComparer.Ordinal));
-        Assert.Equal(new[] { name + ".zip" }, Directory.GetFiles(dir, name + "*").Select(Path.GetFileName));   // zipped files are removed
+        // One run of each log, an hour apart: its fields and its zip, stored under unixtime.lonx128.laty128.md5.
+        var txts = Directory.GetFiles(store, "*.txt");
+        Assert.Equal(2, txts.Length);
+        foreach (string txt in txts)
+        {
+            var f = File.ReadAllLines(txt).Select(l => l.Split('=')).ToDictionary(a => a[0], a => a[1]);
+            Assert.Equal(Path.GetFileNameWithoutExtension(txt), string.Join(".", f["unixtime"], f["lonx128"], f["laty128"], f["md5"]));
+            Assert.Equal("tester", f["id"]);
+            Assert.Equal("testpark", f["poi"]);
+            Assert.Equal("3", f["lapnum"]);
+            Assert.InRange(int.Parse(f["lapx1000"]), 31000, 32000);   // a 628 m lap at 72 km/h
+            Assert.Equal(((int)((int.Parse(f["lonx128"]) + int.Parse(f["laty128"])) / 3.73)).ToString(), f["upkey"]);
+            string name = Path.GetFileNameWithoutExtension(txt);
+            using (var z = ZipFile.OpenRead(Path.ChangeExtension(txt, ".zip")))
+                Assert.Equal(new[] { ".1.dp3x", ".2.dp3x", ".3.dp3x", ".dp3x", ".js", "index.html" },
+                    z.Entries.Select(e => e.FullName.Substring(name.Length)).OrderBy(e => e, StringComparer.Ordinal));
+            Assert.Equal(new[] { name + ".zip" }, Directory.GetFiles(dir, name + "*").Select(Path.GetFileName));   // zipped files are removed
+        }
     }
 
     [Fact]
@@ -325,6 +380,35 @@ public class Part002JobsTests
     }
 
     [Fact]
+    public void PositionCalibrationNearMidnightTakesSlantedLinesInBothModesAndACrossingAtTheLogsEnd()
+    {
+        string dir = NewDir(), log = Path.Combine(dir, "run.mivalia"), csv = Path.Combine(dir, "pec.csv");
+        // As above from 00:03:55, with lines slanting at right angles to each other on the 1/128" grid: the first
+        // falling to the right, its centre on the road at 100 m (00:04:05), the second rising at 300 m (00:04:25),
+        // a third crossed by the log between its last two points; then a blank line.
+        WriteDp3(log, Enumerable.Range(0, 201).Select(i => new Rec { T = 2350 + 2 * i, Lon = (int)Math.Round(Lon128 + 5 * UnitsPerMX), Lat = (int)Math.Round(Lat128 + 2.0 * i * UnitsPerMY), Spd = 360 }).ToList(), 20240501, 0);
+        double h = 100 / UnitsPerMX, v = 100 / UnitsPerMY, y3 = 399 - 5 * v / h;
+        File.WriteAllText(csv, "1," + Deg(-h, 100 + v) + "," + Deg(h, 100 - v) + "\r\n0,00:04:04.4\r\n2," + Deg(-h, 300 - v) + "," + Deg(h, 300 + v) +
+            "\r\n0,00:04:24.4\r\n3," + Deg(-h, y3 - v) + "," + Deg(h, y3 + v) + "\r\n0,00:04:" + (y3 / 10 - 5.6).ToString("00.000", System.Globalization.CultureInfo.InvariantCulture) + "\r\n\r\n");
+        var before = ReadDp3(log);
+        foreach (bool circuit in new[] { false, true })
+        {
+            string outp = Path.Combine(dir, circuit + ".mivalia");
+            var lz = new LaplaceZero(log, outp, csv);
+            if (circuit) lz.doZeroCircuit(); else lz.doZero();
+            lz.saveCalibratedData();
+            var after = ReadDp3(outp);
+            // doZero moves the track from 5 s before the first line on; doZeroCircuit moves all of it by the first
+            // line's offset across it and the second's along it.
+            for (int i = 0; i < after.Length; i++)
+            {
+                Assert.InRange((after[i][1] - Lon128) / UnitsPerMX, circuit || i > 20 ? -0.5 : 4.5, circuit || i > 20 ? 0.5 : 5.5);
+                Assert.InRange((after[i][2] - before[i][2]) / UnitsPerMY, -0.5, 0.5);
+            }
+        }
+    }
+
+    [Fact]
     public void LiveLapTimerTimesLapsAndComparesWithTheBestLap()
     {
         string dir = NewDir();
@@ -351,6 +435,8 @@ public class Part002JobsTests
         Assert.Equal(2, laps.Count);
         Assert.All(laps, l => Assert.InRange(l, 31.3, 31.5));
         Assert.Matches(@"prog: [\d.]+ / time: 31\.\d{3} / dif: [+-]", status.Last());
+        // Each lap at the best lap's pace trails its point at the same elapsed time by under a fix, whatever the heading.
+        Assert.All(status.Where(st => st.Contains("dif:")), st => Assert.Matches(@"dif: \+0\.\d -?\d", st));
     }
 
     class Recorder : GpsCommand
