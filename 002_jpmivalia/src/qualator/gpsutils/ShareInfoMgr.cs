@@ -28,7 +28,7 @@ namespace jp.mivalia.qualator.gpsutils
 
 		/// <summary>
 		/// The HEAD request checks whether this log already sits on the server under a path built
-		/// from the UTC year and month plus time, position and md5.
+		/// from the UTC year and week plus time, position and md5.
 		/// </summary>
 		public virtual void uploadZipedLogFile(string path, long unixtime, int lonx128, 
 			int laty128, int lapx1000, int lapnum, string md5, string poi)
