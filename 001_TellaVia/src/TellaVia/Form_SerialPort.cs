@@ -120,8 +120,7 @@ namespace TellaVia
             try{
                 m_port = new SerialPortMdl();
                 m_port.setDelegateMsgReceptor( new SerialPortMdl.SerialMsg( DelegateMsgReceptor ) );
-                m_port.doOpen( port, bps );
-                return true;
+                return m_port.doOpen( port, bps );
             }
             catch( Exception e ){
                 UtilSingleton.d( TAG, e.ToString() );

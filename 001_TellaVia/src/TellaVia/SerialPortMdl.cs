@@ -33,7 +33,7 @@ namespace TellaVia {
         }
 
         /// <summary>
-        /// Reports open whenever an object exists, even after a failed open.
+        /// Reports open whenever an object exists; a failed open leaves none.
         /// </summary>
         public bool isOpen() {
             if (m_serialport == null) {
@@ -79,11 +79,11 @@ namespace TellaVia {
 
             // Case open failed.
             if (!flag) {
+                m_serialport = null;
                 MessageBox.Show("オープンに失敗しました。");
             }
 
-            // Always returns true, even when every attempt failed.
-            return true;
+            return flag;
         }
         public bool doClose() {
             if (m_serialport != null) {
