@@ -40,8 +40,7 @@ public class GpsCoreTests
         Assert.Equal(256, BitConverter.ToInt32(b, 140));
         Assert.Equal(20231115, BitConverter.ToInt32(b, 144));
         Assert.Equal(256 + 16, BitConverter.ToInt32(b, 148));
-        // The last same-time group is not written: 6 points, 5 records.
-        Assert.Equal(256 + 5 * 16, b.Length);
+        Assert.Equal(256 + 6 * 16, b.Length);
         // First record: 23:59:59.0 JST, lon/lat in 1/128 arc-second, speed 0.
         Assert.Equal(2359590u, BE32(b, 256));
         Assert.InRange((int)BE32(b, 260) - (int)(139.5 * 460800), -2, 2);
@@ -49,6 +48,32 @@ public class GpsCoreTests
         // Second record: 00:00:01.0, 30 kn = 55.56 km/h stored ×10 big-endian.
         Assert.Equal(10u, BE32(b, 272));
         Assert.Equal(555, b[272 + 12] << 8 | b[272 + 13]);
+
+        // A second fix at 00:00:05.0 and one at 00:00:05.5: the last group is written too, and a
+        // second export writes the same bytes (the spread of the same-time pair is not kept).
+        comp.parseNMEA0183(Rmc("150005.0", 35.5005, 139.5, 30.0, "141123"));
+        comp.parseNMEA0183(Rmc("150005.5", 35.5006, 139.5, 30.0, "141123"));
+        ms = new MemoryStream();
+        comp.ToDp3Binary(new BinaryWriter(ms));
+        b = ms.ToArray();
+        Assert.Equal(256 + 8 * 16, b.Length);
+        Assert.Equal(55u, BE32(b, 256 + 7 * 16));
+        ms = new MemoryStream();
+        comp.ToDp3Binary(new BinaryWriter(ms));
+        Assert.Equal(b, ms.ToArray());
+    }
+
+    [Fact]
+    public void GsvSentenceWithoutFieldsIsLeftOutAndTheLastGsvIsReturned()
+    {
+        var comp = new AsGpsComposit();
+        comp.parseNMEA0183("$GPGSV,3*" + LoggerCmd.getCheckSum0x00String("GPGSV,3"));   // cut short
+        Assert.Null(comp.getLastGsvLeaf());
+        string body = "GPGSV,1,1,04,01,40,083,46,02,17,308,41,12,07,344,39,14,22,228,45";
+        comp.parseNMEA0183("$" + body + "*" + LoggerCmd.getCheckSum0x00String(body));
+        AsGpsGsvLeaf gsv = comp.getLastGsvLeaf();
+        Assert.Equal(1, gsv.getMessageId());
+        Assert.Equal(4, gsv.getTotalSatNum());
     }
 
     [Fact]

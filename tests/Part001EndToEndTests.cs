@@ -159,8 +159,8 @@ public class Part001EndToEndTests : IDisposable
             Assert.Equal(0x1100, BitConverter.ToInt32(b, 0));                     // with height (mask 0000003F)
             Assert.Equal(n * 16 + 256, BitConverter.ToInt32(b, 12));
             Assert.Equal("001C88A1B2C3", Encoding.ASCII.GetString(b, 32, 12));
-            Assert.Equal(256 + 16 * (n - 1), b.Length);                            // the last same-time group is not written
-            for (int i = 0; i < n - 1; i++)
+            Assert.Equal(256 + 16 * n, b.Length);
+            for (int i = 0; i < n; i++)
             {
                 int o = 256 + 16 * i;
                 DateTime jst = new DateTime(1970, 1, 1).AddSeconds(pts[i].utc + 9 * 3600);
@@ -232,7 +232,7 @@ public class Part001EndToEndTests : IDisposable
         string saved = Path.Combine(dir, "dp3kiosk/tray.mivalia"), outfile = Path.Combine(dir, "dp3kiosk/outfile.txt");
         Until("worker saved", 20, () => File.Exists(outfile));
         Assert.Equal(saved, File.ReadAllLines(outfile).Single());
-        Assert.Equal(256 + 16 * 39, new FileInfo(saved).Length);                   // 40 points served
+        Assert.Equal(256 + 16 * 40, new FileInfo(saved).Length);                   // 40 points served
         Assert.Contains("PMTK182,7,0,800", logger.Since(0));
         Until("worker exit", 20, () => Workers(logger.Port).Length == 0);
         Assert.False(server.HasExited);

@@ -184,7 +184,7 @@ public class Part001Tests
             using (var bw = new BinaryWriter(File.Create(file))) comp.ToDp3Binary(bw);
             byte[] b = File.ReadAllBytes(file);
             Assert.Equal(40, comp.getLastRmcLeafArray().Count);
-            Assert.Equal(880, b.Length);                                   // the last same-time group is not written
+            Assert.Equal(896, b.Length);
             Assert.Equal(0x1100, BitConverter.ToInt32(b, 0));
             Assert.Equal(40 * 16 + 256, BitConverter.ToInt32(b, 12));
             Assert.Equal("00AABBCCDDEE", System.Text.Encoding.ASCII.GetString(b, 32, 12));
@@ -217,7 +217,7 @@ public class Part001Tests
             var ms = new MemoryStream();
             comp.ToDp3Binary(new BinaryWriter(ms));
             Assert.Equal(0x100, BitConverter.ToInt32(ms.ToArray(), 0));
-            Assert.Equal(256 + 3 * 16, ms.Length);
+            Assert.Equal(256 + 4 * 16, ms.Length);
         }
         finally { Directory.Delete(dir, true); }
     }

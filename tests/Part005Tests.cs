@@ -73,7 +73,7 @@ public class Part005Tests
         LoadItem item = vm.loadItem(path);
         var inr = item.inner;
         int t = inr.getIndex("progtime[ms]"), sp = inr.getIndex("Speed(GPS)[km/h]"), d = inr.getIndex("Distance[m]");
-        Assert.Equal(track.Count - 1, inr.data.Count);   // the composit keeps back its last point
+        Assert.Equal(track.Count, inr.data.Count);
         Assert.Equal(T0, inr.orgUnixtimeMs);             // Japan time in the file, back to the same instant
         Assert.Equal("00AABBCCDDEE", inr.mac);
         Near(track[0][1] * 460800, inr.orgLonx128, 1);

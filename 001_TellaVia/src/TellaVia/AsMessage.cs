@@ -227,20 +227,21 @@ namespace TellaVia
           sameTimeRmc2.Add(rmc2);
 
           // Points sharing one timestamp are spread across that second. For example, 3 points give
-          // 10/3 = 3, so they get +0, +3 and +6 tenths. A group is written only when a later point
-          // carries a different time.
-          for (int i = 1; i < m_RmcArray.Count; i++)
+          // 10/3 = 3, so they get +0, +3 and +6 tenths. A group is written when a later point
+          // carries a different time, and the last group after the last point.
+          for (int i = 1; i <= m_RmcArray.Count; i++)
           {
-            AsGpsRmcLeaf buf = (AsGpsRmcLeaf)m_RmcArray[i];
-            if (sameTimeRmc2.Count > 0 && rmc2.getTimeX10() != buf.getTimeX10())
+            AsGpsRmcLeaf buf = (i < m_RmcArray.Count) ? (AsGpsRmcLeaf)m_RmcArray[i] : null;
+            if (sameTimeRmc2.Count > 0 && (buf == null || rmc2.getTimeX10() != buf.getTimeX10()))
             {
               int divideNum = sameTimeRmc2.Count;
               for (int pnt = 0; pnt < sameTimeRmc2.Count; ++pnt) 
               {
                 AsGpsRmcLeaf sbuf = (AsGpsRmcLeaf)sameTimeRmc2[pnt];
-                // This changes the stored leaf itself, so a second export adds the spread again.
+                // The spread is added for the write only, so the stored leaf keeps its time.
                 sbuf.m_timex10 += (pnt * (10 / divideNum));
                 sbuf.ToDp3Binary(bw);
+                sbuf.m_timex10 -= (pnt * (10 / divideNum));
               }
               sameTimeRmc2.Clear();
             }
@@ -370,10 +371,10 @@ namespace TellaVia
           System.Collections.ArrayList sameTimeRmc2 = new System.Collections.ArrayList();
           sameTimeRmc2.Add(rmc2);
 
-          for (int i = 1; i < m_RmcArray.Count; i++)
+          for (int i = 1; i <= m_RmcArray.Count; i++)
           {
-            AsGpsRmcLeaf buf = (AsGpsRmcLeaf)m_RmcArray[i];
-            if (sameTimeRmc2.Count > 0 && rmc2.getTimeX10() != buf.getTimeX10())
+            AsGpsRmcLeaf buf = (i < m_RmcArray.Count) ? (AsGpsRmcLeaf)m_RmcArray[i] : null;
+            if (sameTimeRmc2.Count > 0 && (buf == null || rmc2.getTimeX10() != buf.getTimeX10()))
             {
               int divideNum = sameTimeRmc2.Count;
               for (int pnt = 0; pnt < sameTimeRmc2.Count; ++pnt)
@@ -381,6 +382,7 @@ namespace TellaVia
                 AsGpsRmcLeaf sbuf = (AsGpsRmcLeaf)sameTimeRmc2[pnt];
                 sbuf.m_timex10 += (pnt * (10 / divideNum));
                 sbuf.ToDp3BinaryHeight(bw);
+                sbuf.m_timex10 -= (pnt * (10 / divideNum));
               }
               sameTimeRmc2.Clear();
             }
@@ -439,6 +441,11 @@ namespace TellaVia
           if (m.Success)
           {
     	      AsGpsGsvLeaf ggsvl = new AsGpsGsvLeaf(msg);
+            // A sentence whose fields did not parse has no message number and is left out.
+            if (ggsvl.getMessageId() < 1)
+            {
+              return;
+            }
             // The first GSV seen fills all four slots so that indexes 0 to 3 are always valid. A
             // message number of 4 or more shares slot 3.
             while (m_GsvArray.Count < 4)
@@ -517,13 +524,13 @@ namespace TellaVia
         /// 最後のContainerを返す。
         /// </summary>
         /// <returns></returns>
-        public AsGpsRmcLeaf getLastGsvLeaf()
+        public AsGpsGsvLeaf getLastGsvLeaf()
         {
           if (m_GsvArray.Count == 0)
           {
             return null;
           }
-          return (AsGpsRmcLeaf)m_GsvArray[m_GsvArray.Count - 1];
+          return (AsGpsGsvLeaf)m_GsvArray[m_GsvArray.Count - 1];
         }
         /// <summary>
         /// 最後のContainerのすべてを返す．
