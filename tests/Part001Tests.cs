@@ -61,7 +61,8 @@ public class Part001Tests
     {
         public string model = "TSI_747PROj", mac = "00AABBCCDDEE", tid = "GL770M123456", fw = "1.77";
         public byte[] log = new byte[0];
-        public int dropChunkOnce = -1;
+        public int lateChunkOnce = -1;
+        string lateReply;
         public bool failSend;
         public List<string> bauds = new List<string>(), sent = new List<string>();
 
@@ -84,8 +85,17 @@ public class Part001Tests
                 case "PMTK182,2": reply = f[2] == "2" ? "PMTK182,3,2,0000003F" : "PMTK182,3,8," + log.Length.ToString("X8"); break;
                 case "PMTK182,7":
                     long addr = Convert.ToInt64(f[2], 16);
-                    if (addr == dropChunkOnce) { dropChunkOnce = -1; return; }
-                    reply = "PMTK182,8," + addr.ToString("X8") + "," + Chunk(log, addr); break;
+                    reply = "PMTK182,8," + addr.ToString("X8") + "," + Chunk(log, addr);
+                    if (addr == lateChunkOnce) { lateChunkOnce = -1; lateReply = reply; return; }
+                    if (lateReply != null)
+                    {
+                        // The held reply, then this one, arrive 250 ms later: ticks come in between.
+                        string late = lateReply;
+                        lateReply = null;
+                        System.Threading.Tasks.Task.Delay(250).ContinueWith(t => BeginInvoke(new Action(() => { DelegateMsgReceptor(Frame(late)); DelegateMsgReceptor(Frame(reply)); })));
+                        return;
+                    }
+                    break;
                 default: reply = "PMTK001," + f[0].Substring(4) + ",1"; break;
             }
             BeginInvoke(new Action(() => { DelegateMsgReceptor(Frame("GPGSA,A,3,,,,,,,,,,,,,,,")); DelegateMsgReceptor(Frame(reply)); }));
@@ -105,7 +115,7 @@ public class Part001Tests
         string temp = Environment.GetEnvironmentVariable("TEMP");
         File.Delete(temp + "/dp3kiosk/macaddress.txt");
         var comp = FreshComposit();
-        byte[] log = MtkImage(true, Track(100, 60f));   // 512 + 100*32 bytes: two 0x800 chunks
+        byte[] log = MtkImage(true, Track(200, 60f));   // 512 + 200*32 bytes: four 0x800 chunks
         var cmdSet = new LoggerCmdSet();
 
         var detect = new ScriptedForm();
@@ -117,13 +127,14 @@ public class Part001Tests
         Assert.Equal(new[] { "PTSI000,TSI", "PMTK492", "PTSI000,TSI", "PTSI000,TSI", "PMTK182,2,2", "PMTK000" }, detect.sent);
         Assert.True(cmdSet.isSurpportLogger());
 
-        // The second chunk's reply is lost once: after 50 misses (ticks) the same chunk is asked again.
-        var load = new ScriptedForm { log = log, dropChunkOnce = 0x800 };
+        // The second chunk's reply is late: after 50 misses (ticks) the same chunk is asked again, once;
+        // the late reply is taken and the retry's reply, coming after it, is not appended again.
+        var load = new ScriptedForm { log = log, lateChunkOnce = 0x800 };
         Run(load, cmdSet.getLoadCmds(load, true));
         Assert.Equal(1, load.getResultCode());
         Assert.Equal(new[] { "115200", "921600", "115200" }, load.bauds);
         Assert.Equal(log.Length, cmdSet.getLoggerStatus().rcd_adr);
-        Assert.Equal(new[] { "PMTK182,7,0,800", "PMTK182,7,800,800", "PMTK182,7,800,800" }, load.sent.Where(s => s.StartsWith("PMTK182,7")));
+        Assert.Equal(new[] { "PMTK182,7,0,800", "PMTK182,7,800,800", "PMTK182,7,800,800", "PMTK182,7,1000,800", "PMTK182,7,1800,800" }, load.sent.Where(s => s.StartsWith("PMTK182,7")));
         Assert.Contains("PMTK182,14,115200", load.sent.SkipWhile(s => !s.StartsWith("PMTK182,7")));
         Assert.Equal("PTSI000,TSI", load.sent.Last());
 
@@ -131,13 +142,14 @@ public class Part001Tests
         Assert.Equal("00AABBCCDDEE", File.ReadAllLines(temp + "/dp3kiosk/macaddress.txt")[0]);
 
         ArrayList pts = comp.getLastRmcLeafArray();
-        Assert.Equal(100, pts.Count);
+        Assert.Equal(200, pts.Count);
         var first = (AsGpsRmcLeaf)pts[0];
         Assert.Equal(713200, first.getTimeX10());                         // 1700000000 = 07:13:20 JST
         Assert.InRange(first.getLatY128() - (int)(35.5 * 460800), -2, 2);
         Assert.InRange(first.getLonX128() - (int)(139.5 * 460800), -2, 2);
         Assert.InRange((int)first.getSpdKmhx10(), 599, 600);
         Assert.Equal(714590, ((AsGpsRmcLeaf)pts[99]).getTimeX10());       // +99 s = 07:14:59
+        Assert.Equal(716390, ((AsGpsRmcLeaf)pts[199]).getTimeX10());      // +199 s = 07:16:39
     }
 
     [Fact]

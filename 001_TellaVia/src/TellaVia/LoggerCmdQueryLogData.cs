@@ -44,6 +44,10 @@ namespace TellaVia
 				UtilSingleton.d(TAG,"ACK "+info+":"+nmea);
 				try{
 					string[] msg = LoggerCmd.getMessageBody(nmea).Split(new char[]{','});
+					// A late reply for another chunk than the one asked last is not appended.
+					if(Convert.ToInt64(msg[2],16) != currentReadAdr-Convert.ToInt64(packet_size,16)){
+						return false;
+					}
 					string fmt = msg[3];
 					
 					// A chunk that fails to parse is dropped, but it still counts as acknowledged.
@@ -69,6 +73,7 @@ namespace TellaVia
 					// the same chunk again.
 					currentReadAdr -= Convert.ToInt64(packet_size,16);
 					UtilSingleton.d(TAG,"retry adr: "+currentReadAdr);
+					retryCount = RETRY_COUNT;
 					return true;
 				}
 			}
