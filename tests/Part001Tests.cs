@@ -14,8 +14,9 @@ public class Part001Tests
 {
     static string Frame(string body) => "$" + body + "*" + LoggerCmd.getCheckSum0x00String(body) + "\r";
 
-    // One MTK log record per entry (mask 0000003F with height, 0000002F without), after a 512-byte sector header.
-    static byte[] MtkImage(bool height, params (int utc, ushort valid, double lat, double lon, float kmh)[] recs)
+    // One MTK log record per entry (mask 0000003F with height, 0000002F without, 0004002F with 7 ms), after a 512-byte sector header.
+    static byte[] MtkImage(bool height, params (int utc, ushort valid, double lat, double lon, float kmh)[] recs) => MtkImage(height, false, recs);
+    static byte[] MtkImage(bool height, bool withMs, params (int utc, ushort valid, double lat, double lon, float kmh)[] recs)
     {
         var ms = new MemoryStream();
         ms.Write(new byte[512], 0, 512);
@@ -26,6 +27,7 @@ public class Part001Tests
             w.Write(r.utc); w.Write(r.valid); w.Write(r.lat); w.Write(r.lon);
             if (height) w.Write(12.5f);
             w.Write(r.kmh);
+            if (withMs) w.Write((ushort)7);
             byte[] b = rm.ToArray();
             byte x = 0;
             foreach (byte c in b) x ^= c;
@@ -230,6 +232,22 @@ public class Part001Tests
             comp.ToDp3Binary(new BinaryWriter(ms));
             Assert.Equal(0x100, BitConverter.ToInt32(ms.ToArray(), 0));
             Assert.Equal(256 + 4 * 16, ms.Length);
+
+            // With milliseconds (mask bit 18), 7 ms is .007 s: in the points and in the CSV of MtkBinParser.
+            comp = FreshComposit();
+            hex = Chunk(MtkImage(false, true, Track(3, 60f)), 0);
+            st = new LoggerStatus();
+            st.initMtkParser("0004002F");
+            st.appendMtkParser(hex);
+            Assert.Equal(new[] { 713200, 713210, 713220 }, comp.getLastRmcLeafArray().Cast<AsGpsRmcLeaf>().Select(p => p.getTimeX10()));
+            var bin = new MtkBinParser();
+            bin.setCsvPath(Path.Combine(dir, "a.csv"));
+            bin.mtkLogParseInit();
+            bin.parseMtkFormatHeaderByCmd("0004002F");
+            bin.appendMsgAry(hex);
+            bin.parseMtkForThread(true);
+            bin.Dispose();
+            Assert.Equal(new[] { "221320.007", "221321.007", "221322.007" }, File.ReadAllLines(Path.Combine(dir, "a.csv")).Skip(1).Select(l => l.Split(',')[2]));
         }
         finally { Directory.Delete(dir, true); }
     }

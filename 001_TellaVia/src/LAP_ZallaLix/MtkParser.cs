@@ -546,10 +546,9 @@ namespace LAP_ZallaLix {
                         hexStr = hexStr + m_mtk_fmt_node_buf[i];
                     }
                     m_ms = U2(hexStr);
-                    // Milliseconds are appended as a plain integer, so 7 ms gives ".7", not
-                    // ".007".
+                    // Milliseconds are appended as three digits, so 7 ms gives ".007".
                     if(m_mtk_fmt_18ms > 0) {
-                        m_hhmmss = m_hhmmss + "." + m_ms;
+                        m_hhmmss = m_hhmmss + "." + m_ms.ToString("000");
                     }
                     cursor += m_mtk_fmt_18ms * 2;
 

@@ -543,11 +543,11 @@ namespace TellaVia
                         work2 += m_mtk_fmt_node_buf[i];
                     }
                     m_ms = U2(work2);
-                    // The millisecond value is appended as a decimal number without padding.
-                    // Example: 5 gives ".5" and 250 gives ".250".
+                    // The millisecond value is appended as three decimal digits.
+                    // Example: 5 gives ".005" and 250 gives ".250".
                     if (m_mtk_fmt_18ms > 0)
                     {
-                        m_hhmmss += "." + m_ms;
+                        m_hhmmss += "." + m_ms.ToString("000");
                     }
                     else
                     {
