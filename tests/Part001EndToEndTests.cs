@@ -141,6 +141,9 @@ public class Part001EndToEndTests : IDisposable
         var pts = Enumerable.Range(0, n).Select(i => new { utc = 1700000000 + i, lat = 35.37 + i * 1e-4, lon = 138.93 + i * 1.5e-4, kmh = 50.0 + i, h = 500 + i * 0.5 }).ToList();
         File.WriteAllLines(Path.Combine(dir, "track.csv"), pts.Select(p => string.Format(ic, "{0},{1},{2},{3},{4}", p.utc, p.lat, p.lon, p.kmh, p.h)));
         var logger = Plug("--model TSI_747PROj --track " + dir + "/track.csv");
+        // A user list naming the logger's MAC without a name: not a registered user, saved as any other.
+        Directory.CreateDirectory(Path.Combine(dir, "dp3kiosk"));
+        File.WriteAllText(Path.Combine(dir, "dp3kiosk/mactouser.csv"), "001C88A1B2C3\r\n");
 
         foreach (string mode in new[] { "", "low " })
         {

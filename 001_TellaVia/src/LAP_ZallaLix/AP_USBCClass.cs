@@ -245,7 +245,7 @@ namespace LAP_ZallaLix
                                     string[] values = st2.Split(',');
                                     if (values.Length < 1)
                                         return;
-                                    if (values[0].CompareTo(strMacAddress) == 0)
+                                    if (values.Length > 1 && values[0].CompareTo(strMacAddress) == 0)
                                     {
                                         DateTime dt = DateTime.Now;
                                         try
@@ -554,8 +554,8 @@ namespace LAP_ZallaLix
                     }
                     
                 }
-                System.IO.Directory.SetCurrentDirectory(currentPath);
             }
+            System.IO.Directory.SetCurrentDirectory(currentPath);
         }
     }
     public class POI
