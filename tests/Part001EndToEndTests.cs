@@ -141,6 +141,9 @@ public class Part001EndToEndTests : IDisposable
         var pts = Enumerable.Range(0, n).Select(i => new { utc = 1700000000 + i, lat = 35.37 + i * 1e-4, lon = 138.93 + i * 1.5e-4, kmh = 50.0 + i, h = 500 + i * 0.5 }).ToList();
         File.WriteAllLines(Path.Combine(dir, "track.csv"), pts.Select(p => string.Format(ic, "{0},{1},{2},{3},{4}", p.utc, p.lat, p.lon, p.kmh, p.h)));
         var logger = Plug("--model TSI_747PROj --track " + dir + "/track.csv");
+        // A user list naming the logger's MAC without a name: not a registered user, saved as any other.
+        Directory.CreateDirectory(Path.Combine(dir, "dp3kiosk"));
+        File.WriteAllText(Path.Combine(dir, "dp3kiosk/mactouser.csv"), "001C88A1B2C3\r\n");
 
         foreach (string mode in new[] { "", "low " })
         {
@@ -159,8 +162,8 @@ public class Part001EndToEndTests : IDisposable
             Assert.Equal(0x1100, BitConverter.ToInt32(b, 0));                     // with height (mask 0000003F)
             Assert.Equal(n * 16 + 256, BitConverter.ToInt32(b, 12));
             Assert.Equal("001C88A1B2C3", Encoding.ASCII.GetString(b, 32, 12));
-            Assert.Equal(256 + 16 * (n - 1), b.Length);                            // the last same-time group is not written
-            for (int i = 0; i < n - 1; i++)
+            Assert.Equal(256 + 16 * n, b.Length);
+            for (int i = 0; i < n; i++)
             {
                 int o = 256 + 16 * i;
                 DateTime jst = new DateTime(1970, 1, 1).AddSeconds(pts[i].utc + 9 * 3600);
@@ -232,7 +235,7 @@ public class Part001EndToEndTests : IDisposable
         string saved = Path.Combine(dir, "dp3kiosk/tray.mivalia"), outfile = Path.Combine(dir, "dp3kiosk/outfile.txt");
         Until("worker saved", 20, () => File.Exists(outfile));
         Assert.Equal(saved, File.ReadAllLines(outfile).Single());
-        Assert.Equal(256 + 16 * 39, new FileInfo(saved).Length);                   // 40 points served
+        Assert.Equal(256 + 16 * 40, new FileInfo(saved).Length);                   // 40 points served
         Assert.Contains("PMTK182,7,0,800", logger.Since(0));
         Until("worker exit", 20, () => Workers(logger.Port).Length == 0);
         Assert.False(server.HasExited);

@@ -14,8 +14,9 @@ public class Part001Tests
 {
     static string Frame(string body) => "$" + body + "*" + LoggerCmd.getCheckSum0x00String(body) + "\r";
 
-    // One MTK log record per entry (mask 0000003F with height, 0000002F without), after a 512-byte sector header.
-    static byte[] MtkImage(bool height, params (int utc, ushort valid, double lat, double lon, float kmh)[] recs)
+    // One MTK log record per entry (mask 0000003F with height, 0000002F without, 0004002F with 7 ms), after a 512-byte sector header.
+    static byte[] MtkImage(bool height, params (int utc, ushort valid, double lat, double lon, float kmh)[] recs) => MtkImage(height, false, recs);
+    static byte[] MtkImage(bool height, bool withMs, params (int utc, ushort valid, double lat, double lon, float kmh)[] recs)
     {
         var ms = new MemoryStream();
         ms.Write(new byte[512], 0, 512);
@@ -26,6 +27,7 @@ public class Part001Tests
             w.Write(r.utc); w.Write(r.valid); w.Write(r.lat); w.Write(r.lon);
             if (height) w.Write(12.5f);
             w.Write(r.kmh);
+            if (withMs) w.Write((ushort)7);
             byte[] b = rm.ToArray();
             byte x = 0;
             foreach (byte c in b) x ^= c;
@@ -61,7 +63,8 @@ public class Part001Tests
     {
         public string model = "TSI_747PROj", mac = "00AABBCCDDEE", tid = "GL770M123456", fw = "1.77";
         public byte[] log = new byte[0];
-        public int dropChunkOnce = -1;
+        public int lateChunkOnce = -1;
+        string lateReply;
         public bool failSend;
         public List<string> bauds = new List<string>(), sent = new List<string>();
 
@@ -84,8 +87,17 @@ public class Part001Tests
                 case "PMTK182,2": reply = f[2] == "2" ? "PMTK182,3,2,0000003F" : "PMTK182,3,8," + log.Length.ToString("X8"); break;
                 case "PMTK182,7":
                     long addr = Convert.ToInt64(f[2], 16);
-                    if (addr == dropChunkOnce) { dropChunkOnce = -1; return; }
-                    reply = "PMTK182,8," + addr.ToString("X8") + "," + Chunk(log, addr); break;
+                    reply = "PMTK182,8," + addr.ToString("X8") + "," + Chunk(log, addr);
+                    if (addr == lateChunkOnce) { lateChunkOnce = -1; lateReply = reply; return; }
+                    if (lateReply != null)
+                    {
+                        // The held reply, then this one, arrive 250 ms later: ticks come in between.
+                        string late = lateReply;
+                        lateReply = null;
+                        System.Threading.Tasks.Task.Delay(250).ContinueWith(t => BeginInvoke(new Action(() => { DelegateMsgReceptor(Frame(late)); DelegateMsgReceptor(Frame(reply)); })));
+                        return;
+                    }
+                    break;
                 default: reply = "PMTK001," + f[0].Substring(4) + ",1"; break;
             }
             BeginInvoke(new Action(() => { DelegateMsgReceptor(Frame("GPGSA,A,3,,,,,,,,,,,,,,,")); DelegateMsgReceptor(Frame(reply)); }));
@@ -105,7 +117,7 @@ public class Part001Tests
         string temp = Environment.GetEnvironmentVariable("TEMP");
         File.Delete(temp + "/dp3kiosk/macaddress.txt");
         var comp = FreshComposit();
-        byte[] log = MtkImage(true, Track(100, 60f));   // 512 + 100*32 bytes: two 0x800 chunks
+        byte[] log = MtkImage(true, Track(200, 60f));   // 512 + 200*32 bytes: four 0x800 chunks
         var cmdSet = new LoggerCmdSet();
 
         var detect = new ScriptedForm();
@@ -117,13 +129,14 @@ public class Part001Tests
         Assert.Equal(new[] { "PTSI000,TSI", "PMTK492", "PTSI000,TSI", "PTSI000,TSI", "PMTK182,2,2", "PMTK000" }, detect.sent);
         Assert.True(cmdSet.isSurpportLogger());
 
-        // The second chunk's reply is lost once: after 50 misses (ticks) the same chunk is asked again.
-        var load = new ScriptedForm { log = log, dropChunkOnce = 0x800 };
+        // The second chunk's reply is late: after 50 misses (ticks) the same chunk is asked again, once;
+        // the late reply is taken and the retry's reply, coming after it, is not appended again.
+        var load = new ScriptedForm { log = log, lateChunkOnce = 0x800 };
         Run(load, cmdSet.getLoadCmds(load, true));
         Assert.Equal(1, load.getResultCode());
         Assert.Equal(new[] { "115200", "921600", "115200" }, load.bauds);
         Assert.Equal(log.Length, cmdSet.getLoggerStatus().rcd_adr);
-        Assert.Equal(new[] { "PMTK182,7,0,800", "PMTK182,7,800,800", "PMTK182,7,800,800" }, load.sent.Where(s => s.StartsWith("PMTK182,7")));
+        Assert.Equal(new[] { "PMTK182,7,0,800", "PMTK182,7,800,800", "PMTK182,7,800,800", "PMTK182,7,1000,800", "PMTK182,7,1800,800" }, load.sent.Where(s => s.StartsWith("PMTK182,7")));
         Assert.Contains("PMTK182,14,115200", load.sent.SkipWhile(s => !s.StartsWith("PMTK182,7")));
         Assert.Equal("PTSI000,TSI", load.sent.Last());
 
@@ -131,13 +144,14 @@ public class Part001Tests
         Assert.Equal("00AABBCCDDEE", File.ReadAllLines(temp + "/dp3kiosk/macaddress.txt")[0]);
 
         ArrayList pts = comp.getLastRmcLeafArray();
-        Assert.Equal(100, pts.Count);
+        Assert.Equal(200, pts.Count);
         var first = (AsGpsRmcLeaf)pts[0];
         Assert.Equal(713200, first.getTimeX10());                         // 1700000000 = 07:13:20 JST
         Assert.InRange(first.getLatY128() - (int)(35.5 * 460800), -2, 2);
         Assert.InRange(first.getLonX128() - (int)(139.5 * 460800), -2, 2);
         Assert.InRange((int)first.getSpdKmhx10(), 599, 600);
         Assert.Equal(714590, ((AsGpsRmcLeaf)pts[99]).getTimeX10());       // +99 s = 07:14:59
+        Assert.Equal(716390, ((AsGpsRmcLeaf)pts[199]).getTimeX10());      // +199 s = 07:16:39
     }
 
     [Fact]
@@ -184,7 +198,7 @@ public class Part001Tests
             using (var bw = new BinaryWriter(File.Create(file))) comp.ToDp3Binary(bw);
             byte[] b = File.ReadAllBytes(file);
             Assert.Equal(40, comp.getLastRmcLeafArray().Count);
-            Assert.Equal(880, b.Length);                                   // the last same-time group is not written
+            Assert.Equal(896, b.Length);
             Assert.Equal(0x1100, BitConverter.ToInt32(b, 0));
             Assert.Equal(40 * 16 + 256, BitConverter.ToInt32(b, 12));
             Assert.Equal("00AABBCCDDEE", System.Text.Encoding.ASCII.GetString(b, 32, 12));
@@ -217,7 +231,23 @@ public class Part001Tests
             var ms = new MemoryStream();
             comp.ToDp3Binary(new BinaryWriter(ms));
             Assert.Equal(0x100, BitConverter.ToInt32(ms.ToArray(), 0));
-            Assert.Equal(256 + 3 * 16, ms.Length);
+            Assert.Equal(256 + 4 * 16, ms.Length);
+
+            // With milliseconds (mask bit 18), 7 ms is .007 s: in the points and in the CSV of MtkBinParser.
+            comp = FreshComposit();
+            hex = Chunk(MtkImage(false, true, Track(3, 60f)), 0);
+            st = new LoggerStatus();
+            st.initMtkParser("0004002F");
+            st.appendMtkParser(hex);
+            Assert.Equal(new[] { 713200, 713210, 713220 }, comp.getLastRmcLeafArray().Cast<AsGpsRmcLeaf>().Select(p => p.getTimeX10()));
+            var bin = new MtkBinParser();
+            bin.setCsvPath(Path.Combine(dir, "a.csv"));
+            bin.mtkLogParseInit();
+            bin.parseMtkFormatHeaderByCmd("0004002F");
+            bin.appendMsgAry(hex);
+            bin.parseMtkForThread(true);
+            bin.Dispose();
+            Assert.Equal(new[] { "221320.007", "221321.007", "221322.007" }, File.ReadAllLines(Path.Combine(dir, "a.csv")).Skip(1).Select(l => l.Split(',')[2]));
         }
         finally { Directory.Delete(dir, true); }
     }
