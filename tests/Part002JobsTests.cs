@@ -320,21 +320,21 @@ public class Part002JobsTests
     {
         string dir = NewDir(), zip = Path.Combine(dir, "dump.zip"), dp3 = Path.Combine(dir, "mtk.mivalia");
         // The flash: a 0x210-byte header, 10 one-second records (UTC, VALID, LAT, LON, HEIGHT,
-        // SPEED, each followed by 2 bytes) going north at 36 km/h south of the equator, west of
+        // SPEED, MS of 50, each followed by 2 bytes) going north at 36 km/h south of the equator, west of
         // Greenwich and below sea level, then FF filler.
         var img = new MemoryStream();
         img.Write(new byte[0x210], 0, 0x210);
         var w = new BinaryWriter(img);
         for (int i = 0; i < 10; i++)
         {
-            w.Write(1714525200 + i); w.Write((ushort)2); w.Write(-35.5 + i * 10 * UnitsPerMY / 460800); w.Write(-139.5); w.Write(-12.5f); w.Write(36f);
+            w.Write(1714525200 + i); w.Write((ushort)2); w.Write(-35.5 + i * 10 * UnitsPerMY / 460800); w.Write(-139.5); w.Write(-12.5f); w.Write(36f); w.Write((ushort)50);
             w.Write((ushort)0x002A);
         }
         w.Write(Enumerable.Repeat((byte)0xFF, 32).ToArray());
         using (var z = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
         {
             using (var t = new StreamWriter(z.CreateEntry("info.txt").Open()))
-                t.Write("MAC=00AABBCCDDEE\r\nparseMtkFormatHeaderByCmd=0000003F\r\n");
+                t.Write("MAC=00AABBCCDDEE\r\nparseMtkFormatHeaderByCmd=0004003F\r\n");
             using (var t = new StreamWriter(z.CreateEntry("dump.txt").Open()))
                 t.Write(string.Concat(img.ToArray().Select(c => c.ToString("X2"))));
         }

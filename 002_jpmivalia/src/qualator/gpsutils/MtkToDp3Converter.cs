@@ -837,10 +837,10 @@ namespace jp.mivalia.qualator.gpsutils
 					m_rcr = ParseUInt16(getNodeField(pos, m_mtk_fmt_17rcr));
 					pos += m_mtk_fmt_17rcr * 2;
 					m_ms = ParseUInt16(getNodeField(pos, m_mtk_fmt_18ms));
-					// Milliseconds are appended only when the header enables that field, for
-					// example "123045.250".
+					// Milliseconds are appended as three digits only when the header enables that
+					// field, for example "123045.050".
 					if (m_mtk_fmt_18ms > 0)
-						m_hhmmss = m_hhmmss + "." + m_ms;
+						m_hhmmss = m_hhmmss + "." + String.format("%03d", Short.valueOf(m_ms));
 					m_mtk_fmt_node_buf = "";
 					FLSingleton fl = FLSingleton.getInstance();
 					AutoStatusElements autoStat = fl.getAutoStatusElements();
