@@ -119,7 +119,7 @@ public class Part004Tests
             string miv = Path.Combine(Dir, "log.mivalia"), bin = Path.Combine(Dir, "log.bin");
             Save(mgr, vm, miv);
             var item = new AnalyzeVm().loadItem(miv);
-            Assert.Equal(39, item.inner.data.Count);   // the composit keeps back its last point
+            Assert.Equal(40, item.inner.data.Count);
             Assert.Equal("001C88A1B2C3", item.inner.mac);
             Assert.Equal(T0, item.inner.orgUnixtimeMs);
             Assert.InRange(item.inner.orgLonx128, Lon0 * 460800 - 50, Lon0 * 460800 + 50);
