@@ -151,6 +151,7 @@ public class Part006HostTests
         Assert.Equal(new[] { "Form_RConfig" }, Dialogs(() => PanelMenu(panel(typeof(OptionalRPlotSurface)), "旋回半径算出設定").PerformClick()));
         Assert.Equal(new[] { "Form_SetWeight" }, Dialogs(() => PanelMenu(panel(typeof(OptionalPowerPlotSurface)), "算出設定").PerformClick()));
         Assert.Equal(new[] { "Form_SetRGYFilter" }, Dialogs(() => PanelMenu(panel(typeof(OptionalGYMonitorPlotSurface)), "情報フィルタ").PerformClick()));
+        Assert.Equal(new[] { "Form_DualGps" }, Dialogs(() => PanelMenu(panel(typeof(BetaAnglePlotSurface)), "GPS間隔設定").PerformClick()));
         Assert.Equal(new[] { "Form_TimeAdjust" }, Dialogs(() => PanelMenu(Speed, "横位置の調整").PerformClick()));
         // Mono warns first that no printer is installed, then shows the (empty) preview.
         Assert.Equal("PrintPreviewDialog", Dialogs(() => PanelMenu(Speed, "グラフを印刷").PerformClick()).Last());

@@ -25,6 +25,7 @@ namespace FensaTo.net
             alst.Add(print);
             alst.Add(hozon);
             alst.Add(lockmenu);
+            alst.Add(gps);
             rightMenu.SetMenuItems(alst);
             RightMenu = rightMenu;
             

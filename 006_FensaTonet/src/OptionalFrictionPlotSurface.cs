@@ -26,7 +26,7 @@ namespace FensaTo.net
         /// Point series added by the last _addLinePlot. setOrgDst takes them off the surface before
         /// rebuilding with new bounds.
         /// </summary>
-        private System.Collections.ArrayList m_penAry;
+        private System.Collections.ArrayList m_penAry = new System.Collections.ArrayList();
         /// <summary>
         /// Cross markers, one per visible car when they were created. Each holds exactly one point,
         /// at index 0.
@@ -117,61 +117,11 @@ namespace FensaTo.net
          public void _removeLinePlot()
 
         {
-            int i = 0;
-
-            //最初の車両
-            for (i = 0; i < this.getCarStatusArrayLength(); i++)
+            // NPlot looks for the very plot it is given, so the series kept by _addLinePlot are
+            // removed.
+            for (int i = 0; i < m_penAry.Count; i++)
             {
-                GraphDataConverter gc = (GraphDataConverter)m_GraphConverterArray[i];
-                PointPlot pp = new PointPlot();
-                Color c = WorldSingleton.getInstance().getTrColor(gc.getColor());
-                pp.Marker = new Marker(Marker.MarkerType.FilledCircle, 2, c);
-
-
-                // Both bounds unset means the full series. Otherwise only samples whose time lies
-                // in [m_org, m_dst] are kept.
-                if (m_dst == NODEF && m_org == NODEF)
-                {
-                    pp.AbscissaData = gc.getVals();
-                    pp.OrdinateData = gc.getVals2();
-                }
-                else
-                {
-                    System.Collections.ArrayList trLst = gc.getTimes();
-                    System.Collections.ArrayList xAry = gc.getVals();
-                    System.Collections.ArrayList yAry = gc.getVals2();
-
-                    System.Collections.ArrayList xnAry = new System.Collections.ArrayList();
-                    System.Collections.ArrayList ynAry = new System.Collections.ArrayList();
-
-                    for (int j = 0; j < xAry.Count; j++)
-                    {
-                        float tr = (float)trLst[j];
-                        // Times are taken as ascending, so the first sample past m_dst ends the
-                        // scan. For example, with bounds 10..20 and times 9, 10, 15, 21, only 10
-                        // and 15 are kept.
-                        if (tr > m_dst)
-                        {
-                            break;//以降不要
-                        }
-                        else if (tr < m_org)
-                        {
-                            //見ないで次に進む
-                        }
-                        else
-                        {
-                            xnAry.Add(xAry[j]);
-                            ynAry.Add(yAry[j]);
-
-                        }
-                    }
-                    pp.AbscissaData = xnAry;
-                    pp.OrdinateData = ynAry;
-
-                }
-                pp.Label = gc.getName();
-
-                Remove(pp, false);
+                Remove((PointPlot)m_penAry[i], false);
             }
         }
         /// <summary>

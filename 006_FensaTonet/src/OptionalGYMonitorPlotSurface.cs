@@ -17,12 +17,12 @@ namespace FensaTo.net
         private const double NODEF = -999999;
         private double m_org = NODEF;
         private double m_dst = NODEF;
-        private System.Collections.ArrayList m_penAry;
+        private System.Collections.ArrayList m_penAry = new System.Collections.ArrayList();
         /// <summary>
         /// Regression lines added by the last _addLinePlot. setOrgDst removes them together with
         /// the point series.
         /// </summary>
-        private System.Collections.ArrayList m_linePlotAry;
+        private System.Collections.ArrayList m_linePlotAry = new System.Collections.ArrayList();
         private int m_timeShiftVerCnt;
 
         public OptionalGYMonitorPlotSurface() : base()
@@ -95,95 +95,15 @@ namespace FensaTo.net
         }
         public void _removeLinePlot()
         {
-            int i = 0;
-
-            //最初の車両
-            for (i = 0; i < this.getCarStatusArrayLength(); i++)
+            // NPlot looks for the very plot it is given, so the point series and regression lines
+            // kept by _addLinePlot are removed.
+            for (int i = 0; i < m_penAry.Count; i++)
             {
-                GraphDataConverter gc = (GraphDataConverter)m_GraphConverterArray[i];
-
-                //  ■□■□■□■
-                double sa = 0;
-                //  □■□■□■□
-                double ys = 0;
-
-                double xmin = 0; double xmax = 0;
-
-                Color c = WorldSingleton.getInstance().getTrColor(gc.getColor());
-
-                //点を処理
-                PointPlot pp = new PointPlot();
-                pp.Marker = new Marker(Marker.MarkerType.FilledCircle, 2, c);
-
-
-                if (m_dst == NODEF && m_org == NODEF)
-                {
-                    this.getSaisyouJijyouhou(gc.getVals(), gc.getVals2(), out sa, out ys, out xmin, out xmax);
-
-                    pp.AbscissaData = gc.getVals();
-                    pp.OrdinateData = gc.getVals2();
-                }
-                else
-                {
-                    System.Collections.ArrayList trLst = gc.getTimes();
-                    System.Collections.ArrayList xAry = gc.getVals();
-                    System.Collections.ArrayList yAry = gc.getVals2();
-
-                    System.Collections.ArrayList xnAry = new System.Collections.ArrayList();
-                    System.Collections.ArrayList ynAry = new System.Collections.ArrayList();
-
-                    for (int j = 0; j < xAry.Count; j++)
-                    {
-                        float tr = (float)trLst[j];
-                        if (tr > m_dst)
-                        {
-                            break;//以降不要
-                        }
-                        else if (tr < m_org)
-                        {
-                            //見ないで次に進む
-                        }
-                        else
-                        {
-                            xnAry.Add(xAry[j]);
-                            ynAry.Add(yAry[j]);
-                        }
-                    }
-
-                    this.getSaisyouJijyouhou(xnAry, ynAry, out sa, out ys, out xmin, out xmax);
-
-
-                    pp.AbscissaData = xnAry;
-                    pp.OrdinateData = ynAry;
-
-                }
-
-                pp.Label = gc.getName();
-
-                Remove(pp, false);
-
-                {
-                    //回帰直線を作る HLINE
-                    LinePlot ll = new LinePlot();
-                    ll.Pen = new Pen(c, 1.5f);
-
-                    System.Collections.ArrayList newlx = new System.Collections.ArrayList();
-                    System.Collections.ArrayList newly = new System.Collections.ArrayList();
-                    newlx.Add((double)xmin);
-                    // The line runs between the smallest and largest fitted x, so it never extends
-                    // past the plotted points.
-                    newly.Add((double)((double)xmin * sa + ys));
-                    newlx.Add((double)xmax);
-                    newly.Add((double)((double)xmax * sa + ys));
-
-                    ll.AbscissaData = newlx;
-                    ll.OrdinateData = newly;
-                    ll.Label = "GY=" + sa.ToString("0.00000") + "R+" + ys.ToString("0.000");
-
-                    Remove(ll, false);
-
-                }
-
+                Remove((PointPlot)m_penAry[i], false);
+            }
+            for (int i = 0; i < m_linePlotAry.Count; i++)
+            {
+                Remove((LinePlot)m_linePlotAry[i], false);
             }
         }
         /// <summary>
@@ -348,6 +268,9 @@ namespace FensaTo.net
                 Add(pp);
                 m_penAry.Add(pp);
 
+                // A line needs two distinct fitted x values; with no sample in the range xmin and
+                // xmax stay 1e9 and 0, and the slope is NaN.
+                if (xmin < xmax)
                 {
                     //回帰直線を作る HLINE
                     LinePlot ll = new LinePlot();

@@ -21,6 +21,10 @@ namespace FensaTo.net {
 	public const int PANEL_CSV     = 3;
 	protected int  m_panel_tab_no;
 	private LinePlot markerLinePlot;
+	/// <summary>
+	/// The log lines addLinePlot put on the surface, which removeLinePlot takes off again.
+	/// </summary>
+	private ArrayList m_linePlotArray = new ArrayList();
 	private float preRefX;
 
 	/// <summary>
@@ -143,22 +147,12 @@ namespace FensaTo.net {
 	/// </summary>
 	public virtual void removeLinePlot()
 	{
-		// NPlot removal looks for the plot it is given, so the search depends on how NPlot
-		// compares plots.
+		// NPlot looks for the very plot it is given, so the lines kept by addLinePlot are removed.
 		int pc = 0;
-		for ( pc = 0; pc < this.getCarStatusArrayLength(); pc++) {
-			GraphDataConverter cnv = (GraphDataConverter)this.m_GraphConverterArray[pc];
-			LinePlot linePlot = new LinePlot();
-			linePlot.Pen = new Pen(WorldSingleton.getInstance().getTrColor(cnv.getColor()),1.5f);
-			if ( WorldSingleton.getInstance().getXOrder() == 0) {
-				linePlot.AbscissaData = cnv.getTimes();
-			} else {
-				linePlot.AbscissaData = cnv.getMeters();
-			}
-			linePlot.OrdinateData = cnv.getVals();
-			linePlot.Label = cnv.getName();
-			this.Remove(linePlot,false);
+		for ( pc = 0; pc < this.m_linePlotArray.Count; pc++) {
+			this.Remove((LinePlot)this.m_linePlotArray[pc],false);
 		}
+		this.m_linePlotArray.Clear();
 		if(this.markerLinePlot != null) {
 			this.Remove(this.markerLinePlot, false);
 			ArrayList xos = (ArrayList)this.markerLinePlot.AbscissaData; 
@@ -241,6 +235,7 @@ namespace FensaTo.net {
 			System.Console.WriteLine("linePlot.OrdinateData cnt:" + cnv.getVals().Count);
 			linePlot.Label = cnv.getName();
 			this.Add(linePlot);
+			this.m_linePlotArray.Add(linePlot);
 			ArrayList dt = cnv.getVals();
 			// The line is added before this check, so a log with no values still gets a plot
 			// entry, just no effect on the Y range.
