@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Windows.Forms;
 
 using RenvaTec.Data.Binary;
@@ -55,10 +56,10 @@ namespace FensaTo.net
                       case 1:
                         csv += "," + da[i].ToString("F0"); // time
                         csv += "," + da[i+1].ToString("F0"); // ax
-                        csv += "," + da[speedLineNumber].ToString();
+                        csv += "," + da[speedLineNumber].ToString(CultureInfo.InvariantCulture);
                         break;
                       default:
-                        csv += "," + da[i].ToString();
+                        csv += "," + da[i].ToString(CultureInfo.InvariantCulture);
                         break;
                     }
                   }

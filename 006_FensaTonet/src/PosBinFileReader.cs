@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -38,8 +39,8 @@ namespace FensaTo.net
                         {
                             break;
                         }
-                        // An empty line throws here, which aborts the whole file.
-                        if (line[0] == '%')
+                        // Empty lines are skipped like the '%' comments.
+                        if (line.Length == 0 || line[0] == '%')
                         {
                             continue;
                         }
@@ -54,10 +55,10 @@ namespace FensaTo.net
                             dp3rmc.m_unixTimeMillisec = WorldSingleton.GetUnixTime(gpst) * 1000 + gpst.Millisecond;
                             // Degrees are stored in 1/128 arc-second units: 35.0 gives 35 * 128 *
                             // 3600 = 16128000.
-                            dp3rmc.m_lon = (uint)(Convert.ToDouble(part[3]) * 128 * 3600);
-                            dp3rmc.m_lat = (uint)(Convert.ToDouble(part[2]) * 128 * 3600);
+                            dp3rmc.m_lon = (uint)(Convert.ToDouble(part[3], CultureInfo.InvariantCulture) * 128 * 3600);
+                            dp3rmc.m_lat = (uint)(Convert.ToDouble(part[2], CultureInfo.InvariantCulture) * 128 * 3600);
                             // Height is cut to whole units through uint, so fractions are lost.
-                            dp3rmc.m_height = (float)((uint)Convert.ToDouble(part[4]));
+                            dp3rmc.m_height = (float)((uint)Convert.ToDouble(part[4], CultureInfo.InvariantCulture));
                             dp3rmc.m_time = (uint)(dt.Hour * 100000 + dt.Minute * 1000 + dt.Second * 10 + dt.Millisecond / 100);
                             dp3rmc.m_time = dp3rmc.m_time * 2;
                             dp3rmc.m_yyyymmdd = (uint)(dt.Year * 10000 + dt.Month * 100 + dt.Day);
