@@ -200,6 +200,22 @@ public class Part006HostTests
             Environment.CurrentDirectory = Part006Tests.NewDir();
             Open(".mivalia").Hide();
             Assert.Equal(0, World.getMaxSectorNum());
+
+            // A marker move, by time as by distance, draws the sector line (here the first of two, inside the map's
+            // span) on the course map.
+            Environment.CurrentDirectory = dir = Part006Tests.NewDir();
+            Part002Tests.WritePoiDat(dir, "dragway", Part002Tests.CpLon, Part002Tests.CpLat,
+                new double[] { 0, -10, 40, 10, 40 }, new double[] { 1, -30, 120, 30, 120 });
+            form = Open(".mivalia");
+            var map = Field(typeof(WorldSingleton), "m_mapInteraction", World);
+            Func<object> pecFrom = () => Field(typeof(Pecmarker), "m_org", ((ArrayList)Field(typeof(RunningLineInteraction), "m_pecAry", map))[0]);
+            Mouse(Speed, "OnMouseMove", MouseButtons.None, 2);
+            Assert.NotEqual(new System.Drawing.Point(-1000, 1000), pecFrom());
+            Find<dp3PlotSurface2D>(form).Refresh();
+            Assert.Equal(new System.Drawing.Point(-1000, 1000), pecFrom());
+            World.updatePlotSurfaceMarkerByMeter(10);
+            Assert.NotEqual(new System.Drawing.Point(-1000, 1000), pecFrom());
+            form.Hide();
         }
         finally
         {
