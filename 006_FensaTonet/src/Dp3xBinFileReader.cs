@@ -34,11 +34,10 @@ namespace FensaTo.net
                     if (i <= 0 || ((FieldOrigine)origineAry.get(i)).unixtimems != ((FieldOrigine)origineAry.get(i - 1)).unixtimems)
                     {
                         Int64 unixTime = ((FieldOrigine)(origineAry.get(i))).unixtimems;
-                        int count = 0;
+                        int count = -dp3xManager.getInterval();
                         CrCarInfo crCarInfo = dp3xManager.GetCarInfoAtTime(unixTime);
-                        // Walks forward in steps of the manager's interval until get returns null;
-                        // the sample at the origin time itself is never added, only the ones after
-                        // it.
+                        // Walks forward in steps of the manager's interval, from the sample at the
+                        // origin time itself, until get returns null.
                         while (crCarInfo != null)
                         {
                             // 履歴の読み込み
