@@ -245,8 +245,8 @@ namespace FensaTo.net
                             
                             
                             // r_ary.Count equals i here, so the loops above covered samples preAry
-                            // to i-1.
-                            preAry = i - 1;
+                            // to i-1, and the next segment starts at i.
+                            preAry = i;
                             deg2 = 1;
                         }
                     }

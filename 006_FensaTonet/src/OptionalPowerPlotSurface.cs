@@ -91,7 +91,7 @@ namespace FensaTo.net
 			RegistryKey regkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(
 				"Software\\FensaToDotNet\\KG");
 			regkey.SetValue("kg", m_kg);
-			regkey.SetValue("Hz", (int)(m_Hz*100));
+			regkey.SetValue("Hz", (int)Math.Round(m_Hz*100));
 			regkey.Close();
 
 		}
