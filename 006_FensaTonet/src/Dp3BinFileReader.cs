@@ -82,6 +82,11 @@ namespace FensaTo.net
 				// Any failure, including a malformed header, surfaces as this one message, and the
 				// inner exception is dropped.
 				throw new System.Exception("BinaryReaderの作成に失敗しました。");
+			}finally{
+				// parseHeader reads the whole file, so it is released here.
+				if(m_br != null){
+					m_br.Close();
+				}
 			}
 		}
 

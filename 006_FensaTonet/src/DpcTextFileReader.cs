@@ -50,8 +50,6 @@ namespace FensaTo.net
                     m_RmcArrayList.Add(dpcrmc);
                     timecnt += 20;
                 }
-
-                m_sr.Close();
             }
             catch (Exception e1)
             {
@@ -59,6 +57,10 @@ namespace FensaTo.net
                 // A bad line loses the whole file; the exception reaches the constructor, which
                 // replaces it with its own.
                 throw new Exception("ヘッダ解釈中に例外が発生しました。");
+            }
+            finally
+            {
+                m_sr.Close();
             }
         }
 

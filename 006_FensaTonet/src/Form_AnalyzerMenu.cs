@@ -151,16 +151,17 @@ namespace FensaTo.net
             {
                 // Uses the same code page and line layout as mactouser.csv, so either file can be
                 // loaded back with the CSV load button.
-                StreamWriter writer = new StreamWriter(dialog.FileName, false, Encoding.GetEncoding(0x3a4));
-                for (int i = 0; i < this.dataGridView1.Rows.Count; i++)
+                using (StreamWriter writer = new StreamWriter(dialog.FileName, false, Encoding.GetEncoding(0x3a4)))
                 {
-                    row = this.dataGridView1.Rows[i];
-                    if (row.Cells.Count >= 2)
+                    for (int i = 0; i < this.dataGridView1.Rows.Count; i++)
                     {
-                        writer.WriteLine(row.Cells[0].Value + "," + row.Cells[1].Value);
+                        row = this.dataGridView1.Rows[i];
+                        if (row.Cells.Count >= 2)
+                        {
+                            writer.WriteLine(row.Cells[0].Value + "," + row.Cells[1].Value);
+                        }
                     }
                 }
-                writer.Close();
             }
         }
 
