@@ -151,6 +151,7 @@ public class Part006HostTests
         Assert.Equal(new[] { "Form_RConfig" }, Dialogs(() => PanelMenu(panel(typeof(OptionalRPlotSurface)), "旋回半径算出設定").PerformClick()));
         Assert.Equal(new[] { "Form_SetWeight" }, Dialogs(() => PanelMenu(panel(typeof(OptionalPowerPlotSurface)), "算出設定").PerformClick()));
         Assert.Equal(new[] { "Form_SetRGYFilter" }, Dialogs(() => PanelMenu(panel(typeof(OptionalGYMonitorPlotSurface)), "情報フィルタ").PerformClick()));
+        Assert.Equal(new[] { "Form_DualGps" }, Dialogs(() => PanelMenu(panel(typeof(BetaAnglePlotSurface)), "GPS間隔設定").PerformClick()));
         Assert.Equal(new[] { "Form_TimeAdjust" }, Dialogs(() => PanelMenu(Speed, "横位置の調整").PerformClick()));
         // Mono warns first that no printer is installed, then shows the (empty) preview.
         Assert.Equal("PrintPreviewDialog", Dialogs(() => PanelMenu(Speed, "グラフを印刷").PerformClick()).Last());
@@ -199,6 +200,22 @@ public class Part006HostTests
             Environment.CurrentDirectory = Part006Tests.NewDir();
             Open(".mivalia").Hide();
             Assert.Equal(0, World.getMaxSectorNum());
+
+            // A marker move, by time as by distance, draws the sector line (here the first of two, inside the map's
+            // span) on the course map.
+            Environment.CurrentDirectory = dir = Part006Tests.NewDir();
+            Part002Tests.WritePoiDat(dir, "dragway", Part002Tests.CpLon, Part002Tests.CpLat,
+                new double[] { 0, -10, 40, 10, 40 }, new double[] { 1, -30, 120, 30, 120 });
+            form = Open(".mivalia");
+            var map = Field(typeof(WorldSingleton), "m_mapInteraction", World);
+            Func<object> pecFrom = () => Field(typeof(Pecmarker), "m_org", ((ArrayList)Field(typeof(RunningLineInteraction), "m_pecAry", map))[0]);
+            Mouse(Speed, "OnMouseMove", MouseButtons.None, 2);
+            Assert.NotEqual(new System.Drawing.Point(-1000, 1000), pecFrom());
+            Find<dp3PlotSurface2D>(form).Refresh();
+            Assert.Equal(new System.Drawing.Point(-1000, 1000), pecFrom());
+            World.updatePlotSurfaceMarkerByMeter(10);
+            Assert.NotEqual(new System.Drawing.Point(-1000, 1000), pecFrom());
+            form.Hide();
         }
         finally
         {
