@@ -31,6 +31,13 @@ namespace FensaTo.net
                 e1.ToString();
                 throw new Exception("BinaryReaderの作成に失敗しました。");
             }
+            finally
+            {
+                if (m_br != null)
+                {
+                    m_br.Close();
+                }
+            }
         }
 
         protected override void parseHeader()

@@ -22,6 +22,10 @@ namespace FensaTo.net
 			}catch(System.Exception e){
 				e.ToString();
 				throw new System.Exception("BinaryReaderの作成に失敗しました。");
+			}finally{
+				if(m_br != null){
+					m_br.Close();
+				}
 			}
 		}
 
