@@ -18,9 +18,7 @@ namespace LAP_Correct
 
         public string[] ToArray()
         {
-            string f = "" + size;
-            string[] a = { name, f };
-            return a;
+            return new string[] { name, "" + size };
         }
     }
 }
