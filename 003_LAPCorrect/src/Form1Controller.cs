@@ -106,8 +106,7 @@ namespace LAP_Correct
             {
                 foreach (DirectoryInfo d in di.GetDirectories())
                 {
-                    var dullname = d.FullName;
-                    string[] strSeparator = dullname.Split('\\');
+                    string[] strSeparator = d.FullName.Split('\\');
                     if (strSeparator.Length > 0)
                     {
                         string dirname = strSeparator[strSeparator.Length - 1];
