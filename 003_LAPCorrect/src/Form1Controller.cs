@@ -133,8 +133,7 @@ namespace LAP_Correct
                 //この実行ファイルが置いてあるフォルダを絶対パスで取得する
                 var exeAssem = System.Reflection.Assembly.GetEntryAssembly();
                 var exePath = System.IO.Path.GetDirectoryName(exeAssem.Location);
-                exePath = exePath + @"\" + name + @"\";
-                return exePath;
+                return exePath + @"\" + name + @"\";
             }
             else
             {
