@@ -39,9 +39,8 @@ namespace LAP_Correct
             }
 
             double dirVer = 0;
-            string s = getLatestVerDirName("dat", ref dirVer);
 
-            Environment.CurrentDirectory = s;
+            Environment.CurrentDirectory = getLatestVerDirName("dat", ref dirVer);
 
             if (filepath.Contains(".mivalia"))
             {
