@@ -39,9 +39,8 @@ namespace LAP_Correct
             }
 
             double dirVer = 0;
-            string s = getLatestVerDirName("dat", ref dirVer);
 
-            Environment.CurrentDirectory = s;
+            Environment.CurrentDirectory = getLatestVerDirName("dat", ref dirVer);
 
             if (filepath.Contains(".mivalia"))
             {
@@ -106,8 +105,7 @@ namespace LAP_Correct
             {
                 foreach (DirectoryInfo d in di.GetDirectories())
                 {
-                    var dullname = d.FullName;
-                    string[] strSeparator = dullname.Split('\\');
+                    string[] strSeparator = d.FullName.Split('\\');
                     if (strSeparator.Length > 0)
                     {
                         string dirname = strSeparator[strSeparator.Length - 1];
@@ -134,8 +132,7 @@ namespace LAP_Correct
                 //この実行ファイルが置いてあるフォルダを絶対パスで取得する
                 var exeAssem = System.Reflection.Assembly.GetEntryAssembly();
                 var exePath = System.IO.Path.GetDirectoryName(exeAssem.Location);
-                exePath = exePath + @"\" + name + @"\";
-                return exePath;
+                return exePath + @"\" + name + @"\";
             }
             else
             {
