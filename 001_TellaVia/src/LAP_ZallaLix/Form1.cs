@@ -924,9 +924,9 @@ namespace LAP_ZallaLix
 				
 				int	status = userInfo.getStatus();
 				switch( status ){
-					case 0: // 起動直後
+					case UserInfo.ST_INIT: // 起動直後
 
-                        ((UserInfo)m_UserInfoList[i]).setStatus( 2 );
+                        ((UserInfo)m_UserInfoList[i]).setStatus( UserInfo.ST_DOWNLOADING );
 
 
                         FLSingleton flSingleton_ = FLSingleton.getInstance();
@@ -951,7 +951,7 @@ namespace LAP_ZallaLix
                         }
                         flSingleton_.removeSerialPort( userInfo.getComPort() );
 			
-                        ((UserInfo)m_UserInfoList[i]).setStatus( 4 );
+                        ((UserInfo)m_UserInfoList[i]).setStatus( UserInfo.ST_WAIT_TO_PARGE );
 						
 						break;
 					default:

@@ -148,7 +148,7 @@ namespace LAP_ZallaLix {
             }
             // Mode 2 is set only after conversion finishes and only when there is position data to
             // visit.
-            TellaVia.FLSingleton.getInstance().setLoggingMode(2);
+            TellaVia.FLSingleton.getInstance().setLoggingMode(TellaVia.FLSingleton.LOGMODE_CONVERTED);
             TellaVia.FLSingleton.getInstance().getAutoStatusElements().doVisit();
 
             return;

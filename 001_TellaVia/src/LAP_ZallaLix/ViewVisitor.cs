@@ -153,7 +153,7 @@ namespace LAP_ZallaLix
                 {
                     if (Form1.DebugMode) Log.d("ViewVisitor  visit  m_isOutputOk: true ");
                     m_isOutputOk = true;
-                    flsingleton.setLoggingMode(1);
+                    flsingleton.setLoggingMode(FLSingleton.LOGMODE_LIVE);
                 }
                 else
                 {
@@ -163,7 +163,7 @@ namespace LAP_ZallaLix
             }
 
 
-            if (flsingleton.getLoggingMode() == 0)
+            if (flsingleton.getLoggingMode() == FLSingleton.LOGMODE_CONVERTER)
             {
                 m_isOutputOk = false;
             }
