@@ -676,9 +676,9 @@ namespace TellaVia
       private void gps_convYYMMDDlong()
       {
         byte[] dayMonth = { 31, 28, 31, 30, 31, 30, 31, 31, 30, 31, 30, 31 };
-        long year = m_date / 10000;
-        long mon = ((m_date - year * 10000) / 100);
-        long dayn = m_date - year * 10000 - (mon * 100);
+        long day = m_date / 10000;
+        long mon = ((m_date - day * 10000) / 100);
+        long year = m_date - day * 10000 - (mon * 100);
 
         // This step runs only when the +9 h shift crossed midnight. The day is moved forward by
         // one, with a rollover to the next month and year.
@@ -687,27 +687,27 @@ namespace TellaVia
           if (mon <= dayMonth.Length)
           {
 
-            year++;
+            day++;
             byte num = dayMonth[mon - 1];
             // February gets 29 days when the two-digit year is divisible by 4.
-            if ((dayn % 4) == 0 && mon == 2)
+            if ((year % 4) == 0 && mon == 2)
             {
               num++;
             }
-            if (num < (byte)year)
+            if (num < (byte)day)
             {
               mon++;
-              year = 1;
+              day = 1;
               if (mon > 12)
               {
                 mon = 1;
-                dayn++;
+                year++;
               }
             }
           }
         }
         // The header adds 20000000 to this value, so 250302 is written as 20250302.
-        m_date = dayn * 10000 + mon * 100 + year;
+        m_date = year * 10000 + mon * 100 + day;
       }
 
       public override string ToString()
