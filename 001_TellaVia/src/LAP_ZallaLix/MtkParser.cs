@@ -624,9 +624,7 @@ namespace LAP_ZallaLix {
             retV += "A,";
 
             //---------------------------------------
-            String sentence = "$" + retV + "*" + Convert.ToString(getCheckSum(retV), 16).PadLeft(2, '0') + "\r\n";
-
-            return sentence;
+            return "$" + retV + "*" + Convert.ToString(getCheckSum(retV), 16).PadLeft(2, '0') + "\r\n";
         }
         public byte getCheckSum(String msg) {
             if (msg.Length == 0) {

@@ -664,8 +664,7 @@ namespace TellaVia
             ret += "A,"; // Modes
             // The checksum covers the text between '$' and '*'. Convert.ToString gives lowercase
             // hex, and PadLeft keeps it at two digits.
-            string result = "$" + ret + "*" + Convert.ToString(getCheckSum(ret), 16).PadLeft(2, '0') + "\r\n";
-            return result;
+            return "$" + ret + "*" + Convert.ToString(getCheckSum(ret), 16).PadLeft(2, '0') + "\r\n";
         }
 
         /// <summary>
@@ -750,8 +749,7 @@ namespace TellaVia
                 pos_r8b++;
             }
 
-            double ret = BitConverter.ToDouble(r8b, 0);
-            return ret;
+            return BitConverter.ToDouble(r8b, 0);
         }
 
         private float R4(string msg)
@@ -770,8 +768,7 @@ namespace TellaVia
                 pos_r4b++;
             }
 
-            float ret = BitConverter.ToSingle(r4b, 0);
-            return ret;
+            return BitConverter.ToSingle(r4b, 0);
         }
 
         // 数バイトデータを8byte毎に上位byteと下位byteを入れ替える。
