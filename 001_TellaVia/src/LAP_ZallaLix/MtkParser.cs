@@ -148,7 +148,7 @@ namespace LAP_ZallaLix {
             }
             // Mode 2 is set only after conversion finishes and only when there is position data to
             // visit.
-            TellaVia.FLSingleton.getInstance().setLoggingMode(2);
+            TellaVia.FLSingleton.getInstance().setLoggingMode(TellaVia.FLSingleton.LOGMODE_CONVERTED);
             TellaVia.FLSingleton.getInstance().getAutoStatusElements().doVisit();
 
             return;
@@ -624,9 +624,7 @@ namespace LAP_ZallaLix {
             retV += "A,";
 
             //---------------------------------------
-            String sentence = "$" + retV + "*" + Convert.ToString(getCheckSum(retV), 16).PadLeft(2, '0') + "\r\n";
-
-            return sentence;
+            return "$" + retV + "*" + Convert.ToString(getCheckSum(retV), 16).PadLeft(2, '0') + "\r\n";
         }
         public byte getCheckSum(String msg) {
             if (msg.Length == 0) {
