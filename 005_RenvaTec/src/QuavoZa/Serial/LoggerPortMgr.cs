@@ -577,13 +577,13 @@ namespace QuavoZa.Serial
             {
                 return null;
             }
-            var m_texture = new LAP_ZallaLix.MtkParser();
+            var mtkParser = new LAP_ZallaLix.MtkParser();
 
             // Any version string containing "1.02" sets the flag. loggerGL770_Version must not be
             // null.
             if (viewModel.loggerGL770_Version.Contains("1.02"))
             {
-                m_texture.isGL770v102 = true;
+                mtkParser.isGL770v102 = true;
             }
 
             if (viewModel.binQueue.Count > 0)
@@ -592,10 +592,10 @@ namespace QuavoZa.Serial
                 return buildDp3BinByNewLoggerFormat(viewModel);
             }
 
-            m_texture.mtkLogParseInit();
+            mtkParser.mtkLogParseInit();
 
             // make header from queue data
-            m_texture.parseMtkFormatHeaderByCmd(viewModel.loggerLogFormat);
+            mtkParser.parseMtkFormatHeaderByCmd(viewModel.loggerLogFormat);
 
             // The hex payload is the fourth comma-separated field. For example,
             // "PMTK182,8,00000000,0A1B" yields "0A1B". A matching line with fewer fields throws.
@@ -603,11 +603,11 @@ namespace QuavoZa.Serial
                                         .Where(n => n.Contains("PMTK182,8"))
                                         .Select(n => n.Split(',')[3]))
             {
-                m_texture.appendMsgAry(_cmd);
+                mtkParser.appendMsgAry(_cmd);
             }
 
 
-            m_texture.parseMtkForThread(true);
+            mtkParser.parseMtkForThread(true);
 
             using (var ms = new MemoryStream())
             using (var bw = new BinaryWriter(ms))
