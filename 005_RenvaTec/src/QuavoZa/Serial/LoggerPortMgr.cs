@@ -561,8 +561,7 @@ namespace QuavoZa.Serial
                 var mivalia = new RenvaTec.Data.Binary.Dp3g28Binary();
                 mivalia.parse(binAry, 0, double.MaxValue);
 
-                var bin = mivalia.innr.ToDp3Bin();
-                return bin;
+                return mivalia.innr.ToDp3Bin();
             }
         }
 
@@ -619,7 +618,6 @@ namespace QuavoZa.Serial
                 gpsComposit.ToDp3Binary(bw);
                 bw.Flush();
 
-                var end = DateTime.Now;
                 // Returns null, not an empty array, when the composite writes nothing.
                 if (ms.Length > 0)
                 {
@@ -661,7 +659,6 @@ namespace QuavoZa.Serial
                 }
                 bw.Flush();
 
-                var end = DateTime.Now;
                 return ms.ToArray();
             }
         }
@@ -831,7 +828,6 @@ namespace QuavoZa.Serial
         private bool loggerTask(ref ISerialPort seri, ref VmConnectStatus viewModel)
         {
 
-            var current_cmd_queue = viewModel.cmdQueue.ToArray();
             while (viewModel.cmdQueue.Count > 0)
             {
                 Cmd cmd = null;

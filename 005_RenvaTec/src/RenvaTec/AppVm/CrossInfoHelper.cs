@@ -138,9 +138,7 @@ namespace RenvaTec.AppVm {
 
 			}
 
-			var tv = getCrossInfoByM(cnt - 2, pecByMetricList[orgPecIndex]);
-
-			return tv;
+			return getCrossInfoByM(cnt - 2, pecByMetricList[orgPecIndex]);
 
 		}
 

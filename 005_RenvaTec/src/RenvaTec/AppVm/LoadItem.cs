@@ -28,9 +28,7 @@ namespace RenvaTec.AppVm
 		public LoadItem(string filename, byte[] ary, double fromUnixtimeMs = 0, double duratiomMs = double.MaxValue)
 		{
 			// Only the part before '!' is stored, so isEqual compares names without that suffix.
-			var fn = filename.Split('!')[0];
-
-			this.filename = fn;
+			this.filename = filename.Split('!')[0];
 			this.from = fromUnixtimeMs;
 			this.to = duratiomMs;
 
@@ -182,12 +180,9 @@ namespace RenvaTec.AppVm
 				float bestStartProgMs = bestScope.getProgTimeMsByLive(this.inner);
 
 				if (!float.IsNaN(bestStartProgMs)) { // スタートprogtimeが記載されているのであれば
-					var targetStartProgMs = bestStartProgMs;
 					// Runtime = newest progtime − current lap start − best lap's start progtime.
 					// When that start is NaN, the last runtime is reused.
-					var computedRuntime = this.inner.data[lastIdx][this.idxLiveProgTimeMs] - preCross - targetStartProgMs;
-
-					preRuntime = computedRuntime;
+					preRuntime = this.inner.data[lastIdx][this.idxLiveProgTimeMs] - preCross - bestStartProgMs;
 				}
 				// The value is also written into the Runtime[ms] column of the newest row.
 				this.inner.data[lastIdx][this.idxLiveRuntimeMs] = (float)preRuntime;
@@ -245,10 +240,7 @@ namespace RenvaTec.AppVm
 				float bestStartProgMs = bestScope.getProgTimeMsByLive(this.inner);
 
 				if (!float.IsNaN(bestStartProgMs)) { // スタートprogtimeが記載されているのであれば
-					var targetStartProgMs = bestStartProgMs;
-					var computedRuntime = this.inner.data[lastIdx][this.idxLiveProgTimeMs] - preCross - targetStartProgMs;
-
-					preRuntime = computedRuntime;
+					preRuntime = this.inner.data[lastIdx][this.idxLiveProgTimeMs] - preCross - bestStartProgMs;
 				}
 				this.inner.data[lastIdx][this.idxLiveRuntimeMs] = preRuntime;
 			}

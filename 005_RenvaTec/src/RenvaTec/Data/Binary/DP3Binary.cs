@@ -328,10 +328,9 @@ namespace RenvaTec.Data.Binary
         }
         targetYmd = ady.ymd;
       }
-      int ymd =targetYmd;
       // E.g. 20160325 gives 2016, 3, 25.
-      int year = ymd / 10000;
-      int ymdRmn = ymd - year * 10000;
+      int year = targetYmd / 10000;
+      int ymdRmn = targetYmd - year * 10000;
       int month = ymdRmn / 100;
       int day = ymdRmn - month * 100;
       DateTime baseDate = DateTime.Parse
