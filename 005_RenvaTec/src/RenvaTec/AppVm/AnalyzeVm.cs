@@ -539,7 +539,7 @@ namespace RenvaTec.AppVm {
         return null;
       }
       return () => {
-        return (float)item.inner.getInterMidiValue(this._currentPos, idxLegend, null, true, false);
+        return item.inner.getInterMidiValue(this._currentPos, idxLegend, null, true, false);
       };
     }
 

@@ -185,7 +185,7 @@ namespace RenvaTec.AppVm
 					preRuntime = this.inner.data[lastIdx][this.idxLiveProgTimeMs] - preCross - bestStartProgMs;
 				}
 				// The value is also written into the Runtime[ms] column of the newest row.
-				this.inner.data[lastIdx][this.idxLiveRuntimeMs] = (float)preRuntime;
+				this.inner.data[lastIdx][this.idxLiveRuntimeMs] = preRuntime;
 			}
 
 			return preRuntime;

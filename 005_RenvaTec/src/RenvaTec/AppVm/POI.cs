@@ -85,16 +85,16 @@ namespace RenvaTec.AppVm
 			name = splits[0];
 
 			cp = new double[2];
-			cp[0] = (double)Convert.ToDouble(splits[1]);
-			cp[1] = (double)Convert.ToDouble(splits[2]);
+			cp[0] = Convert.ToDouble(splits[1]);
+			cp[1] = Convert.ToDouble(splits[2]);
 
 			min = new double[2];
-			min[0] = (double)Convert.ToDouble(splits[3]);
-			min[1] = (double)Convert.ToDouble(splits[4]);
+			min[0] = Convert.ToDouble(splits[3]);
+			min[1] = Convert.ToDouble(splits[4]);
 
 			max = new double[2];
-			max[0] = (double)Convert.ToDouble(splits[5]);
-			max[1] = (double)Convert.ToDouble(splits[6]);
+			max[0] = Convert.ToDouble(splits[5]);
+			max[1] = Convert.ToDouble(splits[6]);
 
 			// Swapped so that min ≤ max on each axis.
 			for (var i = 0; i < 2; i += 1) {

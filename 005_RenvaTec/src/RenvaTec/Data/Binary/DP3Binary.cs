@@ -132,7 +132,7 @@ namespace RenvaTec.Data.Binary
     {
       RenvaTec.AppVm.AnalyzeVm vmReady = AppSingleton.getInstance().analyzeVm;
       // Loops while a whole 16-byte record remains.
-      int RangeEndAdr = (int)(ary.Length - 16);
+      int RangeEndAdr = ary.Length - 16;
       double xOrg = 0;
       double yOrg = 0;
       double sx = 0, sy = 0;
@@ -257,10 +257,10 @@ namespace RenvaTec.Data.Binary
               innr.orgUnixtimeMs = unitxtimeMs;
               lineAry[cn++] = 0;
               lineAry[cn++] = (float)(r.ReadInt16() / 10.0);
-              lineAry[cn++] = (short)r.ReadInt16();
+              lineAry[cn++] = r.ReadInt16();
               lineAry[cn++] = 0;
               lineAry[cn++] = 0;
-              lineAry[cn++] = (float)0;
+              lineAry[cn++] = 0;
               lineAry[cn++] = 0;
               lineAry[cn++] = 0;
               first = false;
@@ -287,7 +287,7 @@ namespace RenvaTec.Data.Binary
               // kept record.
               lineAry[cn++] = (float)(unitxtimeMs - prevTimeMs);
               lineAry[cn++] = (float)(r.ReadInt16() / 10.0);
-              lineAry[cn++] = (short)r.ReadInt16();
+              lineAry[cn++] = r.ReadInt16();
               lineAry[cn++] = (float)dx;
               lineAry[cn++] = (float)dy;
               lineAry[cn++] = (float)advDistance;

@@ -98,7 +98,7 @@ namespace RenvaTec.Data.Binary
           w.setEndian(isLittleEndianMotorolaFormat);
           w.Write(title.ToArray<char>());
           w.Write((byte)0);
-          w.Write((byte)this.formatVer);
+          w.Write(this.formatVer);
           // Bytes 0-14 hold the title, byte 15 is zero and byte 16 is the version. This loop
           // zero-fills 17-46, and byte 47 (written next) is later replaced by the checksum.
           for(int i = 17; i < Defi2016Binary.HEADER_SIZE - 1; i++)
