@@ -132,7 +132,7 @@ namespace RenvaTec.Data.Binary
     {
       RenvaTec.AppVm.AnalyzeVm vmReady = AppSingleton.getInstance().analyzeVm;
       // Loops while a whole 16-byte record remains.
-      int RangeEndAdr = ary.Length - 16;
+      int RangeEndAdr = ary.Length - ONE_RECOARD_SIZE;
       double xOrg = 0;
       double yOrg = 0;
       double sx = 0, sy = 0;
@@ -152,7 +152,7 @@ namespace RenvaTec.Data.Binary
       
       using (MemoryStream mem = new MemoryStream(ary))
       {
-        int estimateLen = (int)(mem.Length / 16);
+        int estimateLen = (int)(mem.Length / ONE_RECOARD_SIZE);
         innr.data.Capacity = estimateLen;
         using (BinaryReaderEx r = new BinaryReaderEx(mem))
         {
@@ -161,14 +161,14 @@ namespace RenvaTec.Data.Binary
 
           if (fromUnixtimeMs > 0)
           {
-            long size = (mem.Length - dataOrigin) / 16;
+            long size = (mem.Length - dataOrigin) / ONE_RECOARD_SIZE;
             size /= 2;
             // Halving search on record index, which assumes record times ascend through the file.
             // The step is halved rounding up and the index kept within the last record, so the
             // search ends no more than two records from the target.
             for (long step = size; step > 1; step = (step + 1) / 2)
             {
-              mem.Seek(dataOrigin + size * 16, SeekOrigin.Begin); // 16 は16行でhmssのlongが上がる単位
+              mem.Seek(dataOrigin + size * ONE_RECOARD_SIZE, SeekOrigin.Begin); // 16 は16行でhmssのlongが上がる単位
               int val = r.ReadInt32();
               double d = convertHmssToUnixtimeMs(val, r);
               if (d == fromUnixtimeMs)
@@ -178,9 +178,9 @@ namespace RenvaTec.Data.Binary
               else if (d < fromUnixtimeMs)
               {
                 size += step;
-                if ((dataOrigin + size * 16) >= mem.Length)
+                if ((dataOrigin + size * ONE_RECOARD_SIZE) >= mem.Length)
                 {
-                  size = (mem.Length - dataOrigin) / 16 - 1;
+                  size = (mem.Length - dataOrigin) / ONE_RECOARD_SIZE - 1;
                 }
               }
               else
@@ -197,12 +197,12 @@ namespace RenvaTec.Data.Binary
             // first and last record.
             long mgn = size - 2;
             if (mgn < 0) { mgn = 0; }
-            if ( (mgn * 16 + dataOrigin) >= mem.Length)
+            if ( (mgn * ONE_RECOARD_SIZE + dataOrigin) >= mem.Length)
             {
-              mgn = (mem.Length - dataOrigin) / 16;
+              mgn = (mem.Length - dataOrigin) / ONE_RECOARD_SIZE;
               mgn--;
             }
-            mem.Seek(dataOrigin + mgn * 16, SeekOrigin.Begin);
+            mem.Seek(dataOrigin + mgn * ONE_RECOARD_SIZE, SeekOrigin.Begin);
           }
           else
           {
