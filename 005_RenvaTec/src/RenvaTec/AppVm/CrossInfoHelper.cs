@@ -520,11 +520,11 @@ namespace RenvaTec.AppVm {
 
 
 			// Solves d = v*t + a*t²/2 for t. A negative discriminant is clamped to 0.
-			var xxx = 8.0 * acc * mRest + 4.0 * speedPs * speedPs;
+			var discriminant = 8.0 * acc * mRest + 4.0 * speedPs * speedPs;
 
-			if (xxx < 0) { xxx = 0; }
+			if (discriminant < 0) { discriminant = 0; }
 
-			return (float)(0.5 * (-2.0 * speedPs + Math.Sqrt(xxx
+			return (float)(0.5 * (-2.0 * speedPs + Math.Sqrt(discriminant
 
 				)) / acc * 1000) + posTime;
 
