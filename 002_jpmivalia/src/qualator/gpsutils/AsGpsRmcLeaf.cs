@@ -30,55 +30,55 @@ namespace jp.mivalia.qualator.gpsutils
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AsGpsRmcLeaf getIntermidiate(double hhmmss_ms, AsGpsRmcLeaf a, AsGpsRmcLeaf b)
         {
-            // The fix with the smaller time of day becomes g (the start) and the other becomes i
-            // (the end), so the caller may pass them in either order.
-            AsGpsRmcLeaf g = a;
-            AsGpsRmcLeaf i = b;
+            // The fix with the smaller time of day becomes start and the other becomes end, so the
+            // caller may pass them in either order.
+            AsGpsRmcLeaf start = a;
+            AsGpsRmcLeaf end = b;
             if (a.getTimeX10() > b.getTimeX10())
             {
-                g = b;
-                i = a;
+                start = b;
+                end = a;
             }
             // A time before the start or after the end gives null, so this only interpolates and
             // never extrapolates.
-            if (g.getTimeX10() / 10d > hhmmss_ms)
+            if (start.getTimeX10() / 10d > hhmmss_ms)
             {
                 return null;
             }
-            if (i.getTimeX10() / 10d < hhmmss_ms)
+            if (end.getTimeX10() / 10d < hhmmss_ms)
             {
                 return null;
             }
-            double r = convTimex10ToAbsSec(g.getTimeX10());
-            double x = convHHMMSS_msToAbsSec(hhmmss_ms);
-            double y = x - r;
-            // The span comes from the stored millis, while the offset y comes from the time of
+            double startSec = convTimex10ToAbsSec(start.getTimeX10());
+            double targetSec = convHHMMSS_msToAbsSec(hhmmss_ms);
+            double offsetSec = targetSec - startSec;
+            // The span comes from the stored millis, while offsetSec comes from the time of
             // day. A span of zero or less gives null, which also prevents dividing by zero.
-            double SecDiff = (i.getGpsMillis() - g.getGpsMillis()) / 1000d;
+            double SecDiff = (end.getGpsMillis() - start.getGpsMillis()) / 1000d;
             if (SecDiff <= 0.0)
             {
                 return null;
             }
-            // bc is the fraction of the way from g to i. For example, g at 10:00:00.0, i at
-            // 10:00:10.0 and a target of 100005.0 give y = 5 and bc = 0.5.
-            double bc = y / SecDiff;
+            // ratio is the fraction of the way from start to end. For example, start at 10:00:00.0,
+            // end at 10:00:10.0 and a target of 100005.0 give offsetSec = 5 and ratio = 0.5.
+            double ratio = offsetSec / SecDiff;
             // The differences are taken as long so that subtracting two extreme ints cannot
             // overflow before scaling.
-            long bd = i.m_LonX128 - g.m_LonX128;
-            long be = i.m_LatY128 - g.m_LatY128;
-            // The copy keeps g's date, direction, day shift and index. Only position, time, speed,
-            // mGx, mGy and millis are moved along.
-            AsGpsRmcLeaf bf = new AsGpsRmcLeaf(g);
-            bf.m_LonX128 = (int)(bf.m_LonX128 + (long)(bc * bd));
-            bf.m_LatY128 = (int)(bf.m_LatY128 + (long)(bc * be));
+            long diffLonX128 = end.m_LonX128 - start.m_LonX128;
+            long diffLatY128 = end.m_LatY128 - start.m_LatY128;
+            // The copy keeps start's date, direction, day shift and index. Only position, time,
+            // speed, mGx, mGy and millis are moved along.
+            AsGpsRmcLeaf result = new AsGpsRmcLeaf(start);
+            result.m_LonX128 = (int)(result.m_LonX128 + (long)(ratio * diffLonX128));
+            result.m_LatY128 = (int)(result.m_LatY128 + (long)(ratio * diffLatY128));
             // The target time in tenths since midnight, written back as hhmmss times ten.
-            int t = (int)Math.Round(x * 10d);
-            bf.m_timex10 = t / 36000 * 100000 + t / 600 % 60 * 1000 + t % 600;
-            bf.m_SpdKmhx10 = (short)(int)(bf.m_SpdKmhx10 + (i.m_SpdKmhx10 - g.m_SpdKmhx10) * bc);
-            bf.mGx = (float)(bf.mGx + (i.mGx - g.mGx) * bc);
-            bf.mGy = (float)(bf.mGy + (i.mGy - g.mGy) * bc);
-            bf.mMillis = (long)(bf.mMillis + 1000d * y);
-            return bf;
+            int t = (int)Math.Round(targetSec * 10d);
+            result.m_timex10 = t / 36000 * 100000 + t / 600 % 60 * 1000 + t % 600;
+            result.m_SpdKmhx10 = (short)(int)(result.m_SpdKmhx10 + (end.m_SpdKmhx10 - start.m_SpdKmhx10) * ratio);
+            result.mGx = (float)(result.mGx + (end.mGx - start.mGx) * ratio);
+            result.mGy = (float)(result.mGy + (end.mGy - start.mGy) * ratio);
+            result.mMillis = (long)(result.mMillis + 1000d * offsetSec);
+            return result;
         }
         public virtual int getLonX128()
         {
@@ -95,10 +95,10 @@ namespace jp.mivalia.qualator.gpsutils
         {
             // The input is hhmmss.s as one number. For example, 123456.7 gives 12*3600 + 34*60 +
             // 56.7 = 45296.7 seconds.
-            int a = (int) hhmmss_ms / 10000;
-            int b = (int) (hhmmss_ms - (a * 10000)) / 100;
-            double g = hhmmss_ms - a * 10000 - b * 100;
-            return a * 3600d + b * 60d + g;
+            int hour = (int) hhmmss_ms / 10000;
+            int minute = (int) (hhmmss_ms - (hour * 10000)) / 100;
+            double second = hhmmss_ms - hour * 10000 - minute * 100;
+            return hour * 3600d + minute * 60d + second;
         }
         
         
@@ -107,30 +107,30 @@ namespace jp.mivalia.qualator.gpsutils
         {
             // timex10 is hhmmss times ten. For example, 1234567 gives 12*3600 + 34*60 + 56.7 =
             // 45296.7 seconds.
-            int a = timex10 / 100000;
-            int b = (timex10 - a * 100000) / 1000;
-            double g = (timex10 - a * 100000 - b * 1000) / 10d;
-            return a * 3600d + b * 60d + g;
+            int hour = timex10 / 100000;
+            int minute = (timex10 - hour * 100000) / 1000;
+            double second = (timex10 - hour * 100000 - minute * 1000) / 10d;
+            return hour * 3600d + minute * 60d + second;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public virtual void ToDp3BinaryByMemberVals(java.io.DataOutputStream bw)
         {
-            int a = 0;
+            int timex10 = 0;
             // Only the low 22 bits are written, with a maximum of 4194303. That is enough for any
             // value below 2400000, which is 24:00:00.0 times ten.
-            a += m_timex10 & 0x3fffff;
-            int b = m_LonX128;
-            int g = m_LatY128;
-            int i = m_SpdKmhx10;
-            int r = m_DirectionDeg;
+            timex10 += m_timex10 & 0x3fffff;
+            int lonX128 = m_LonX128;
+            int latY128 = m_LatY128;
+            int spdKmhx10 = m_SpdKmhx10;
+            int directionDeg = m_DirectionDeg;
             // This writes the first 16 bytes of a 28-byte record: time, longitude, latitude, speed
             // and direction. Date and millis are left out.
-            build4(bw, a);
-            build4(bw, b);
-            build4(bw, g);
-            build2(bw, (short) i);
-            build2(bw, (short) r);
+            build4(bw, timex10);
+            build4(bw, lonX128);
+            build4(bw, latY128);
+            build2(bw, (short) spdKmhx10);
+            build2(bw, (short) directionDeg);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -346,15 +346,15 @@ namespace jp.mivalia.qualator.gpsutils
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private double convGpsTxtToKmlDeg(string a)
+        private double convGpsTxtToKmlDeg(string text)
         {
-            double b = java.lang.Double.parseDouble(a);
+            double value = java.lang.Double.parseDouble(text);
             // This converts text in ddmm.mmmm form to degrees. For example, 3539.1234 gives 35 +
             // 39.1234 / 60 = 35.65206.
-            long g = (long) (b / 100d);
-            double i = b - g * 100d;
-            i = i / 60d;
-            return g + i;
+            long deg = (long) (value / 100d);
+            double min = value - deg * 100d;
+            min = min / 60d;
+            return deg + min;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -400,21 +400,21 @@ namespace jp.mivalia.qualator.gpsutils
                 long3 += 2000;
             }
             
-            // Despite their names, YY, mm and dd are hour, minute and second taken from m_timex10.
+            // hh, mm and ss are hour, minute and second taken from m_timex10.
             // tsub is the tenths digit in milliseconds.
-            int YY = (int) m_timex10 / 100000;
-            int mm = m_timex10 - YY * 10000 * 10;
+            int hh = (int) m_timex10 / 100000;
+            int mm = m_timex10 - hh * 10000 * 10;
             
             mm = (int) mm / 1000;
-            int dd = m_timex10 - (YY * 10000 * 10) - (mm * 100 * 10);
-            dd = (int) dd / 10;
+            int ss = m_timex10 - (hh * 10000 * 10) - (mm * 100 * 10);
+            ss = (int) ss / 10;
             
             int tsub = m_timex10 - 10 * (int)((double)m_timex10 / 10d);
             tsub *= 100;
             
             // The calendar uses the default time zone, while toAsRmcString reads millis back in
             // UTC.
-            cd.set((int)long3, (int)long2 - 1, (int)long1, YY, mm, dd);
+            cd.set((int)long3, (int)long2 - 1, (int)long1, hh, mm, ss);
             cd.set(java.util.Calendar.MILLISECOND, tsub);
             mMillis = cd.getTimeInMillis();
         }
@@ -502,19 +502,19 @@ namespace jp.mivalia.qualator.gpsutils
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public virtual void ToDp3BinaryAppendDate(java.io.DataOutputStream bw)
         {
-            int a = 0;
-            a += m_timex10 & 0x3fffff;
-            int b = m_LonX128;
-            int g = m_LatY128;
-            int i = m_SpdKmhx10;
-            int r = m_DirectionDeg;
-            build4(bw, a);
-            build4(bw, b);
-            build4(bw, g);
-            build2(bw, (short) i);
-            build2(bw, (short) r);
-            int x = (int) m_date;
-            build4(bw, x);
+            int timex10 = 0;
+            timex10 += m_timex10 & 0x3fffff;
+            int lonX128 = m_LonX128;
+            int latY128 = m_LatY128;
+            int spdKmhx10 = m_SpdKmhx10;
+            int directionDeg = m_DirectionDeg;
+            build4(bw, timex10);
+            build4(bw, lonX128);
+            build4(bw, latY128);
+            build2(bw, (short) spdKmhx10);
+            build2(bw, (short) directionDeg);
+            int date = (int) m_date;
+            build4(bw, date);
             build8(bw, mMillis);
         }
 
@@ -559,11 +559,10 @@ namespace jp.mivalia.qualator.gpsutils
         public static double convAbsSecToHHMMSS_ms(double abssec)
         {
             // This is the inverse of convHHMMSS_msToAbsSec. For example, 45296.7 gives 123456.7.
-            int a = (int) (abssec / 3600);
-            int b = (int) ((abssec - 3600 * a) / 60);
-            double g = abssec - 3600 * a - 60 * b;
-            double i = a * 10000 + b * 100 + g;
-            return i;
+            int hour = (int) (abssec / 3600);
+            int minute = (int) ((abssec - 3600 * hour) / 60);
+            double second = abssec - 3600 * hour - 60 * minute;
+            return hour * 10000 + minute * 100 + second;
         }
     }
 }
