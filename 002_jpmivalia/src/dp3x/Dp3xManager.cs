@@ -327,9 +327,9 @@ namespace jp.mivalia.dp3x {
                 }
             }
             bufField.rewind();
-            for (int r = 0; (r < header.fieldIdNum); r++)
+            for (int i = 0; (i < header.fieldIdNum); i++)
             {
-                ((FieldDef)(header.fieldIdAry.get(r))).build(bufField, ci, fieldOrigine.orgCi);
+                ((FieldDef)(header.fieldIdAry.get(i))).build(bufField, ci, fieldOrigine.orgCi);
             }
             lock (raf)
             {
@@ -496,9 +496,9 @@ namespace jp.mivalia.dp3x {
             posLastRead = raf.getFilePointer();
             ci.overwrite(forg.orgCi);
             bool undefFound = false;
-            for (int r = 0; (r < header.fieldIdNum); r++)
+            for (int i = 0; (i < header.fieldIdNum); i++)
             {
-                if (((FieldDef)(header.fieldIdAry.get(r))).parse(bufField, ci, forg.orgCi))
+                if (((FieldDef)(header.fieldIdAry.get(i))).parse(bufField, ci, forg.orgCi))
                 {
                     log.debug("不定値0x7FFFを検出しました。");
                     undefFound = true;

@@ -197,11 +197,11 @@ namespace jp.mivalia.qualator.gpsutils {
         /// <returns>キーと値から構成されるcharデータ</returns>
         public static char[] byte2char(byte[] byteArray) {
             int last = 0;
-            for (int b = 0; b < byteArray.Length; b++) {
-                if (byteArray[b] == 0) {
+            for (int i = 0; i < byteArray.Length; i++) {
+                if (byteArray[i] == 0) {
                     break;
                 }
-                last = b;
+                last = i;
             }
             char[] chars = new char[last + 1];
             for (int i = 0; i <= last; i++) {
@@ -218,8 +218,8 @@ namespace jp.mivalia.qualator.gpsutils {
         private void updateResponseHashMap(String value) {
             String[] lines = java.lang.String.instancehelper_split(value, "[\r\n]{1,2}");
             m_responseMap = new java.util.HashMap();
-            for (int g = 0; g < lines.Length; g++) {
-                String[] pair = java.lang.String.instancehelper_split(lines[g], "=", 2);
+            for (int i = 0; i < lines.Length; i++) {
+                String[] pair = java.lang.String.instancehelper_split(lines[i], "=", 2);
                 if (pair.Length < 2) {
                     continue;
                 }
@@ -248,8 +248,8 @@ namespace jp.mivalia.qualator.gpsutils {
             int index = java.lang.String.instancehelper_indexOf(url, "?");
             String query = java.lang.String.instancehelper_substring(url, index + 1, url.Length);
             String[] pairs = java.lang.String.instancehelper_split(query, "&");
-            for (int r = 0; r < pairs.Length; r++) {
-                String[] pair = java.lang.String.instancehelper_split(pairs[r], "=");
+            for (int i = 0; i < pairs.Length; i++) {
+                String[] pair = java.lang.String.instancehelper_split(pairs[i], "=");
                 if (pair.Length < 2) {
                     continue;
                 }

@@ -50,22 +50,22 @@ public class GXYtoRmcArrayAppender : java.lang.Object
             }
             else
             {
-                var iii = tim - m_preTime;
+                var dt = tim - m_preTime;
                 // Duplicate timestamps would divide by zero; 0.2 s is assumed as the sample
                 // interval instead.
                 if (tim - m_preTime == 0.0)
                 {
-                    iii = 0.2;
+                    dt = 0.2;
                 }
                 // Speed change in km/h to m/s, per second, then to g. Example: 36 to 54 km/h over
                 // 0.2 s gives 5 m/s / 0.2 = 25 m/s², about 2.55 g before smoothing.
-                var lll = (spd - m_preSpd) / 3.6 / iii;
-                lll = lll / 9.8;
+                var gx = (spd - m_preSpd) / 3.6 / dt;
+                gx = gx / 9.8;
                 // Low-pass blend with weights 0.2 and m_filter; with m_filter 0.4 the new value
                 // counts one third, the previous two thirds.
-                lll = (0.2 * lll + m_filter * preGx) / (m_filter + 0.2);
-                preGx = lll;
-                rmc.mGx = (float) lll;
+                gx = (0.2 * gx + m_filter * preGx) / (m_filter + 0.2);
+                preGx = gx;
+                rmc.mGx = (float) gx;
             }
             m_preSpd = spd;
             m_preTime = tim;
@@ -162,7 +162,7 @@ public class GXYtoRmcArrayAppender : java.lang.Object
             }
             p20 = p22;
             p22 = (AsGpsRmcLeaf)m_ary.get(i + 2);
-            var kkk = java.lang.Math.asin(dx20 / r20);
+            var angle20 = java.lang.Math.asin(dx20 / r20);
             var r22 = FLSingleton.getLineLength128(p20.getLongtitude128(), p20.getLatitude128(), p22.getLongtitude128(), p22.getLatitude128());
             var dx22 = FLSingleton.getLineLength128(p20.getLongtitude128(), p22.getLatitude128(), p22.getLongtitude128(), p22.getLatitude128());
             if (p20.getLongtitude128() > p22.getLongtitude128())
@@ -173,10 +173,10 @@ public class GXYtoRmcArrayAppender : java.lang.Object
             {
                 dx22 = dx22 * -1.0;
             }
-            var lll = java.lang.Math.asin(dx22 / r22);
+            var angle22 = java.lang.Math.asin(dx22 / r22);
             // Heading change between the two segments in degrees; the ±100 folds below undo the
             // half-turn ambiguity of asin.
-            @out.tmpdeg = 360.0 * ((lll - kkk) / 2 / Math.PI);
+            @out.tmpdeg = 360.0 * ((angle22 - angle20) / 2 / Math.PI);
             if (@out.tmpdeg < -100.0)
             {
                 @out.tmpdeg = @out.tmpdeg + 180.0;

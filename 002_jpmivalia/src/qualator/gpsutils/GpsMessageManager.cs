@@ -48,18 +48,18 @@ public class GpsMessageManager : java.lang.Object
         // send.
         cmd.setId(m_CurrentId);
         m_GpsCommandArray.add(cmd);
-        var bbb = cmd.getCommand();
-        if (bbb == null)
+        var command = cmd.getCommand();
+        if (command == null)
         {
             return;
         }
-        if (java.lang.String.instancehelper_length(bbb) == 0)
+        if (java.lang.String.instancehelper_length(command) == 0)
         {
             return;
         }
         // Only non-empty command text is queued; the command is still registered to receive
         // sentences either way.
-        m_GpsSendMessageArray.add(bbb);
+        m_GpsSendMessageArray.add(command);
     }
 
     public virtual int getMessageSize()
@@ -162,8 +162,8 @@ public class GpsMessageManager : java.lang.Object
                         // not delivered.
                         for (var j = 0; j < m_GpsCommandArray.size(); j++)
                         {
-                            var mm1 = (GpsCommand)m_GpsCommandArray.get(j);
-                            mm1.palityErrorOccored();
+                            var cmd = (GpsCommand)m_GpsCommandArray.get(j);
+                            cmd.palityErrorOccored();
                         }
                         continue;
                     }
@@ -175,8 +175,8 @@ public class GpsMessageManager : java.lang.Object
                 }
                 for (var k = 0; k < m_GpsCommandArray.size(); k++)
                 {
-                    var mm0 = (GpsCommand)m_GpsCommandArray.get(k);
-                    mm0.Receive(msgArray[i]);
+                    var cmd = (GpsCommand)m_GpsCommandArray.get(k);
+                    cmd.Receive(msgArray[i]);
                 }
             }
             else if (i == n - 1)
