@@ -86,11 +86,11 @@ public class DbnConverter : java.lang.Object
 	{
 		{
 			int c = 0;
-			java.util.ArrayList ctmp = new java.util.ArrayList((java.util.Collection)data);
+			java.util.ArrayList ctmp = new java.util.ArrayList(data);
 			for (int j = 0; j < length; j++)
 			{
 				{
-					int a = ((java.lang.Integer)(object)ctmp.get(j)).intValue();
+					int a = ((java.lang.Integer)ctmp.get(j)).intValue();
 					c ^= a * 256;
 					// The modulo keeps c to 16 bits after each shift or XOR.
 					c = c % 65536;
@@ -140,7 +140,7 @@ public class DbnConverter : java.lang.Object
 		jp.mivalia.cr.model.CrCarInfo ci = new jp.mivalia.cr.model.CrCarInfo();
 		for (int i = 0; i < dataFormat.size(); i++)
 		{
-			jp.mivalia.dp3x.DbnConverter.ParseInfo p = (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i);
+			jp.mivalia.dp3x.DbnConverter.ParseInfo p = (jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i);
 			switch (p.key.ToLowerInvariant())
 			{
 				case "time": ci.setUnixtime(unixtime(ref day, ref lastTime, (long)p.val * 10L)); break;
@@ -182,7 +182,7 @@ public class DbnConverter : java.lang.Object
 	{
 		if (next >= records.size())
 			return null;
-		return (jp.mivalia.cr.model.CrCarInfo)(object)records.get(next++);
+		return (jp.mivalia.cr.model.CrCarInfo)records.get(next++);
 	}
 
 	public virtual void close()
@@ -227,7 +227,7 @@ public class DbnConverter : java.lang.Object
 									jp.mivalia.dp3x.DbnConverter.ParseInfo parseInfo = new jp.mivalia.dp3x.DbnConverter.ParseInfo(this);
 									parseInfo.key /* key */ = m.group(1);
 									parseInfo.size /* size */ = java.lang.Integer.parseInt(m.group(2));
-									dataFormat.add((object)parseInfo);
+									dataFormat.add(parseInfo);
 								}
 							}
 							java.lang.System.@out.println();
@@ -254,7 +254,7 @@ public class DbnConverter : java.lang.Object
 				for (int i = 0; i < dataFormat.size(); i++)
 				{
 					// For example, widths 1, 2 and 4 sum to 7.
-					dataSize += ((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i)).size /* size */;
+					dataSize += ((jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i)).size /* size */;
 				}
 				// Records of the header's fields follow back to back up to the end of the file.
 				while (dataSize > 0 && br.getFilePointer() + dataSize <= br.length())
@@ -263,26 +263,26 @@ public class DbnConverter : java.lang.Object
 				{
 					{
 						double result = 0f;
-						switch (((jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i)).size /* size */)
+						switch (((jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i)).size /* size */)
 						{
 							case 1:
 							{
-								result = read(mByteBuffer1, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
+								result = read(mByteBuffer1, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i));
 								break;
 							}
 							case 2:
 							{
-								result = read(mByteBuffer5, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
+								result = read(mByteBuffer5, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i));
 								break;
 							}
 							case 3:
 							{
-								result = read(mByteBuffer3, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
+								result = read(mByteBuffer3, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i));
 								break;
 							}
 							case 4:
 							{
-								result = read(mByteBuffer4, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)(object)dataFormat.get(i));
+								result = read(mByteBuffer4, br, (jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i));
 								break;
 							}
 						}

@@ -84,7 +84,7 @@ namespace jp.mivalia.dp3x {
                 raf.read(bufOrgine.array(), 0, 24);
                 posLastRead = raf.getFilePointer();
                 FieldOrigine forg = new FieldOrigine(originAdr, bufOrgine);
-                orgAry.add(((object)(forg)));
+                orgAry.add(forg);
                 // Each later origin is built with the previous endadr as its start address, so one
                 // field's data must end exactly where the next origin record begins.
                 while ((forg.nextadr != -1))
@@ -94,7 +94,7 @@ namespace jp.mivalia.dp3x {
                     raf.read(bufOrgine.array(), 0, 24);
                     posLastRead = raf.getFilePointer();
                     forg = new FieldOrigine(forg.endadr, bufOrgine);
-                    orgAry.add(((object)(forg)));
+                    orgAry.add(forg);
                     global::java.util.Calendar calStart = global::java.util.Calendar.getInstance();
                     calStart.setTimeInMillis((forg.unixtimems + calStart.get(global::java.util.Calendar.ZONE_OFFSET)));
                     global::java.util.Calendar calEnd = global::java.util.Calendar.getInstance();
@@ -118,7 +118,7 @@ namespace jp.mivalia.dp3x {
             catch (global::System.Exception ex)
             {
                 global::java.lang.Exception e = ByteCodeHelper.MapException<global::java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)e == null) throw;
+                if (e == null) throw;
                 e.printStackTrace();
             }
         }
@@ -424,7 +424,7 @@ namespace jp.mivalia.dp3x {
             catch (global::System.Exception ex)
             {
                 global::java.lang.Exception e = ByteCodeHelper.MapException<global::java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)e == null) throw;
+                if (e == null) throw;
                 e.printStackTrace();
             }
         }
@@ -656,7 +656,7 @@ namespace jp.mivalia.dp3x {
                 raf.write(bufOrgine.array(), 0, 24);
             }
             // A copy is stored because fieldOrigine is reused for every later field.
-            orgAry.add(((object)(new FieldOrigine(this.fieldOrigine))));
+            orgAry.add(new FieldOrigine(this.fieldOrigine));
             fieldOrigine.orgCi.overwrite(ci);
         }
         
@@ -812,7 +812,7 @@ namespace jp.mivalia.dp3x {
             catch (global::System.Exception ex)
             {
                 global::java.lang.Exception e = ByteCodeHelper.MapException<global::java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)e == null) throw;
+                if (e == null) throw;
                 e.printStackTrace();
             }
         }
@@ -850,7 +850,7 @@ namespace jp.mivalia.dp3x {
             catch (global::System.Exception ex)
             {
                 global::java.lang.Exception e = ByteCodeHelper.MapException<global::java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)e == null) throw;
+                if (e == null) throw;
                 e.printStackTrace();
             }
         }

@@ -168,7 +168,7 @@ public class CrCarInfo : global::java.lang.Object {
     /// null ci is ignored.
     /// </summary>
     public virtual void overwrite(global::jp.mivalia.cr.model.CrCarInfo ci) {
-        if ((object) ci == null)
+        if (ci == null)
             return;
         
         unixtime = ci.unixtime;

@@ -34,8 +34,8 @@ namespace jp.mivalia.qualator.gpsutils
         /// </summary>
         static AsGpsComposit()
         {
-            AsGpsComposit.m_bytes = (byte[])null;
-            AsGpsComposit.RecordFile = (RandomAccessFile)null;
+            AsGpsComposit.m_bytes = null;
+            AsGpsComposit.RecordFile = null;
         }
 
         public virtual void setLoggerMacAddress(String mac)
@@ -91,7 +91,7 @@ namespace jp.mivalia.qualator.gpsutils
             if (asGpsRmcLeaf.m_SpdKmhx10 < 20)
             {
                 this.m_zeroOrgRmcAry.clear();
-                this.m_zeroOrgRmcAry.add((object)asGpsRmcLeaf);
+                this.m_zeroOrgRmcAry.add(asGpsRmcLeaf);
                 return;
             }
             // Above 2.5 km/h the held fixes are written before the current one, so the track
@@ -109,7 +109,7 @@ namespace jp.mivalia.qualator.gpsutils
                 // Between 2.0 and 2.5 km/h the fix is held back rather than written, until the
                 // speed rises above 2.5.
                 this.resetIfStopOver1sec(asGpsRmcLeaf);
-                this.m_zeroOrgRmcAry.add((object)asGpsRmcLeaf);
+                this.m_zeroOrgRmcAry.add(asGpsRmcLeaf);
             }
         }
 
@@ -159,7 +159,7 @@ namespace jp.mivalia.qualator.gpsutils
                 try
                 {
                     AsGpsComposit.RecordFile.close();
-                    AsGpsComposit.RecordFile = (RandomAccessFile)null;
+                    AsGpsComposit.RecordFile = null;
                 }
                 catch (IOException)
                 {
@@ -170,7 +170,7 @@ namespace jp.mivalia.qualator.gpsutils
             if (this.m_workFileInfo != null)
             {
                 this.m_workFileInfo.delete();
-                this.m_workFileInfo = (File)null;
+                this.m_workFileInfo = null;
             }
         }
 
@@ -186,17 +186,17 @@ namespace jp.mivalia.qualator.gpsutils
             // The count rises before writing, so a failed write still counts as a record.
             ++this.m_current_pos;
             ByteArrayOutputStream arrayOutputStream = new ByteArrayOutputStream();
-            DataOutputStream dataOutputStream = new DataOutputStream((OutputStream)arrayOutputStream);
+            DataOutputStream dataOutputStream = new DataOutputStream(arrayOutputStream);
             a.ToDp3BinaryAppendDate(dataOutputStream);
             try
             {
                 dataOutputStream.flush();
-                ((OutputStream)arrayOutputStream).flush();
+                arrayOutputStream.flush();
                 byte[] data = arrayOutputStream.toByteArray();
                 // Readers seek in the same file, so the record goes to its own slot.
                 AsGpsComposit.RecordFile.seek((long)(this.m_current_pos - 1) * data.Length);
                 AsGpsComposit.RecordFile.write(data);
-                ((FilterOutputStream)dataOutputStream).close();
+                dataOutputStream.close();
                 arrayOutputStream.close();
             }
             catch (FileNotFoundException ex)
@@ -245,12 +245,12 @@ namespace jp.mivalia.qualator.gpsutils
         })]
         public AsGpsComposit()
         {
-            this.m_workFileInfo = (File)null;
+            this.m_workFileInfo = null;
             this.mIsLiveMode = false;
             this.m_current_pos = 0;
             this.m_mivalia_current_pos = 0;
             this.m_zeroOrgRmcAry = new java.util.ArrayList();
-            this.m_rmc_current = (AsGpsRmcLeaf)null;
+            this.m_rmc_current = null;
             this.m_LoggerMacAddress = "";
             this.m_LoggerMacAddress = "";
         }
@@ -281,10 +281,10 @@ namespace jp.mivalia.qualator.gpsutils
             ArrayList dateOffsets = new ArrayList();
             AsGpsRmcLeaf previous = this.RmcArray_get(0);
             ArrayList sameTimeIndexes = new ArrayList();
-            sameTimeIndexes.add((object)Integer.valueOf(previous.getIndex()));
-            dates.add((object)Long.valueOf(previous.m_date));
-            dateOffsets.add((object)Integer.valueOf(offset));
-            AsGpsRmcLeaf current = (AsGpsRmcLeaf)null;
+            sameTimeIndexes.add(Integer.valueOf(previous.getIndex()));
+            dates.add(Long.valueOf(previous.m_date));
+            dateOffsets.add(Integer.valueOf(offset));
+            AsGpsRmcLeaf current = null;
             for (int index = 1; index < this.m_current_pos; ++index)
             {
                 this.m_mivalia_current_pos = index;
@@ -306,24 +306,24 @@ namespace jp.mivalia.qualator.gpsutils
                     // date change.
                     if (current.m_date != previous.m_date)
                     {
-                        dates.add((object)Long.valueOf(current.m_date));
-                        dateOffsets.add((object)Integer.valueOf(offset));
+                        dates.add(Long.valueOf(current.m_date));
+                        dateOffsets.add(Integer.valueOf(offset));
                     }
                     sameTimeIndexes.clear();
                 }
                 previous.loadFromRandomAccessFile(current.getIndex());
-                sameTimeIndexes.add((object)Integer.valueOf(current.getIndex()));
+                sameTimeIndexes.add(Integer.valueOf(current.getIndex()));
             }
             try
             {
                 int written = 0;
-                ((FilterOutputStream)bw).write(this.flip4(256));
+                bw.write(this.flip4(256));
                 written += 4;
-                ((FilterOutputStream)bw).write(this.flip4(0));
+                bw.write(this.flip4(0));
                 written += 4;
-                ((FilterOutputStream)bw).write(this.flip4(0));
+                bw.write(this.flip4(0));
                 written += 4;
-                ((FilterOutputStream)bw).write(this.flip4(16 * this.m_current_pos + 256));
+                bw.write(this.flip4(16 * this.m_current_pos + 256));
                 written += 4;
                 for (int n = 0; n < 8; ++n)
                     bw.write(48);
@@ -346,10 +346,10 @@ namespace jp.mivalia.qualator.gpsutils
                     bw.write(0);
                     ++written;
                 }
-                ((FilterOutputStream)bw).write(this.flip4(256));
+                bw.write(this.flip4(256));
                 written += 4;
                 int dataEnd = 256 + 16 * this.m_current_pos;
-                ((FilterOutputStream)bw).write(this.flip4(dataEnd));
+                bw.write(this.flip4(dataEnd));
                 written += 4;
                 int dayCount = dates.size();
                 int firstDay = 0;
@@ -360,9 +360,9 @@ namespace jp.mivalia.qualator.gpsutils
                 {
                     // Dates are stored as a yymmdd-style number plus 20000000.
                     int date = 20000000 + (int)((Long)dates.get(day)).longValue();
-                    ((FilterOutputStream)bw).write(this.flip4(date));
+                    bw.write(this.flip4(date));
                     written += 4;
-                    ((FilterOutputStream)bw).write(this.flip4(256 + ((Integer)dateOffsets.get(day)).intValue()));
+                    bw.write(this.flip4(256 + ((Integer)dateOffsets.get(day)).intValue()));
                     written += 4;
                 }
                 // Unused slots are zero-filled. When there are more than 15 days, this loop does
@@ -384,7 +384,7 @@ namespace jp.mivalia.qualator.gpsutils
             }
             AsGpsRmcLeaf groupStart = this.RmcArray_get(0);
             ArrayList groupIndexes = new ArrayList();
-            groupIndexes.add((object)Integer.valueOf(0));
+            groupIndexes.add(Integer.valueOf(0));
             AsGpsRmcLeaf output = new AsGpsRmcLeaf(0);
             for (int index = 1; index < this.m_current_pos; ++index)
             {
@@ -410,7 +410,7 @@ namespace jp.mivalia.qualator.gpsutils
                     groupIndexes.clear();
                 }
                 groupStart.loadFromRandomAccessFile(current.getIndex());
-                groupIndexes.add((object)Integer.valueOf(current.getIndex()));
+                groupIndexes.add(Integer.valueOf(current.getIndex()));
             }
             // The last time group has no later record to close it, so it is written here.
             for (int n = 0; n < groupIndexes.size(); ++n)

@@ -24,8 +24,8 @@ namespace jp.mivalia.qualator.gpsutils
         })]
         public AutoStatusElements()
         {
-            this.m_visitors = (java.util.ArrayList)null;
-            this.m_gpsComposit = (AsGpsComposit)null;
+            this.m_visitors = null;
+            this.m_gpsComposit = null;
             // Both fields were just set to null, so these checks always create a fresh visitor
             // list and composite.
             if (this.m_visitors == null)
@@ -45,7 +45,7 @@ namespace jp.mivalia.qualator.gpsutils
         {
             if (this.m_visitors == null)
                 return;
-            this.m_visitors.add((object)visitor);
+            this.m_visitors.add(visitor);
         }
 
         /// <summary>

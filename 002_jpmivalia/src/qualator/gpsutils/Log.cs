@@ -27,7 +27,7 @@ namespace jp.mivalia.qualator.gpsutils
         })]
         private Log()
         {
-            this.fos = (FileOutputStream)null;
+            this.fos = null;
             try
             {
                 // If the file cannot be opened, fos stays null and print writes nothing.
@@ -49,11 +49,11 @@ namespace jp.mivalia.qualator.gpsutils
             if (Log.instance.fos == null)
                 return;
             // A null message is written as the text null; each line ends with CRLF.
-            msg = java.lang.String.valueOf((object)msg) + "\r\n";
+            msg = java.lang.String.valueOf(msg) + "\r\n";
             try
             {
                 Log.instance.fos.write(java.lang.String.instancehelper_getBytes(msg));
-                ((OutputStream)Log.instance.fos).flush();
+                Log.instance.fos.flush();
             }
             catch (IOException)
             {
