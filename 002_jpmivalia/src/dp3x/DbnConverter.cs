@@ -211,15 +211,14 @@ public class DbnConverter : java.lang.Object
 				String s;
 				while ((s = br.readLine()) != null)
 				{
-					String str1 = s;
 					// Header lines are echoed until a line that is exactly "[DATA]". Fields keep
 					// the order they appear in.
-					if (!java.lang.String.instancehelper_matches(str1, "\\[DATA\\]"))
+					if (!java.lang.String.instancehelper_matches(s, "\\[DATA\\]"))
 					{
 						{
-							java.lang.System.@out.print(str1);
-							day = headerDay(str1, day);
-							java.util.regex.Matcher m = keyPatter.matcher(java.lang.CharSequence.Cast(str1));
+							java.lang.System.@out.print(s);
+							day = headerDay(s, day);
+							java.util.regex.Matcher m = keyPatter.matcher(java.lang.CharSequence.Cast(s));
 							if (m.find() == true && m.groupCount() == 2)
 							{
 								{

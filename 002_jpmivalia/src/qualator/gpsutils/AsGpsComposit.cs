@@ -432,8 +432,7 @@ namespace jp.mivalia.qualator.gpsutils
 
         public virtual void setIsLiveMode(bool isLive)
         {
-            int num = isLive ? 1 : 0;
-            this.mIsLiveMode = num != 0;
+            this.mIsLiveMode = isLive;
         }
 
         public override String ToString()

@@ -28,8 +28,7 @@ namespace jp.mivalia.qualator.gpsutils
 			fis.read(bufForl4j, 0, 4);
 			ByteBuffer bb = ByteBuffer.allocate(4);
 			bb.put(bufForl4j);
-			int ret = bb.getInt(0);
-			return ret;
+			return bb.getInt(0);
 		}
 
 		public virtual double[] getCourseConfig(string poi, int index)

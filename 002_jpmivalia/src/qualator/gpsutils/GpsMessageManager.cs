@@ -28,8 +28,7 @@ public class GpsMessageManager : java.lang.Object
             int c = java.lang.String.instancehelper_charAt(msg, i);
             n = (n ^ c) & 0xffff;
         }
-        int m = n;
-        return java.lang.String.format("%02X", new object[] { (java.lang.Integer.valueOf(m)) });
+        return java.lang.String.format("%02X", new object[] { (java.lang.Integer.valueOf(n)) });
     }
 
     public virtual string getCheckSum(string msg)

@@ -947,8 +947,7 @@ namespace jp.mivalia.qualator.gpsutils
 			if (msg.Length < 8)
 				return 0;
 			string v = flip4(msg);
-			int u4 = (int) Long.parseLong(v, 16);
-			return u4;
+			return (int) Long.parseLong(v, 16);
 		}
 
 		protected internal virtual short ParseInt16(string msg)
@@ -985,8 +984,7 @@ namespace jp.mivalia.qualator.gpsutils
 			s = s + m_ddMMyy + ",";
 			s = s + Short.toString(m_azi) + ",";
 			s += "A,";
-			string sum = "$" + s + "*" + getCheckSum(s) + "\r\n";
-			return sum;
+			return "$" + s + "*" + getCheckSum(s) + "\r\n";
 		}
 
 		protected internal virtual string degToRmcDegMin(double val)
@@ -1009,8 +1007,7 @@ namespace jp.mivalia.qualator.gpsutils
 				// hex digits.
 				sum = (ushort)(sum^a);
 			}
-			int d = sum;
-			return String.format("%02X", Integer.valueOf(d));
+			return String.format("%02X", Integer.valueOf(sum));
 		}
 
 		/// <summary>
