@@ -111,7 +111,7 @@ namespace jp.mivalia.dp3x {
 		public virtual int getHeaderSize() {
 			// 6 bytes for id, interval and hwIdNum, plus 12 per hardware ID. Example: 1 ID gives
 			// 18.
-			int i = 6 + 12 * this.hwIdNum;
+			int i = 6 + HW_ID_BYTESIZE * this.hwIdNum;
 			this.log.trace("header dfradr:" + i);
 			// Adds the 2-byte field count and 4 bytes per (id, bitSize) pair. Example: 18 + 2 +
 			// 4*3 = 32.

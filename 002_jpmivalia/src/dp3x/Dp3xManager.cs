@@ -77,11 +77,11 @@ namespace jp.mivalia.dp3x {
                 raf.seek(((long)(originAdr)));
                 if ((bufOrgine == null))
                 {
-                    bufOrgine = global::java.nio.ByteBuffer.allocate(24);
+                    bufOrgine = global::java.nio.ByteBuffer.allocate(FieldOrigine.BIN_SIZE);
                     bufOrgine.order(global::java.nio.ByteOrder.LITTLE_ENDIAN);
                 }
                 bufOrgine.rewind();
-                raf.read(bufOrgine.array(), 0, 24);
+                raf.read(bufOrgine.array(), 0, FieldOrigine.BIN_SIZE);
                 posLastRead = raf.getFilePointer();
                 FieldOrigine forg = new FieldOrigine(originAdr, bufOrgine);
                 orgAry.add(forg);
@@ -91,7 +91,7 @@ namespace jp.mivalia.dp3x {
                 {
                     bufOrgine.rewind();
                     raf.seek(((long)(forg.nextadr)));
-                    raf.read(bufOrgine.array(), 0, 24);
+                    raf.read(bufOrgine.array(), 0, FieldOrigine.BIN_SIZE);
                     posLastRead = raf.getFilePointer();
                     forg = new FieldOrigine(forg.endadr, bufOrgine);
                     orgAry.add(forg);
@@ -102,7 +102,7 @@ namespace jp.mivalia.dp3x {
                     // interval 1000, field size 8 and 80 data bytes after the 24-byte origin give
                     // 10 samples, so the end is 10000 ms after the start.
                     calEnd.setTimeInMillis((forg.unixtimems 
-                                + (header.interval * (forg.endadr - forg.startAdr - 24)) / header.geteFieldSize() 
+                                + (header.interval * (forg.endadr - forg.startAdr - FieldOrigine.BIN_SIZE)) / header.geteFieldSize() 
                                 + calEnd.get(global::java.util.Calendar.ZONE_OFFSET)));
                     log.trace(global::java.lang.String.format("FieldOrigine -- 0x%04x - 0x%04x", new object[] {
                                         global::java.lang.Integer.valueOf(forg.startAdr), 
@@ -246,7 +246,7 @@ namespace jp.mivalia.dp3x {
                 raf.seek(0L);
                 raf.write(header.getHeaderBytes());
             }
-            bufOrgine = global::java.nio.ByteBuffer.allocate(24);
+            bufOrgine = global::java.nio.ByteBuffer.allocate(FieldOrigine.BIN_SIZE);
             bufOrgine.order(global::java.nio.ByteOrder.LITTLE_ENDIAN);
             fieldSize = header.geteFieldSize();
             log.trace(("fieldSize:" + fieldSize));
@@ -304,7 +304,7 @@ namespace jp.mivalia.dp3x {
             }
             // Expected offset is start + 24 + fieldSize * elapsed intervals. For example, start
             // 0x40, field size 8, interval 1000 and 3000 ms elapsed give 0x40 + 24 + 24 = 0x70.
-            long expectedPos = ((fieldOrigine.startAdr + 24) 
+            long expectedPos = ((fieldOrigine.startAdr + FieldOrigine.BIN_SIZE) 
                         + ((long)(header.geteFieldSize())) * ((ci.getUnixtime() - fieldOrigine.unixtimems) / header.interval));
             lock (raf)
             {
@@ -456,14 +456,14 @@ namespace jp.mivalia.dp3x {
             {
                 if ((((FieldOrigine)(orgAry.get(idx))).endadr == -1))
                 {
-                    if (((((FieldOrigine)(orgAry.get(idx))).startAdr + 24) 
+                    if (((((FieldOrigine)(orgAry.get(idx))).startAdr + FieldOrigine.BIN_SIZE) 
                                 <= pos))
                     {
                         return ((FieldOrigine)(orgAry.get(idx)));
                     }
                     return null;
                 }
-                if ((((((FieldOrigine)(orgAry.get(idx))).startAdr + 24) <= pos) 
+                if ((((((FieldOrigine)(orgAry.get(idx))).startAdr + FieldOrigine.BIN_SIZE) <= pos) 
                             && (((FieldOrigine)(orgAry.get(idx))).endadr > pos)))
                 {
                     return ((FieldOrigine)(orgAry.get(idx)));
@@ -555,7 +555,7 @@ namespace jp.mivalia.dp3x {
             // If this test fails, pos stays -1.
             if ((found.unixtimems <= unixtimems))
             {
-                pos = ((found.startAdr + 24) 
+                pos = ((found.startAdr + FieldOrigine.BIN_SIZE) 
                             + (header.geteFieldSize() * (unixtimems - found.unixtimems)) / header.interval);
                 if (((found.endadr > 0) 
                             && (pos >= found.endadr)))
@@ -614,7 +614,7 @@ namespace jp.mivalia.dp3x {
             // This is the same sample-count formula used when loading. For an open field, -1
             // stands for "no end yet".
             return (forg.unixtimems 
-                        + (header.interval * (forg.endadr - forg.startAdr - 24)) / header.geteFieldSize());
+                        + (header.interval * (forg.endadr - forg.startAdr - FieldOrigine.BIN_SIZE)) / header.geteFieldSize());
         }
         
         [Throws(new string[] {
@@ -629,7 +629,7 @@ namespace jp.mivalia.dp3x {
                 lock (raf)
                 {
                     raf.seek(((long)(fieldOrigine.startAdr)));
-                    raf.write(bufOrgine.array(), 0, 24);
+                    raf.write(bufOrgine.array(), 0, FieldOrigine.BIN_SIZE);
                 }
                 ((FieldOrigine)(orgAry.get((orgAry.size() - 1)))).endadr = fieldOrigine.endadr;
                 raf.seek(((long)(fieldOrigine.endadr)));
@@ -653,7 +653,7 @@ namespace jp.mivalia.dp3x {
             lock (raf)
             {
                 raf.seek(raf.length());
-                raf.write(bufOrgine.array(), 0, 24);
+                raf.write(bufOrgine.array(), 0, FieldOrigine.BIN_SIZE);
             }
             // A copy is stored because fieldOrigine is reused for every later field.
             orgAry.add(new FieldOrigine(this.fieldOrigine));
@@ -765,7 +765,7 @@ namespace jp.mivalia.dp3x {
                 mgr.close();
                 global::java.io.RandomAccessFile rw = new global::java.io.RandomAccessFile(dp3xPath, "rw");
                 global::jp.mivalia.qualator.gpsutils.LatLon128 latlon = new global::jp.mivalia.qualator.gpsutils.LatLon128();
-                global::java.nio.ByteBuffer buf = global::java.nio.ByteBuffer.allocate(24);
+                global::java.nio.ByteBuffer buf = global::java.nio.ByteBuffer.allocate(FieldOrigine.BIN_SIZE);
                 buf.order(global::java.nio.ByteOrder.LITTLE_ENDIAN);
                 for (int idx = 0; (idx < origins.size()); idx++)
                 {
@@ -801,7 +801,7 @@ namespace jp.mivalia.dp3x {
                             continue;
                         }
                         rw.seek(((long)(forg.startAdr)));
-                        rw.write(buf.array(), 0, 24);
+                        rw.write(buf.array(), 0, FieldOrigine.BIN_SIZE);
                     }
                 }
                 mgr.header.setFileAttrFlg(((byte)((mgr.header.getFileAttrFlg() | 1))));
