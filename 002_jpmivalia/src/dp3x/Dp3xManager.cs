@@ -77,24 +77,24 @@ namespace jp.mivalia.dp3x {
                 raf.seek(((long)(originAdr)));
                 if ((bufOrgine == null))
                 {
-                    bufOrgine = global::java.nio.ByteBuffer.allocate(24);
+                    bufOrgine = global::java.nio.ByteBuffer.allocate(FieldOrigine.BIN_SIZE);
                     bufOrgine.order(global::java.nio.ByteOrder.LITTLE_ENDIAN);
                 }
                 bufOrgine.rewind();
-                raf.read(bufOrgine.array(), 0, 24);
+                raf.read(bufOrgine.array(), 0, FieldOrigine.BIN_SIZE);
                 posLastRead = raf.getFilePointer();
                 FieldOrigine forg = new FieldOrigine(originAdr, bufOrgine);
-                orgAry.add(((object)(forg)));
+                orgAry.add(forg);
                 // Each later origin is built with the previous endadr as its start address, so one
                 // field's data must end exactly where the next origin record begins.
                 while ((forg.nextadr != -1))
                 {
                     bufOrgine.rewind();
                     raf.seek(((long)(forg.nextadr)));
-                    raf.read(bufOrgine.array(), 0, 24);
+                    raf.read(bufOrgine.array(), 0, FieldOrigine.BIN_SIZE);
                     posLastRead = raf.getFilePointer();
                     forg = new FieldOrigine(forg.endadr, bufOrgine);
-                    orgAry.add(((object)(forg)));
+                    orgAry.add(forg);
                     global::java.util.Calendar calStart = global::java.util.Calendar.getInstance();
                     calStart.setTimeInMillis((forg.unixtimems + calStart.get(global::java.util.Calendar.ZONE_OFFSET)));
                     global::java.util.Calendar calEnd = global::java.util.Calendar.getInstance();
@@ -102,7 +102,7 @@ namespace jp.mivalia.dp3x {
                     // interval 1000, field size 8 and 80 data bytes after the 24-byte origin give
                     // 10 samples, so the end is 10000 ms after the start.
                     calEnd.setTimeInMillis((forg.unixtimems 
-                                + (header.interval * (forg.endadr - forg.startAdr - 24)) / header.geteFieldSize() 
+                                + (header.interval * (forg.endadr - forg.startAdr - FieldOrigine.BIN_SIZE)) / header.geteFieldSize() 
                                 + calEnd.get(global::java.util.Calendar.ZONE_OFFSET)));
                     log.trace(global::java.lang.String.format("FieldOrigine -- 0x%04x - 0x%04x", new object[] {
                                         global::java.lang.Integer.valueOf(forg.startAdr), 
@@ -118,7 +118,7 @@ namespace jp.mivalia.dp3x {
             catch (global::System.Exception ex)
             {
                 global::java.lang.Exception e = ByteCodeHelper.MapException<global::java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)e == null) throw;
+                if (e == null) throw;
                 e.printStackTrace();
             }
         }
@@ -246,7 +246,7 @@ namespace jp.mivalia.dp3x {
                 raf.seek(0L);
                 raf.write(header.getHeaderBytes());
             }
-            bufOrgine = global::java.nio.ByteBuffer.allocate(24);
+            bufOrgine = global::java.nio.ByteBuffer.allocate(FieldOrigine.BIN_SIZE);
             bufOrgine.order(global::java.nio.ByteOrder.LITTLE_ENDIAN);
             fieldSize = header.geteFieldSize();
             log.trace(("fieldSize:" + fieldSize));
@@ -304,7 +304,7 @@ namespace jp.mivalia.dp3x {
             }
             // Expected offset is start + 24 + fieldSize * elapsed intervals. For example, start
             // 0x40, field size 8, interval 1000 and 3000 ms elapsed give 0x40 + 24 + 24 = 0x70.
-            long expectedPos = ((fieldOrigine.startAdr + 24) 
+            long expectedPos = ((fieldOrigine.startAdr + FieldOrigine.BIN_SIZE) 
                         + ((long)(header.geteFieldSize())) * ((ci.getUnixtime() - fieldOrigine.unixtimems) / header.interval));
             lock (raf)
             {
@@ -327,9 +327,9 @@ namespace jp.mivalia.dp3x {
                 }
             }
             bufField.rewind();
-            for (int r = 0; (r < header.fieldIdNum); r++)
+            for (int i = 0; (i < header.fieldIdNum); i++)
             {
-                ((FieldDef)(header.fieldIdAry.get(r))).build(bufField, ci, fieldOrigine.orgCi);
+                ((FieldDef)(header.fieldIdAry.get(i))).build(bufField, ci, fieldOrigine.orgCi);
             }
             lock (raf)
             {
@@ -424,7 +424,7 @@ namespace jp.mivalia.dp3x {
             catch (global::System.Exception ex)
             {
                 global::java.lang.Exception e = ByteCodeHelper.MapException<global::java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)e == null) throw;
+                if (e == null) throw;
                 e.printStackTrace();
             }
         }
@@ -456,14 +456,14 @@ namespace jp.mivalia.dp3x {
             {
                 if ((((FieldOrigine)(orgAry.get(idx))).endadr == -1))
                 {
-                    if (((((FieldOrigine)(orgAry.get(idx))).startAdr + 24) 
+                    if (((((FieldOrigine)(orgAry.get(idx))).startAdr + FieldOrigine.BIN_SIZE) 
                                 <= pos))
                     {
                         return ((FieldOrigine)(orgAry.get(idx)));
                     }
                     return null;
                 }
-                if ((((((FieldOrigine)(orgAry.get(idx))).startAdr + 24) <= pos) 
+                if ((((((FieldOrigine)(orgAry.get(idx))).startAdr + FieldOrigine.BIN_SIZE) <= pos) 
                             && (((FieldOrigine)(orgAry.get(idx))).endadr > pos)))
                 {
                     return ((FieldOrigine)(orgAry.get(idx)));
@@ -496,9 +496,9 @@ namespace jp.mivalia.dp3x {
             posLastRead = raf.getFilePointer();
             ci.overwrite(forg.orgCi);
             bool undefFound = false;
-            for (int r = 0; (r < header.fieldIdNum); r++)
+            for (int i = 0; (i < header.fieldIdNum); i++)
             {
-                if (((FieldDef)(header.fieldIdAry.get(r))).parse(bufField, ci, forg.orgCi))
+                if (((FieldDef)(header.fieldIdAry.get(i))).parse(bufField, ci, forg.orgCi))
                 {
                     log.debug("不定値0x7FFFを検出しました。");
                     undefFound = true;
@@ -555,7 +555,7 @@ namespace jp.mivalia.dp3x {
             // If this test fails, pos stays -1.
             if ((found.unixtimems <= unixtimems))
             {
-                pos = ((found.startAdr + 24) 
+                pos = ((found.startAdr + FieldOrigine.BIN_SIZE) 
                             + (header.geteFieldSize() * (unixtimems - found.unixtimems)) / header.interval);
                 if (((found.endadr > 0) 
                             && (pos >= found.endadr)))
@@ -614,7 +614,7 @@ namespace jp.mivalia.dp3x {
             // This is the same sample-count formula used when loading. For an open field, -1
             // stands for "no end yet".
             return (forg.unixtimems 
-                        + (header.interval * (forg.endadr - forg.startAdr - 24)) / header.geteFieldSize());
+                        + (header.interval * (forg.endadr - forg.startAdr - FieldOrigine.BIN_SIZE)) / header.geteFieldSize());
         }
         
         [Throws(new string[] {
@@ -629,7 +629,7 @@ namespace jp.mivalia.dp3x {
                 lock (raf)
                 {
                     raf.seek(((long)(fieldOrigine.startAdr)));
-                    raf.write(bufOrgine.array(), 0, 24);
+                    raf.write(bufOrgine.array(), 0, FieldOrigine.BIN_SIZE);
                 }
                 ((FieldOrigine)(orgAry.get((orgAry.size() - 1)))).endadr = fieldOrigine.endadr;
                 raf.seek(((long)(fieldOrigine.endadr)));
@@ -653,10 +653,10 @@ namespace jp.mivalia.dp3x {
             lock (raf)
             {
                 raf.seek(raf.length());
-                raf.write(bufOrgine.array(), 0, 24);
+                raf.write(bufOrgine.array(), 0, FieldOrigine.BIN_SIZE);
             }
             // A copy is stored because fieldOrigine is reused for every later field.
-            orgAry.add(((object)(new FieldOrigine(this.fieldOrigine))));
+            orgAry.add(new FieldOrigine(this.fieldOrigine));
             fieldOrigine.orgCi.overwrite(ci);
         }
         
@@ -765,7 +765,7 @@ namespace jp.mivalia.dp3x {
                 mgr.close();
                 global::java.io.RandomAccessFile rw = new global::java.io.RandomAccessFile(dp3xPath, "rw");
                 global::jp.mivalia.qualator.gpsutils.LatLon128 latlon = new global::jp.mivalia.qualator.gpsutils.LatLon128();
-                global::java.nio.ByteBuffer buf = global::java.nio.ByteBuffer.allocate(24);
+                global::java.nio.ByteBuffer buf = global::java.nio.ByteBuffer.allocate(FieldOrigine.BIN_SIZE);
                 buf.order(global::java.nio.ByteOrder.LITTLE_ENDIAN);
                 for (int idx = 0; (idx < origins.size()); idx++)
                 {
@@ -801,7 +801,7 @@ namespace jp.mivalia.dp3x {
                             continue;
                         }
                         rw.seek(((long)(forg.startAdr)));
-                        rw.write(buf.array(), 0, 24);
+                        rw.write(buf.array(), 0, FieldOrigine.BIN_SIZE);
                     }
                 }
                 mgr.header.setFileAttrFlg(((byte)((mgr.header.getFileAttrFlg() | 1))));
@@ -812,7 +812,7 @@ namespace jp.mivalia.dp3x {
             catch (global::System.Exception ex)
             {
                 global::java.lang.Exception e = ByteCodeHelper.MapException<global::java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)e == null) throw;
+                if (e == null) throw;
                 e.printStackTrace();
             }
         }
@@ -850,7 +850,7 @@ namespace jp.mivalia.dp3x {
             catch (global::System.Exception ex)
             {
                 global::java.lang.Exception e = ByteCodeHelper.MapException<global::java.lang.Exception>(ex, ByteCodeHelper.MapFlags.None);
-                if ((object)e == null) throw;
+                if (e == null) throw;
                 e.printStackTrace();
             }
         }

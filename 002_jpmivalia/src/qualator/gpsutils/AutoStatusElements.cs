@@ -1,142 +1,84 @@
 using System;
-using System.Runtime.CompilerServices;
-using java.io;
-using java.util;
-using IKVM.Attributes;
 
 namespace jp.mivalia.qualator.gpsutils
 {
-    public abstract class AutoStatus : java.lang.Object
+    using System.Runtime.CompilerServices;
+    using IKVM.Attributes;
+    using IKVM.Runtime;
+
+
+    #region Imports
+
+    using ArrayList = java.util.ArrayList;
+
+    #endregion
+    /// <summary>
+    /// Holds the current GPS composite and the visitors registered to process it.
+    /// </summary>
+    public class AutoStatusElements : java.lang.Object
     {
-        public abstract new String ToString();
-
-        public abstract void ToDp3Binary(DataOutputStream dos);
-
-        internal AutoStatus()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [LineNumberTable(new byte[] { 
+         159, 153, 232, 77, 231, 93, 231, 24, 139, 139, 
+         139, 139
+        })]
+        public AutoStatusElements()
         {
+            this.m_visitors = null;
+            this.m_gpsComposit = null;
+            // Both fields were just set to null, so these checks always create a fresh visitor
+            // list and composite.
+            if (this.m_visitors == null)
+                this.m_visitors = new java.util.ArrayList();
+            if (this.m_gpsComposit == null)
+                this.m_gpsComposit = new AsGpsComposit();
         }
 
         /// <summary>
-        /// Writes the value as 8 big-endian bytes, most significant first.
+        /// Registration only appends; the same visitor added twice is visited twice per doVisit.
         /// </summary>
-        protected internal static void build8(DataOutputStream dos, long data)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [LineNumberTable(new byte[] { 
+         159, 169, 139, 129, 109
+        })]
+        public virtual void accept(ASVisitor visitor)
         {
-            try
-            {
-                byte tmp;
-                tmp = (byte)((data & unchecked((long)0xff00000000000000L)) >> 56);
-                dos.write(tmp);
-                tmp = (byte)((data & (0x00ff000000000000L)) >> 48);
-                dos.write(tmp);
-                tmp = (byte)((data & (0x0000ff0000000000L)) >> 40);
-                dos.write(tmp);
-                tmp = (byte)((data & (0x000000ff00000000L)) >> 32);
-                dos.write(tmp);
-                tmp = (byte)((data & (0x00000000ff000000L)) >> 24);
-                dos.write(tmp);
-                tmp = (byte)((data & (0x0000000000ff0000L)) >> 16);
-                dos.write(tmp);
-                tmp = (byte)((data & (0x000000000000ff00L)) >> 8);
-                dos.write(tmp);
-                tmp = (byte)(data & (0xff));
-                dos.write(tmp);
-            }
-            catch (IOException e)
-            {
-                e.printStackTrace();
-            }
+            if (this.m_visitors == null)
+                return;
+            this.m_visitors.add(visitor);
         }
 
         /// <summary>
-        /// Writes the value as 4 big-endian bytes. Write failures are printed, not thrown.
+        /// Visitors run in registration order and each receives this object, so they see the
+        /// current m_gpsComposit.
         /// </summary>
-        protected internal static void build4(DataOutputStream dos, int data)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [LineNumberTable(new byte[] { 
+         159, 178, 139, 129, 96, 135, 114, 231, 61, 242, 
+         69
+        })]
+        public virtual void doVisit()
         {
-            try
-            {
-                byte tmp;
-                tmp = (byte)((data & 0xff000000) >> 24);
-                dos.write(tmp);
-                tmp = (byte)((data & 0x00ff0000) >> 16);
-                dos.write(tmp);
-                tmp = (byte)((data & 0x0000ff00) >> 8);
-                dos.write(tmp);
-                tmp = (byte)(data & (0xff));
-                dos.write(tmp);
-            }
-            catch (IOException e)
-            {
-                e.printStackTrace();
-            }
+            if (this.m_visitors == null)
+                return;
+            for (int index = 0; index < this.m_visitors.size(); ++index)
+                ((ASVisitor)this.m_visitors.get(index)).visit(this);
         }
 
         /// <summary>
-        /// Writes the value as 2 big-endian bytes. The value is widened to int first, but masking
-        /// keeps only the low 16 bits.
+        /// Replaces the composite without disposing the old one, so an open work file or its
+        /// buffered fixes are not released here.
         /// </summary>
-        protected internal static void build2(DataOutputStream dos, short data)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [LineNumberTable(new byte[] { 0, 107 })]
+        public virtual void flush()
         {
-            int s = data;
-            try
-            {
-                byte tmp;
-                tmp = (byte)((s & 0xff00) >> 8);
-                dos.write(tmp);
-                tmp = (byte)(s & 0xff);
-                dos.write(tmp);
-            }
-            catch (IOException e)
-            {
-                e.printStackTrace();
-            }
-        }
-    }
-    public class AsGpsCommonLeaf : AutoStatus
-    {
-        [Signature("Ljava/util/ArrayList<Ljava/lang/String;>;")]
-        protected internal ArrayList m_GpsSplit = new ArrayList();
-
-        protected internal int m_SystemTime = 0;
-
-        internal AsGpsCommonLeaf()
-        {
-        }
-
-        /// <summary>
-        /// Appends the comma-separated fields to m_GpsSplit, keeping any earlier fields. It also
-        /// stamps m_SystemTime with the current epoch seconds, cast to int.
-        /// </summary>
-        protected internal void split(String a)
-        {
-            String[] @as = java.lang.String.instancehelper_split(a, ",");
-            for (int i = 0; i < @as.Length; i++)
-            {
-                this.m_GpsSplit.add(@as[i]);
-            }
-
-            this.m_SystemTime = (int)(Calendar.getInstance().getTimeInMillis() / 1000);
-        }
-
-        /// <summary>
-        /// Only checks that at least one field has been split. The argument is not read.
-        /// </summary>
-        protected internal bool isParityOk(String a)
-        {
-            if (this.m_GpsSplit.size() == 0)
-            {
-                return false;
-            }
-            return true;
-        }
-
-        public override String ToString()
-        {
-            return "";
+            this.m_gpsComposit = new AsGpsComposit();
         }
 
 
-        public override void ToDp3Binary(java.io.DataOutputStream dos)
-        {
-        }
+        [Signature("Ljava/util/ArrayList<Ljp/mivalia/qualator/gpsutils/ASVisitor;>;")]
+        private ArrayList m_visitors;
+        public AsGpsComposit m_gpsComposit;
     }
 }
