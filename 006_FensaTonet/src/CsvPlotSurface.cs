@@ -20,7 +20,7 @@ namespace FensaTo.net
             : base()
         {
             // Marks this panel as belonging to tab 3.
-            m_panel_tab_no = 3;
+            m_panel_tab_no = PANEL_CSV;
 
             PlotContextMenu rightMenu = new PlotContextMenu();
             System.Collections.ArrayList alst = new System.Collections.ArrayList();

@@ -66,7 +66,7 @@ namespace FensaTo.net
                         // marking the file as carrying height data.
                         if (dp3xrmc.m_height != 0)
                         {
-                            m_ulFarmVer = 0x1100;
+                            m_ulFarmVer = HEIGHT_ENABLE_FARMVER;
                         }
                         // A zero longitude means no fix; such samples are skipped but still reset
                         // the spacing reference.

@@ -15,7 +15,7 @@ namespace FensaTo.net
 		{
             // This is set before prepare runs again, replacing the menu built in the base
             // constructor.
-            m_panel_tab_no = 2;
+            m_panel_tab_no = PANEL_CAN;
             prepare();
         }
 

@@ -15,7 +15,7 @@ namespace FensaTo.net
 		{
             // This is set before prepare runs a second time, and the rebuilt menu replaces the
             // base one.
-            m_panel_tab_no = 2;
+            m_panel_tab_no = PANEL_CAN;
             prepare();
         }
 

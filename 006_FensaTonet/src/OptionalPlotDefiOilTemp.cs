@@ -14,7 +14,7 @@ namespace FensaTo.net
 			: base()
 		{
             // Tab 2, like the CAN panels. prepare then replaces the base constructor's menu.
-            m_panel_tab_no = 2;
+            m_panel_tab_no = PANEL_CAN;
             prepare();
         }
 

@@ -15,7 +15,7 @@ namespace FensaTo.net
 		{
             // The SP panels use tab 1 and the CAN and Df panels use 2. prepare then rebuilds the
             // menu.
-            m_panel_tab_no = 1;
+            m_panel_tab_no = PANEL_ANDROID;
             prepare();
         }
 

@@ -14,7 +14,7 @@ namespace FensaTo.net
 			: base()
 		{
             // Tab 1, like the other SP panels. prepare then replaces the base constructor's menu.
-            m_panel_tab_no = 1;
+            m_panel_tab_no = PANEL_ANDROID;
             prepare();
         }
 
