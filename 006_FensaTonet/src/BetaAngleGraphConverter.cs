@@ -61,9 +61,9 @@ namespace FensaTo.net
                     // Gaps of 0.4 or more leave p at 0, so the earlier value is held instead of
                     // interpolated.
                     if (ws < 0.4)
-                        p = ((float)time - (float)m_times[i]) / ws;
+                        p = (time - (float)m_times[i]) / ws;
                     valByTime =
-                       (double)m_vals[i] + (double)((double)m_vals[i + 1] - (double)m_vals[i]) * (double)p;
+                       (double)m_vals[i] + ((double)m_vals[i + 1] - (double)m_vals[i]) * p;
 
 
 
@@ -83,7 +83,7 @@ namespace FensaTo.net
 
             m_times = new System.Collections.ArrayList();
             m_vals = new System.Collections.ArrayList();
-            int len = ((int)m_ary.getLength());
+            int len = m_ary.getLength();
             m_times.Capacity = len;
             m_vals.Capacity = len;
             double spd = WorldSingleton.getInstance().getDualGpsLen() / 100.0;
@@ -162,7 +162,7 @@ namespace FensaTo.net
                     //屈曲部の立ち上がりを計算する
                     double yg1 = tmpdegrmc * ((2 * Math.PI) / 360.0) * (5) / 2;
                     double yg2 = tmpdegaltrmc * ((2 * Math.PI) / 360.0) * (5) / 2;
-                    double yg = ((double)yg1 + (double)yg2) / 2.0;
+                    double yg = (yg1 + yg2) / 2.0;
                     
                     
                     //旋回部の立ち上がりを探索する
@@ -179,7 +179,7 @@ namespace FensaTo.net
                         {
                             // Only boundaries where the two receivers' speeds differ by under 5
                             // km/h become candidate reset points for the final summing.
-                            if (((double)spdDiff < 5) && ((double)spdDiff > -5))
+                            if ((spdDiff < 5) && (spdDiff > -5))
                                 permit_ary.Add(i);
                             
                             double dix = 0;//分子
@@ -261,7 +261,7 @@ namespace FensaTo.net
                     preSpd = spdrmc;
                     preAltSpd = spdaltrmc;
 
-                    preRmc = (CarStatusRmc)rmc;
+                    preRmc = rmc;
                 }
 
             }
@@ -337,7 +337,7 @@ namespace FensaTo.net
 
             m_times = new System.Collections.ArrayList();
             m_vals = new System.Collections.ArrayList();
-            int len = ((int)m_ary.getLength());
+            int len = m_ary.getLength();
             m_times.Capacity = len;
             m_vals.Capacity = len;
             double spd = ((double)WorldSingleton.getInstance().getDualGpsLen() / 100);
@@ -410,7 +410,7 @@ namespace FensaTo.net
                     //屈曲部の立ち上がりを計算する
                     double yg1 = tmpdegrmc * ((2 * Math.PI) / 360.0) * (5) / 2;
                     double yg2 = tmpdegaltrmc * ((2 * Math.PI) / 360.0) * (5) / 2;
-                    double yg = ((double)yg1 + (double)yg2) / 2.0;
+                    double yg = (yg1 + yg2) / 2.0;
 
                     deg = deg * (360.0 / (2 * Math.PI));
                     if (r_ary.Count > 0)
@@ -470,7 +470,7 @@ namespace FensaTo.net
                     preSpd = spdrmc;
                     preAltSpd = spdaltrmc;
 
-                    preRmc = (CarStatusRmc)rmc;
+                    preRmc = rmc;
                 }
 
             }
@@ -489,7 +489,7 @@ namespace FensaTo.net
 
             System.Collections.ArrayList h_ary = new System.Collections.ArrayList();
 
-            int len = ((int)m_ary.getLength());
+            int len = m_ary.getLength();
             m_times.Capacity = len;
             m_vals.Capacity = len;
 

@@ -55,7 +55,7 @@ namespace FensaTo.net
 		{
 			
 			if (putMsg != null)
-				putMsg((String)line);
+				putMsg(line);
 		
 		}
 	}

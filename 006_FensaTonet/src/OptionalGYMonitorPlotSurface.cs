@@ -277,12 +277,12 @@ namespace FensaTo.net
                     ll.Pen = new Pen(c,1.5f);
                     System.Collections.ArrayList newlx = new System.Collections.ArrayList();
                     System.Collections.ArrayList newly = new System.Collections.ArrayList();
-                    newlx.Add((double)xmin);
+                    newlx.Add(xmin);
                     // Endpoints are (xmin, a·xmin+b) and (xmax, a·xmax+b). For example, with
                     // a=0.002, b=0.1 and x from 50 to 200, y goes from 0.2 to 0.5.
-                    newly.Add((double)((double)xmin * sa + ys));
-                    newlx.Add((double)xmax);
-                    newly.Add((double)((double)xmax * sa + ys));
+                    newly.Add(xmin * sa + ys);
+                    newlx.Add(xmax);
+                    newly.Add(xmax * sa + ys);
 
                     ll.AbscissaData = newlx;
                     ll.OrdinateData  = newly;

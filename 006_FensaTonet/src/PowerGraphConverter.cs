@@ -71,7 +71,7 @@ namespace FensaTo.net
             base.setCarStatusArray(ary);
             m_times = new ArrayList();
             m_vals = new ArrayList();
-            int nrow = (int)m_ary.getLength();
+            int nrow = m_ary.getLength();
             m_times.Capacity = nrow;    // たくさん作ることになるので、最初にまとめて、あてがっておく。
             m_vals.Capacity = nrow;     // たくさん作ることになるので、最初にまとめて、あてがっておく。
             // Resetting the previous speed makes the first row output zero power.

@@ -56,9 +56,9 @@ namespace FensaTo.net
                     double p = 0;
 
                     if (ws < 0.4)
-                         p = ((float)time - (float)m_times[i]) / ws;
+                         p = (time - (float)m_times[i]) / ws;
                     valByTime =
-                       (double)m_vals[i] + (double)((double)m_vals[i + 1] - (double)m_vals[i]) *(double) p;
+                       (double)m_vals[i] + ((double)m_vals[i + 1] - (double)m_vals[i]) * p;
 
 
 
@@ -73,7 +73,7 @@ namespace FensaTo.net
 
             m_times = new System.Collections.ArrayList();
             m_vals = new System.Collections.ArrayList();
-            int len = ((int)m_ary.getLength());
+            int len = m_ary.getLength();
             m_times.Capacity = len;
             m_vals.Capacity = len;
 
@@ -125,7 +125,7 @@ namespace FensaTo.net
 								r = (0.2 * r + (m_filter) * preR) / ((m_filter)+0.2);
 
 								m_vals.Add(r);
-								preRmc = (CarStatusRmc)rmc;
+								preRmc = rmc;
 							}
 
 						}

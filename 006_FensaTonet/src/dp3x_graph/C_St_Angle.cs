@@ -19,7 +19,7 @@ namespace FensaTo.net.dp3x_graph
 
                 m_times.Add(rmc.getTime());
                 // Each sample is added with its row time, so the two lists stay the same length.
-                m_vals.Add(((Dp3xRmc)((CarStatusRmc)rmc).m_rmc).c_st_angle);
+                m_vals.Add(((Dp3xRmc)rmc.m_rmc).c_st_angle);
             }
 		}
 

@@ -18,7 +18,7 @@ namespace FensaTo.net.dp3x_graph
             {
                 Dp3Rmc rmc = m_ary.atProgRmc(i);
                 m_times.Add(rmc.getTime());
-                m_vals.Add(((Dp3xRmc)((CarStatusRmc)rmc).m_rmc).df_oilpres);
+                m_vals.Add(((Dp3xRmc)rmc.m_rmc).df_oilpres);
             }
         }
         public override String getName()

@@ -21,7 +21,7 @@ namespace FensaTo.net.dp3x_graph
                 m_times.Add(rmc.getTime());
                 // Times and values are added in pairs, so index i of both lists refers to the same
                 // row.
-                m_vals.Add(((Dp3xRmc)((CarStatusRmc)rmc).m_rmc).df_oildeg);
+                m_vals.Add(((Dp3xRmc)rmc.m_rmc).df_oildeg);
             }
 		}
 

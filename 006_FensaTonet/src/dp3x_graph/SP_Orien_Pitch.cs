@@ -21,7 +21,7 @@ namespace FensaTo.net.dp3x_graph
                 m_times.Add(rmc.getTime());
                 // The row is cast down to the Dp3x record, so this series only works for arrays
                 // holding that record type.
-                m_vals.Add(((Dp3xRmc)((CarStatusRmc)rmc).m_rmc).sp_orien_pitch);
+                m_vals.Add(((Dp3xRmc)rmc.m_rmc).sp_orien_pitch);
             }
 		}
 

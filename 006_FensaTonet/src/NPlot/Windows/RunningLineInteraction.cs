@@ -138,7 +138,7 @@ namespace NPlot.Windows
                     marge = axis.WorldMax - axis.WorldMin;
                     axis.WorldMin = coord - marge * 0.5;
                     axis.WorldMax = coord + marge * 0.5;
-                    ((PlotSurface2D)m_ctr).Invalidate();
+                    m_ctr.Invalidate();
                 }
             }
             axis = m_ps.YAxis1;
@@ -151,7 +151,7 @@ namespace NPlot.Windows
                     marge = axis.WorldMax - axis.WorldMin;
                     axis.WorldMin = coord - marge * 0.5;
                     axis.WorldMax = coord + marge * 0.5;
-                    ((PlotSurface2D)m_ctr).Invalidate();
+                    m_ctr.Invalidate();
                 }
             }
 
