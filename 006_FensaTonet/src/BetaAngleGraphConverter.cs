@@ -142,8 +142,6 @@ namespace FensaTo.net
                         CarStatusArray csaryalt = m_ary.getAltCarStatusAry();
                         CarStatusRmc rmcalt = (CarStatusRmc)csaryalt.atProgRmc(i);
                         preYGalt = getYG(preAltSpd, preYGalt, i, rmcalt, csaryalt, out spdaltrmc, out rraltrmc, out tmpdegaltrmc);
-                        long rmctimealt = rmcalt.getUnixTimeMillisecD();
-                        long rmctime = rmc.getUnixTimeMillisecD();
 
 
                         deg = (double)rmc.getSpdKmh() - (double)rmcalt.getSpdKmh();
@@ -393,8 +391,6 @@ namespace FensaTo.net
                         CarStatusArray csaryalt = m_ary.getAltCarStatusAry();
                         CarStatusRmc rmcalt = (CarStatusRmc)csaryalt.atProgRmc(i);
                         preYGalt = getYG(preAltSpd, preYGalt, i, rmcalt, csaryalt, out spdaltrmc, out rraltrmc, out tmpdegaltrmc);
-                        long rmctimealt = rmcalt.getUnixTimeMillisecD();
-                        long rmctime = rmc.getUnixTimeMillisecD();
 
 
                         deg = (double)rmc.getSpdKmh() - (double)rmcalt.getSpdKmh();
@@ -578,7 +574,6 @@ namespace FensaTo.net
         {
 
             spd = rmc.getSpdKmh() * (1000.0 / 3600.0);
-            long ms = (long)rmc.getTime();
             r = 0;
 
 

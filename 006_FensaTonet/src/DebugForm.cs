@@ -19,8 +19,7 @@ namespace FensaTo.net
 
             //メインフォームでセットするとnullPointerExceptinになる
             //原因不明：プロパティの同期じゃないのだろうかとっ予想
-            WorldSingleton w2 = WorldSingleton.getInstance();
-            w2.setDebugTextBox(m_textBox);
+            WorldSingleton.getInstance().setDebugTextBox(m_textBox);
         }
 
     }

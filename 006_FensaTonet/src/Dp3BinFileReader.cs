@@ -112,7 +112,7 @@ namespace FensaTo.net
 			try{
 				// cnt tracks bytes written so the padding loops can fill the header up to fixed
 				// offsets 128 and 256.
-				int cnt = 0, index,indexend;
+				int cnt = 0, index;
 
 				//--------------------------------
 				//			基本情報				
@@ -158,8 +158,7 @@ namespace FensaTo.net
 				bw.Write(m_ulStartAdr);
 				cnt += 4;
 				//RMC記録終了アドレス
-				uint cnt1 = (uint)(0x0100+16*ArrayNum);
-				bw.Write(cnt1);
+				bw.Write((uint)(0x0100+16*ArrayNum));
 				cnt += 4;
 				if(m_ulFarmVer >= 0x0100){
 					{
@@ -198,8 +197,7 @@ namespace FensaTo.net
 					}
 					cnt += 8;
 					//予備
-					indexend = cnt;
-					for (index=indexend; index<256; index++){
+					for (index=cnt; index<256; index++){
 						bw.Write('\0');
 						cnt++;
 					}
@@ -235,21 +233,18 @@ namespace FensaTo.net
 				cnt += 4;
 				//作成年月日
 				for (index=0; index<8; index++){
-					byte temporaryByte = m_br.ReadByte();
-					m_ucCreateDay[index] = (char)temporaryByte;
+					m_ucCreateDay[index] = (char)m_br.ReadByte();
 				}
 				cnt += 8;
 				//初回計測年月日
 				for (index=0; index<8; index++){
-					byte temporaryByte = m_br.ReadByte();
-					m_uc1StDay[index] = (char)temporaryByte;
+					m_uc1StDay[index] = (char)m_br.ReadByte();
 				}
 				cnt += 8;
 				if(m_ulFarmVer >= 0x0100){
 					//MACアドレス
 					for (index=0; index<12; index++){
-						byte temporaryByte = m_br.ReadByte();
-						m_ucMacAddress[index] = (char)temporaryByte;
+						m_ucMacAddress[index] = (char)m_br.ReadByte();
 						cnt++;
 					}
 				}
@@ -290,13 +285,11 @@ namespace FensaTo.net
 					cnt += 4;
 					//停止年月日
 					for (index=0; index<8; index++){
-						byte b = m_br.ReadByte();
-						m_ucStopDay[index] = (char)b;
+						m_ucStopDay[index] = (char)m_br.ReadByte();
 					}
 					cnt += 8;
 					//予備
-					int index_=cnt;
-					for (index=index_; index<256; index++){
+					for (index=cnt; index<256; index++){
 						m_br.ReadByte();
 						cnt++;
 					}

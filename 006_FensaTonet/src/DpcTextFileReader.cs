@@ -43,7 +43,6 @@ namespace FensaTo.net
                 {
                     string strBuff = m_sr.ReadLine();
                     DpcRmc dpcrmc = new DpcRmc(strBuff); 
-                    string[] sepList = strBuff.Split(',');
                     // Lines carry no usable time, so each gets a counter value that rises by 20
                     // per line, starting at 0.
                     dpcrmc.setTime(timecnt);

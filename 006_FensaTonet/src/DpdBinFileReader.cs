@@ -53,14 +53,12 @@ namespace FensaTo.net
 				cnt += 4;
 				//作成年月日
 				for (index=0; index<8; index++){
-					byte temporaryByte = m_br.ReadByte();
-					m_ucCreateDay[index] = (char)temporaryByte;
+					m_ucCreateDay[index] = (char)m_br.ReadByte();
 				}
 				cnt += 8;
 				//初回計測年月日
 				for (index=0; index<8; index++){
-					byte temporaryByte = m_br.ReadByte();
-					m_uc1StDay[index] = (char)temporaryByte;
+					m_uc1StDay[index] = (char)m_br.ReadByte();
 				}
 				cnt += 8;
 				//予備
@@ -88,8 +86,7 @@ namespace FensaTo.net
 				cnt += 4;
 				//停止年月日
 				for (index=0; index<8; index++){
-					byte b = m_br.ReadByte();
-					m_ucStopDay[index] = (char)b;
+					m_ucStopDay[index] = (char)m_br.ReadByte();
 				}
 				cnt += 8;
 				//予備

@@ -475,8 +475,7 @@ namespace FensaTo.net {
 		}
 		// Converts the mouse X pixel to an X-axis value: a time or a distance depending on the
 		// current axis mode.
-		Double wmeter = this.PhysicalXAxis1Cache.PhysicalToWorld(X,false);
-		return (float)wmeter;		
+		return (float)this.PhysicalXAxis1Cache.PhysicalToWorld(X,false);
 	}
 	/**
 	 * キー押下を検知してコンテキストメニューの活動状態を変更します

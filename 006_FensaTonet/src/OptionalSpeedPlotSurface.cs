@@ -181,11 +181,9 @@ namespace FensaTo.net
 			if(!cnv.getIsVisible()) {
 				return;
 			}
-			double ofsTime		= cnv.getOffsetTime();
-			float ofsTimeSingle	= (float)ofsTime;
 			// The sector time is moved by this log's offset so the line falls on the shifted
 			// curve.
-			time		= time - ofsTimeSingle;
+			time		= time - (float)cnv.getOffsetTime();
 			LinePlot linePlot2 = new LinePlot();
 			linePlot2.Pen = new Pen(Color.PaleVioletRed,0.5f);
 			

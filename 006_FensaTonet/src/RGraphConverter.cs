@@ -84,8 +84,6 @@ namespace FensaTo.net
 						{
 							CarStatusRmc rmc = (CarStatusRmc)m_ary.atProgRmc(i);
 							m_times.Add(rmc.getTime());
-							double spd = rmc.getSpdKmh();
-							long ms = (long)rmc.getTime();
 							// The first and last m_ofs samples are 0 because they lack neighbours
 							// on one side.
 							if (i < m_ofs || i >= len - m_ofs)

@@ -37,8 +37,6 @@ namespace FensaTo.net
                         break;
                     }
 
-                    Int64 unixTimeDelta = crCarInfo.getUnixtime();
-
                     Dp3xRmc dp3xrmc = new Dp3xRmc();
                     DateTime dt = WorldSingleton.GetDateTimeFromUnixTime(crCarInfo.getUnixtime() / 1000);
                     int yyyymmdd = dt.Year * 10000 + dt.Month * 100 + dt.Day;

@@ -38,8 +38,7 @@ namespace System.IO
             {
                 Array.Reverse(buffer);
             }
-            Int16 i = BitConverter.ToInt16(buffer, 0);
-            return i;
+            return BitConverter.ToInt16(buffer, 0);
         }
 
         public override Int32 ReadInt32()
@@ -49,8 +48,7 @@ namespace System.IO
             {
                 Array.Reverse(buffer);
             }
-            Int32 i = BitConverter.ToInt32(buffer, 0);
-            return i;
+            return BitConverter.ToInt32(buffer, 0);
         }
 
         public override Int64 ReadInt64()
@@ -60,8 +58,7 @@ namespace System.IO
             {
                 Array.Reverse(buffer);
             }
-            Int64 i = BitConverter.ToInt64(buffer, 0);
-            return i;
+            return BitConverter.ToInt64(buffer, 0);
         }
 
         public override UInt16 ReadUInt16()
@@ -71,8 +68,7 @@ namespace System.IO
             {
                 Array.Reverse(buffer);
             }
-            UInt16 i = BitConverter.ToUInt16(buffer, 0);
-            return i;
+            return BitConverter.ToUInt16(buffer, 0);
         }
 
         public override UInt32 ReadUInt32()
@@ -82,8 +78,7 @@ namespace System.IO
             {
                 Array.Reverse(buffer);
             }
-            UInt32 i = BitConverter.ToUInt32(buffer, 0);
-            return i;
+            return BitConverter.ToUInt32(buffer, 0);
         }
 
         public override UInt64 ReadUInt64()
@@ -93,8 +88,7 @@ namespace System.IO
             {
                 Array.Reverse(buffer);
             }
-            UInt64 i = BitConverter.ToUInt64(buffer, 0);
-            return i;
+            return BitConverter.ToUInt64(buffer, 0);
         }
     }
 }
