@@ -64,7 +64,7 @@ namespace FensaTo.net
 		}
 
 		/// <summary>Unix time in whole seconds.</summary>
-		public long getUnixTimeMillisecD()
+		public long getUnixTimeSec()
 		{
 			return m_unixTimeMillisec / 1000;
 		}
@@ -134,7 +134,7 @@ namespace FensaTo.net
 
 		public DpcBinRmc(BinaryReader br, DpcBinRmc prev) : base(br)
 		{
-			long gap = prev == null ? -1 : getUnixTimeMillisecD() - prev.getUnixTimeMillisecD();
+			long gap = prev == null ? -1 : getUnixTimeSec() - prev.getUnixTimeSec();
 			m_origin = gap < 0 || gap > 1;
 		}
 

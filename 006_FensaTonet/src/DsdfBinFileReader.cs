@@ -33,10 +33,10 @@ namespace FensaTo.net
 
               CsvRmc.parseHeader(dbin.getCsvHeader(), m_strFileName);
 
-              int speedLineNumber = dbin.getIndex("Speed(GPS)[km/h]");
+              int speedColumn = dbin.getIndex("Speed(GPS)[km/h]");
               // Every row is taken to have as many columns as the first; an empty data set throws
               // here and ends in the catch with no samples.
-              int EI = dbin.data[0].Length;
+              int columnCount = dbin.data[0].Length;
               double oldTime = -1000;
 
               foreach (double[] da in dbin.data){
@@ -44,7 +44,7 @@ namespace FensaTo.net
                 // Keeps a row only when its first column is more than 110 past the last kept one;
                 // -1000 lets the first row through.
                 if(da[0] > oldTime+110){
-                  for(int i=0;i<EI;i++){
+                  for(int i=0;i<columnCount;i++){
                     switch(i){
                       // Column 2 is written together with column 1, followed by the GPS speed
                       // column, so it is skipped in its own turn.
@@ -56,7 +56,7 @@ namespace FensaTo.net
                       case 1:
                         csv += "," + da[i].ToString("F0"); // time
                         csv += "," + da[i+1].ToString("F0"); // ax
-                        csv += "," + da[speedLineNumber].ToString(CultureInfo.InvariantCulture);
+                        csv += "," + da[speedColumn].ToString(CultureInfo.InvariantCulture);
                         break;
                       default:
                         csv += "," + da[i].ToString(CultureInfo.InvariantCulture);

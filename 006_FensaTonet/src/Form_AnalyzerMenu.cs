@@ -37,12 +37,12 @@ namespace FensaTo.net
             this.textBox_Passwd2.Text = this.textBox_Passwd1.Text;
             // The logger list always lives under TEMP\dp3kiosk\mactouser.csv, independent of the
             // working folder chosen below.
-            string environmentVariable = Environment.GetEnvironmentVariable("TEMP");
-            environmentVariable = environmentVariable + @"\dp3kiosk\";
+            string kioskDir = Environment.GetEnvironmentVariable("TEMP");
+            kioskDir = kioskDir + @"\dp3kiosk\";
             // CreateDirectory does nothing if the folder already exists, so this is safe on every
             // open.
-            Directory.CreateDirectory(environmentVariable);
-            this.m_basedir = environmentVariable;
+            Directory.CreateDirectory(kioskDir);
+            this.m_basedir = kioskDir;
             string filename = this.m_basedir + "mactouser.csv";
             // If the file is missing, the grid still gets its two columns and simply starts empty.
             this.loadCsvToDataGridView(filename);
@@ -95,10 +95,10 @@ namespace FensaTo.net
                     {
                         // This rebuilds the same path as the constructor, so the list loaded at
                         // open is the one overwritten here.
-                        string environmentVariable = Environment.GetEnvironmentVariable("TEMP");
-                        environmentVariable = environmentVariable + @"\dp3kiosk\";
-                        Directory.CreateDirectory(environmentVariable);
-                        this.m_basedir = environmentVariable;
+                        string kioskDir = Environment.GetEnvironmentVariable("TEMP");
+                        kioskDir = kioskDir + @"\dp3kiosk\";
+                        Directory.CreateDirectory(kioskDir);
+                        this.m_basedir = kioskDir;
                         string path = this.m_basedir + "mactouser.csv";
                         // Writes with the same code page the loader reads with, replacing the
                         // whole file.

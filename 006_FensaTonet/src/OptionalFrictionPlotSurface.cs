@@ -205,9 +205,9 @@ namespace FensaTo.net
                     {
                         for (int kitem = 0; kitem < 1; kitem++)
                         {
-                            PointPlot kk = new PointPlot();
-                            kk.Marker = new Marker(Marker.MarkerType.Cross2, 15, Color.Black);
-                            markerLinePlotAry.Add(kk);
+                            PointPlot crossMarker = new PointPlot();
+                            crossMarker.Marker = new Marker(Marker.MarkerType.Cross2, 15, Color.Black);
+                            markerLinePlotAry.Add(crossMarker);
                             System.Collections.ArrayList xAry = new System.Collections.ArrayList();
                             System.Collections.ArrayList yAry = new System.Collections.ArrayList();
 
@@ -218,9 +218,9 @@ namespace FensaTo.net
 
                             }
 
-                            kk.AbscissaData = xAry;
-                            kk.OrdinateData = yAry;
-                            Add(kk);
+                            crossMarker.AbscissaData = xAry;
+                            crossMarker.OrdinateData = yAry;
+                            Add(crossMarker);
                         }
                     }
                 }

@@ -67,18 +67,18 @@ namespace FensaTo.net
 
 			// A missing value is written back with the current default, so the key always holds
 			// both values after the first run.
-			object w_WeightAry	= regkey.GetValue("kg");
-			if(w_WeightAry == null) {
+			object regValue	= regkey.GetValue("kg");
+			if(regValue == null) {
 				regkey.SetValue("kg", m_kg);
 			}else{
-				m_kg	= (int)w_WeightAry;
+				m_kg	= (int)regValue;
 			}
-			w_WeightAry	= regkey.GetValue("Hz");
-			if(w_WeightAry == null) {
+			regValue	= regkey.GetValue("Hz");
+			if(regValue == null) {
 				regkey.SetValue("Hz", (int)(m_Hz*100));
 			}else{
 				// Undoes the hundredths encoding: a stored 1000 becomes 10.0 Hz.
-				m_Hz	= ((int)w_WeightAry/100.0);
+				m_Hz	= ((int)regValue/100.0);
 			}
 			regkey.Close();
 		}

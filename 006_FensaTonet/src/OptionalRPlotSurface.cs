@@ -53,18 +53,18 @@ namespace FensaTo.net
 			RegistryKey regkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(
 				"Software\\FensaToDotNet\\R");
 
-			object w_WeightAry	= null;
+			object regValue	= null;
 			// R always comes from the shared setting; the "R" value written to the registry is
 			// never read back here.
 			m_R		= WorldSingleton.getInstance().getCournerRLimit();
 
-			w_WeightAry	= regkey.GetValue("Hz");
-			if(w_WeightAry == null) {
+			regValue	= regkey.GetValue("Hz");
+			if(regValue == null) {
 				regkey.SetValue("Hz", (int)(m_Hz*100));
 			}else{
 				// Hz is kept in hundredths, like the power panel, but under a separate key, so the
 				// two panels keep their own rates.
-				m_Hz	= ((int)w_WeightAry/100.0);
+				m_Hz	= ((int)regValue/100.0);
 			}
 			regkey.Close();
 		}

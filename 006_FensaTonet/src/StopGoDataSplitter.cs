@@ -44,7 +44,7 @@ namespace FensaTo.net
                     // the next time gap is measured across them.
                     if (spd >= 0.5)
                     {
-                        time_duration = current_rmc.getUnixTimeMillisecD() - prior_rmc.getUnixTimeMillisecD();
+                        time_duration = current_rmc.getUnixTimeSec() - prior_rmc.getUnixTimeSec();
                         // A gap of more than 1 timestamp unit where either side is under 10 km/h
                         // ends the open segment, and this record does not open a new one.
                         if (time_duration > 1d
