@@ -467,15 +467,15 @@ namespace FensaTo.net {
 	/// <returns>X軸上の値</returns>
 	public virtual float getMarkerByTime(MouseEventArgs e)
 	{
-		Point X		= new Point();
-		X.X	= e.X;
-		X.Y	= e.Y;
+		Point pos		= new Point();
+		pos.X	= e.X;
+		pos.Y	= e.Y;
 		if(this.PhysicalXAxis1Cache == null) {
 			return 0.0f;
 		}
 		// Converts the mouse X pixel to an X-axis value: a time or a distance depending on the
 		// current axis mode.
-		return (float)this.PhysicalXAxis1Cache.PhysicalToWorld(X,false);
+		return (float)this.PhysicalXAxis1Cache.PhysicalToWorld(pos,false);
 	}
 	/**
 	 * キー押下を検知してコンテキストメニューの活動状態を変更します
