@@ -61,9 +61,9 @@ namespace FensaTo.net
                     // Gaps of 0.4 or more leave p at 0, so the earlier value is held instead of
                     // interpolated.
                     if (ws < 0.4)
-                        p = ((float)time - (float)m_times[i]) / ws;
+                        p = (time - (float)m_times[i]) / ws;
                     valByTime =
-                       (double)m_vals[i] + (double)((double)m_vals[i + 1] - (double)m_vals[i]) * (double)p;
+                       (double)m_vals[i] + ((double)m_vals[i + 1] - (double)m_vals[i]) * p;
 
 
 
@@ -83,7 +83,7 @@ namespace FensaTo.net
 
             m_times = new System.Collections.ArrayList();
             m_vals = new System.Collections.ArrayList();
-            int len = ((int)m_ary.getLength());
+            int len = m_ary.getLength();
             m_times.Capacity = len;
             m_vals.Capacity = len;
             double spd = WorldSingleton.getInstance().getDualGpsLen() / 100.0;
@@ -142,8 +142,6 @@ namespace FensaTo.net
                         CarStatusArray csaryalt = m_ary.getAltCarStatusAry();
                         CarStatusRmc rmcalt = (CarStatusRmc)csaryalt.atProgRmc(i);
                         preYGalt = getYG(preAltSpd, preYGalt, i, rmcalt, csaryalt, out spdaltrmc, out rraltrmc, out tmpdegaltrmc);
-                        long rmctimealt = rmcalt.getUnixTimeMillisecD();
-                        long rmctime = rmc.getUnixTimeMillisecD();
 
 
                         deg = (double)rmc.getSpdKmh() - (double)rmcalt.getSpdKmh();
@@ -162,7 +160,7 @@ namespace FensaTo.net
                     //屈曲部の立ち上がりを計算する
                     double yg1 = tmpdegrmc * ((2 * Math.PI) / 360.0) * (5) / 2;
                     double yg2 = tmpdegaltrmc * ((2 * Math.PI) / 360.0) * (5) / 2;
-                    double yg = ((double)yg1 + (double)yg2) / 2.0;
+                    double yg = (yg1 + yg2) / 2.0;
                     
                     
                     //旋回部の立ち上がりを探索する
@@ -179,7 +177,7 @@ namespace FensaTo.net
                         {
                             // Only boundaries where the two receivers' speeds differ by under 5
                             // km/h become candidate reset points for the final summing.
-                            if (((double)spdDiff < 5) && ((double)spdDiff > -5))
+                            if ((spdDiff < 5) && (spdDiff > -5))
                                 permit_ary.Add(i);
                             
                             double dix = 0;//分子
@@ -261,7 +259,7 @@ namespace FensaTo.net
                     preSpd = spdrmc;
                     preAltSpd = spdaltrmc;
 
-                    preRmc = (CarStatusRmc)rmc;
+                    preRmc = rmc;
                 }
 
             }
@@ -337,7 +335,7 @@ namespace FensaTo.net
 
             m_times = new System.Collections.ArrayList();
             m_vals = new System.Collections.ArrayList();
-            int len = ((int)m_ary.getLength());
+            int len = m_ary.getLength();
             m_times.Capacity = len;
             m_vals.Capacity = len;
             double spd = ((double)WorldSingleton.getInstance().getDualGpsLen() / 100);
@@ -393,8 +391,6 @@ namespace FensaTo.net
                         CarStatusArray csaryalt = m_ary.getAltCarStatusAry();
                         CarStatusRmc rmcalt = (CarStatusRmc)csaryalt.atProgRmc(i);
                         preYGalt = getYG(preAltSpd, preYGalt, i, rmcalt, csaryalt, out spdaltrmc, out rraltrmc, out tmpdegaltrmc);
-                        long rmctimealt = rmcalt.getUnixTimeMillisecD();
-                        long rmctime = rmc.getUnixTimeMillisecD();
 
 
                         deg = (double)rmc.getSpdKmh() - (double)rmcalt.getSpdKmh();
@@ -410,7 +406,7 @@ namespace FensaTo.net
                     //屈曲部の立ち上がりを計算する
                     double yg1 = tmpdegrmc * ((2 * Math.PI) / 360.0) * (5) / 2;
                     double yg2 = tmpdegaltrmc * ((2 * Math.PI) / 360.0) * (5) / 2;
-                    double yg = ((double)yg1 + (double)yg2) / 2.0;
+                    double yg = (yg1 + yg2) / 2.0;
 
                     deg = deg * (360.0 / (2 * Math.PI));
                     if (r_ary.Count > 0)
@@ -470,7 +466,7 @@ namespace FensaTo.net
                     preSpd = spdrmc;
                     preAltSpd = spdaltrmc;
 
-                    preRmc = (CarStatusRmc)rmc;
+                    preRmc = rmc;
                 }
 
             }
@@ -489,7 +485,7 @@ namespace FensaTo.net
 
             System.Collections.ArrayList h_ary = new System.Collections.ArrayList();
 
-            int len = ((int)m_ary.getLength());
+            int len = m_ary.getLength();
             m_times.Capacity = len;
             m_vals.Capacity = len;
 
@@ -578,7 +574,6 @@ namespace FensaTo.net
         {
 
             spd = rmc.getSpdKmh() * (1000.0 / 3600.0);
-            long ms = (long)rmc.getTime();
             r = 0;
 
 
