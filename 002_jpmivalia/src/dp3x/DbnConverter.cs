@@ -12,17 +12,17 @@ public class DbnConverter : java.lang.Object
 	{
 		internal jp.mivalia.dp3x.DbnConverter owner;
 
-		public global::System.String key /* key */;
-		public int size /* size */;
-		public double val /* val */;
+		public global::System.String key;
+		public int size;
+		public double val;
 
 		internal ParseInfo(jp.mivalia.dp3x.DbnConverter _enclosing)
 		{
 			{
 				this.owner = _enclosing;
-				this.key /* key */ = "";
-				this.size /* size */ = 0;
-				this.val /* val */ = 0f;
+				this.key = "";
+				this.size = 0;
+				this.val = 0f;
 			}
 		}
 	}
@@ -37,12 +37,12 @@ public class DbnConverter : java.lang.Object
 			((java.nio.Buffer)byteBuffer).rewind();
 			((java.nio.Buffer)byteBuffer).clear();
 			result = 0f;
-			switch (parse.size /* size */)
+			switch (parse.size)
 			{
 				case 1:
 				{
 					{
-						br.read(byteBuffer.array(), 0, parse.size /* size */);
+						br.read(byteBuffer.array(), 0, parse.size);
 						// Widths 1, 2 and 4 are read as signed values.
 						result = (sbyte)byteBuffer.get();
 						break;
@@ -51,7 +51,7 @@ public class DbnConverter : java.lang.Object
 				case 2:
 				{
 					{
-						br.read(byteBuffer.array(), 0, parse.size /* size */);
+						br.read(byteBuffer.array(), 0, parse.size);
 						result = byteBuffer.getShort();
 						break;
 					}
@@ -62,7 +62,7 @@ public class DbnConverter : java.lang.Object
 						// Writing at offset 1 leaves byte 0 as zero, so getInt yields an unsigned
 						// 24-bit value. For example, bytes 01 02 03 give 0x00010203, which is
 						// 66051.
-						br.read(byteBuffer.array(), 1, parse.size /* size */);
+						br.read(byteBuffer.array(), 1, parse.size);
 						result = byteBuffer.getInt();
 						break;
 					}
@@ -70,13 +70,13 @@ public class DbnConverter : java.lang.Object
 				case 4:
 				{
 					{
-						br.read(byteBuffer.array(), 0, parse.size /* size */);
+						br.read(byteBuffer.array(), 0, parse.size);
 						result = byteBuffer.getInt();
 						break;
 					}
 				}
 			}
-			parse.val /* val */ = result;
+			parse.val = result;
 			return result;
 		}
 	}
@@ -224,8 +224,8 @@ public class DbnConverter : java.lang.Object
 								{
 									java.lang.System.@out.print(" >> " + m.groupCount() + ":" + m.group(0) + "," + m.group(1) + "," + m.group(2));
 									jp.mivalia.dp3x.DbnConverter.ParseInfo parseInfo = new jp.mivalia.dp3x.DbnConverter.ParseInfo(this);
-									parseInfo.key /* key */ = m.group(1);
-									parseInfo.size /* size */ = java.lang.Integer.parseInt(m.group(2));
+									parseInfo.key = m.group(1);
+									parseInfo.size = java.lang.Integer.parseInt(m.group(2));
 									dataFormat.add(parseInfo);
 								}
 							}
@@ -253,7 +253,7 @@ public class DbnConverter : java.lang.Object
 				for (int i = 0; i < dataFormat.size(); i++)
 				{
 					// For example, widths 1, 2 and 4 sum to 7.
-					dataSize += ((jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i)).size /* size */;
+					dataSize += ((jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i)).size;
 				}
 				// Records of the header's fields follow back to back up to the end of the file.
 				while (dataSize > 0 && br.getFilePointer() + dataSize <= br.length())
@@ -262,7 +262,7 @@ public class DbnConverter : java.lang.Object
 				{
 					{
 						double result = 0f;
-						switch (((jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i)).size /* size */)
+						switch (((jp.mivalia.dp3x.DbnConverter.ParseInfo)dataFormat.get(i)).size)
 						{
 							case 1:
 							{
